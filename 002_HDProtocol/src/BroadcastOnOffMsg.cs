@@ -6,8 +6,8 @@ namespace HDProtocol
 	/// </summary>
 	public class BroadcastOnOffMsg : HDMsg
 	{
-		public enum State{ off=0, on };
-		public enum BroadcastType { broadcast=0, tempId, push};
+		public enum State{ off=0, on, Off = off, OFF = off, On = on, ON = on };
+		public enum BroadcastType { broadcast=0, tempId, push, AllBroadcast = broadcast, TrafficView = tempId };
 
 		public BroadcastOnOffMsg(AccessType access)
 		{

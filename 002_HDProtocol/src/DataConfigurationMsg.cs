@@ -16,7 +16,8 @@ namespace HDProtocol
         {
             off = 0,
             loop = 1,
-            fill_once = 2
+            fill_once = 2,
+            Disabled = off, WrapAround = loop, StopOnFull = fill_once
         }
         #endregion
 
@@ -279,7 +280,11 @@ namespace HDProtocol
             Z4_1LoopSpeed = 10,
             Z1_AllCentroidEvents = 11,
             Z1_ActiveCentroidEvents = 12,
-            Z1_UnboundCentroidEvents = 13
+            Z1_UnboundCentroidEvents = 13,
+            HD = Z1, HD_INTERVAL = Z1_Variable, SS105_SIMPLE = Z0_Simple, SS105_MULTIDROP = Z0_Multidrop,
+            Z4_PRESENCE = Z4_Presence, Z4 = Z4_2Loop, Z4_1_LOOP = Z4_1Loop, Z4_PULSED = Z4_2LoopPulsed,
+            Z4_1_LOOP_PULSED = Z4_1LoopPulsed, Z4_1_LOOP_SPEED = Z4_1LoopSpeed, Z1_ALL_ALIGNMENT = Z1_AllCentroidEvents,
+            Z1_ACTIVE_ALIGNMENT = Z1_ActiveCentroidEvents, Z1_UNBOUND_ALIGNMENT = Z1_UnboundCentroidEvents
         }
         #endregion
 

@@ -9,6 +9,10 @@ namespace HDProtocol
     public class GeneralConfigurationMsg: HDMsg
     {
         /// <summary>
+        /// Values of the units byte: 0 English, 1 metric, 2 UK.
+        /// </summary>
+        public enum Unit { English = 0, Metric = 1, Reserved = 2 }
+        /// <summary>
         /// Chosen once in the constructor from HDDriver.IsLegacy; every offset and length below
         /// depends on it, so a message built before the connection type is known keeps the wrong
         /// layout.

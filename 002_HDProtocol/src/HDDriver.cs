@@ -233,7 +233,7 @@ namespace HDProtocol
 			{
 				WxCommPort.WxCommSettingsStruct s = WxCommSettings;
 				s._rxBufSize = value;
-				WxCommSettings = s;
+				_port.SettingsStruct = s;
 				_port.RxBufSize = value;
 			}
 		}
@@ -964,9 +964,8 @@ namespace HDProtocol
 			_port.PortBaud = newRate;
 			BaudRateChanged = true;
 
-			// Baud enum names are cut after their first three characters to get the rate text,
-			// which is then stored in the user registry hive.
-			string value = newRate.ToString().Substring(3) + " bps";
+			// The rate text is stored in the user registry hive.
+			string value = SerialComm.BaudToRate(newRate) + " bps";
 			BaseRegistry reg = new BaseRegistry(BaseGlobals.FullFramework);
 			reg.SetString(0x80000001, @"Software\OBDELIN\SSMCE\COMM\Serial", "Baud", value);
 			_mutex.ReleaseMutex();

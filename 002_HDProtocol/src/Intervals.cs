@@ -409,7 +409,8 @@ namespace HDProtocol
         {
             length = 1,
             speed,
-            direction
+            direction,
+            VEHICLE_SPEED = speed
         }
 
         #endregion

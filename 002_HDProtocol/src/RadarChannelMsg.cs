@@ -55,7 +55,10 @@ namespace HDProtocol
             /// Unknown channel. Will occur if can not read the channel value
             /// from the device.
             /// </summary>
-            RDR_CH_UNKNOWN
+            RDR_CH_UNKNOWN,
+            Channel1 = RDR_CH_1, Channel2 = RDR_CH_2, Channel3 = RDR_CH_3, Channel4 = RDR_CH_4,
+            Channel5 = RDR_CH_5, Channel6 = RDR_CH_6, Channel7 = RDR_CH_7, Channel8 = RDR_CH_8,
+            Extended5 = RDR_CH_ENG_5, MX = RDR_CH_MANUF_6
         };
         /// <summary>
         /// Contructor object to be able to construct the class and

@@ -25,12 +25,12 @@ namespace HDProtocol
         ///<summary>
         ///Gets or Sets an entire array of bin types for the configuration.
         ///</summary>
-        public SSMHDLanguage.BinType[] CfgArr
+        public BinType[] CfgArr
         {
             get
             {
                 // 250 range bins; bins not covered by any lane stay at the enum's default value.
-                SSMHDLanguage.BinType[] cfgArr = new SSMHDLanguage.BinType[250];
+                BinType[] cfgArr = new BinType[250];
 
                 // Clear it out
                 cfgArr.Initialize();
@@ -46,17 +46,17 @@ namespace HDProtocol
                         int far = (int)(LanesArr[i]._farRange + 0.5);
 
                         // Set the whole ZOZ for the lane
-                        SSMHDLanguage.BinType state = SSMHDLanguage.BinType.undefined;
+                        BinType state = BinType.undefined;
                         switch (LanesArr[i]._state)
                         {
                             case LaneState.active:
-                                state = SSMHDLanguage.BinType.sLane;
+                                state = BinType.sLane;
                                 break;
                             case LaneState.inactive:
-                                state = SSMHDLanguage.BinType.inactive;
+                                state = BinType.inactive;
                                 break;
                             case LaneState.excluded:
-                                state = SSMHDLanguage.BinType.excluded;
+                                state = BinType.excluded;
                                 break;
 
                         }
@@ -71,10 +71,10 @@ namespace HDProtocol
                             }
 
                             // Now set the boundaries
-                            if (state != SSMHDLanguage.BinType.excluded)
+                            if (state != BinType.excluded)
                             {
-                                cfgArr[near] = SSMHDLanguage.BinType.boundary;
-                                cfgArr[far] = SSMHDLanguage.BinType.boundary;
+                                cfgArr[near] = BinType.boundary;
+                                cfgArr[far] = BinType.boundary;
                             }
                         }
                     }
@@ -88,9 +88,9 @@ namespace HDProtocol
                 // Room for 30 zones of 6 bytes each.
                 byte[] configBytes = new byte[180];
 
-                SSMHDLanguage.BinType prevBin = SSMHDLanguage.BinType.undefined;
-                SSMHDLanguage.BinType currentBin = SSMHDLanguage.BinType.undefined;
-                SSMHDLanguage.BinType nextBin = SSMHDLanguage.BinType.undefined;
+                BinType prevBin = BinType.undefined;
+                BinType currentBin = BinType.undefined;
+                BinType nextBin = BinType.undefined;
                 int zSt = -1;
                 int numLanes = 0;
                 int range = 0;
@@ -102,7 +102,7 @@ namespace HDProtocol
                 {
                     prevBin = currentBin;
                     currentBin = value[range];
-                    nextBin = SSMHDLanguage.BinType.undefined;
+                    nextBin = BinType.undefined;
                     if (range < bcLen)
                     {
                         nextBin = value[range + 1];
@@ -110,8 +110,8 @@ namespace HDProtocol
 
                     // A boundary, or the first bin of an excluded run, opens a zone when none is
                     // open, else closes one from zSt to this bin.
-                    if ((currentBin == SSMHDLanguage.BinType.boundary) ||
-                        ((currentBin == SSMHDLanguage.BinType.excluded) && (prevBin != SSMHDLanguage.BinType.excluded)))
+                    if ((currentBin == BinType.boundary) ||
+                        ((currentBin == BinType.excluded) && (prevBin != BinType.excluded)))
                     {
                         if (zSt == -1)
                         {
@@ -127,7 +127,7 @@ namespace HDProtocol
                             configBytes[dataIndex++] = 0; // clear the high byte, not being used
                             // The zone's state comes from the bin just before the closing one: 1
                             // for inactive, otherwise 0.
-                            if (prevBin == SSMHDLanguage.BinType.inactive)
+                            if (prevBin == BinType.inactive)
                             {
                                 configBytes[dataIndex++] = 1;
                             }
@@ -138,7 +138,7 @@ namespace HDProtocol
                             configBytes[dataIndex++] = 0; // always 0
                             zSt = -1;
 
-                            if (currentBin == SSMHDLanguage.BinType.excluded)
+                            if (currentBin == BinType.excluded)
                             {
                                 // reset the beginning to start the next zone
                                 // if we already have the next bin type we can do it now
@@ -147,10 +147,10 @@ namespace HDProtocol
                                 // for the loop to complete
                                 switch (prevBin)
                                 {
-                                    case SSMHDLanguage.BinType.sLane:
-                                    case SSMHDLanguage.BinType.inactive:
-                                    case SSMHDLanguage.BinType.aLane:
-                                    case SSMHDLanguage.BinType.boundary:
+                                    case BinType.sLane:
+                                    case BinType.inactive:
+                                    case BinType.aLane:
+                                    case BinType.boundary:
                                         // After an excluded run starts right behind a closed lane,
                                         // the next zone begins at the following bin and that bin
                                         // is skipped.
@@ -163,15 +163,15 @@ namespace HDProtocol
 
                             // A boundary shared by two adjacent lanes both closes the one and
                             // opens the next.
-                            if ((nextBin == SSMHDLanguage.BinType.sLane) ||
-                                (nextBin == SSMHDLanguage.BinType.aLane) ||
-                                (nextBin == SSMHDLanguage.BinType.inactive))
+                            if ((nextBin == BinType.sLane) ||
+                                (nextBin == BinType.aLane) ||
+                                (nextBin == BinType.inactive))
                             {
                                 zSt = range;
                             }
                         }
                     }
-                    else if ((currentBin == SSMHDLanguage.BinType.excluded) && (nextBin != SSMHDLanguage.BinType.excluded))
+                    else if ((currentBin == BinType.excluded) && (nextBin != BinType.excluded))
                     {
                         if (zSt == -1)
                         { // this starts a new sequence
@@ -193,10 +193,10 @@ namespace HDProtocol
                             // otherwise we'll just set it to the start of the next segment
                             // and come around when we have current equal to that start
                             // for the loop to complete
-                            if ((nextBin == SSMHDLanguage.BinType.sLane) ||
-                                (nextBin == SSMHDLanguage.BinType.aLane) ||
-                                (nextBin == SSMHDLanguage.BinType.inactive) ||
-                                (nextBin == SSMHDLanguage.BinType.excluded))
+                            if ((nextBin == BinType.sLane) ||
+                                (nextBin == BinType.aLane) ||
+                                (nextBin == BinType.inactive) ||
+                                (nextBin == BinType.excluded))
                             {
                                 zSt = range;
                             }

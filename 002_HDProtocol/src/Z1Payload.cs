@@ -336,7 +336,14 @@ namespace HDProtocol
 		inactive,
 		excluded,
 		auto,
-		undefined
+		undefined,
+		ACTIVE = active, Enabled = active, enabled = active, UserLane = active, LANE_AUTO = active,
+		INACTIVE = inactive, OFF = inactive, WizLane = inactive, suppression = inactive, LANE_AUTOBI = inactive,
+		EXCLUDED = excluded, Excluded = excluded, exclusion = excluded, disabled = excluded, LANE_WORKING = excluded,
+		AUTO = auto, AutoLane = auto, LANE_MANUAL = auto,
+		UNDEFINED = undefined, ERROR = undefined, invalid = undefined, Shoulder = undefined, LANE_MASK = undefined,
+		// display-only states of the lane editor, never sent to the sensor
+		alignmentInvalid = 5, alignmentCalculating, colorCycing
 	}
 
 	public enum BinType
@@ -346,7 +353,10 @@ namespace HDProtocol
 		sLane,
 		boundary,
 		excluded,
-		inactive
+		inactive,
+		// sLane: a saved (active) lane, aLane: an automatic lane
+		ACTIVE = sLane, lane = sLane, AUTO = aLane, BOUNDARY = boundary, EXCLUDED = excluded, INACTIVE = inactive,
+		UNDEFINED = undefined, empty = undefined
 	}
 
 	public enum CfgType
@@ -360,7 +370,11 @@ namespace HDProtocol
 		right,
 		left,
 		both,
-		undefined
+		undefined,
+		RIGHT = right, INCOMING = right, INDETERMINATE = right, RightDirFrSide = right,
+		LEFT = left, OUTGOING = left, APPROACHING = left, LeftDirFrSide = left, ForwardLeft = left,
+		BOTH = both, BIDIRECTIONAL = both, BiDirectional = both, Bidirection = both, BothDir = both, DEPARTING = both,
+		UNDEFINED = undefined, NONE = undefined
 	}
 
 	public enum RangeRelationship
@@ -374,6 +388,10 @@ namespace HDProtocol
 		adjacentUpper,
 		upper,
 		identical,
-		undetermined
+		undetermined,
+		// as seen from this lane: BELOW it touches the other's near edge, ABOVE the two are the
+		// same, CONTAINED the other covers it, SPANNING it covers the other
+		BELOW = adjacentLower, ABOVE = identical, CONTAINED = itContainsThis, SPANNING = thisContainIt,
+		OVERLAP_LOW = intersectUpper, OVERLAP_HIGH = intersectLower
 	}
 }

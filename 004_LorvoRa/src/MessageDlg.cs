@@ -16,6 +16,16 @@ namespace LorvoRa {
         /// </summary>
         public delegate void OkCancelEvent(object sender, bool result);
         public event OkCancelEvent ButtonClicked;
+        #region Style names callers pass as the int style
+        public const int _DLG_OK = MessageCtrl.STYLE_OK, _DLG_ERROR = MessageCtrl.STYLE_WARNING;
+        public static class MessageDlgButtons { public const int OK = MessageCtrl.STYLE_OK, ok = MessageCtrl.STYLE_OK, OKCancel = MessageCtrl.STYLE_OKCANCEL, YesNo = MessageCtrl.STYLE_YESNO, yesno = MessageCtrl.STYLE_YESNO, none = MessageCtrl.STYLE_NONE; }
+        public static class DlgType { public const int Ok = MessageCtrl.STYLE_OK, TimedOk = MessageCtrl.STYLE_OK; }
+        public static class DLGTYPES { public const int OKAY = MessageCtrl.STYLE_OK, YESNO = MessageCtrl.STYLE_YESNO; }
+        public static class MessageDlgType { public const int Ok = MessageCtrl.STYLE_OK, YesNo = MessageCtrl.STYLE_YESNO; }
+        public static class MessageButtonsTypes { public const int OK_ONLY = MessageCtrl.STYLE_OK; }
+        public static class Type { public const int Warning = MessageCtrl.STYLE_WARNING; }
+        public static class Style { public const int OK = MessageCtrl.STYLE_OK, RETRYCANCEL = MessageCtrl.STYLE_RETRYCANCEL; }
+        #endregion
         #region Private Member Variables
         private Button _noBtn;
         private MessageCtrl _control;
@@ -76,7 +86,7 @@ namespace LorvoRa {
             this.Activated += new EventHandler(this.MessageDlgActivated);
         }
         //Yes and No
-        public MessageDlg(string text, int style, bool wrap, System.Drawing.Rectangle pRect, int? widthValue = null, int? heightValue = null) {
+        public MessageDlg(string text, int style, bool show, System.Drawing.Rectangle pRect, int? widthValue = null, int? heightValue = null) {
             _g = this.CreateGraphics();
             _g.Dispose();
             // A null width or height falls back to the 152 x 114 base size used by the simple
@@ -91,7 +101,7 @@ namespace LorvoRa {
             this.Icon = new System.Drawing.Icon(a.GetManifestResourceStream("LorvoRa.graphics.ssmce.ico"));
 
             //This is the underlying message portion of the dialog
-            _control = new MessageCtrl(text, style, wrap);
+            _control = new MessageCtrl(text, style, show);
 
             //Create the No button.
             _noBtn = new Button();
@@ -123,7 +133,7 @@ namespace LorvoRa {
         /// A zero width or height falls back to the 152 x 114 base. A timeToLive of zero or less
         /// means the dialog never closes by itself.
         /// </summary>
-        public MessageDlg(string text, int style, bool wrap, System.Drawing.Rectangle pRect, int timeToLive, int width, int height) {
+        public MessageDlg(string text, int style, bool show, System.Drawing.Rectangle pRect, int timeToLive, int width, int height) {
             _g = this.CreateGraphics();
             _g.Dispose();
             if (width == 0) width = 152;
@@ -136,7 +146,7 @@ namespace LorvoRa {
             this.Icon = new System.Drawing.Icon(a.GetManifestResourceStream("LorvoRa.graphics.ssmce.ico"));
 
             //This is the underlying message portion of the dialog
-            _control = new MessageCtrl(text, style, wrap);
+            _control = new MessageCtrl(text, style, show);
             // The close button is turned off, so in this overload the user closes the dialog with
             // an answer or it closes when the timer runs out.
             _control.UseCloseBtn = false;
@@ -175,7 +185,7 @@ namespace LorvoRa {
         }
         #endregion
         #region public Properties
-        public int Style { get { return _control.Style; } set { _control.Style = value; } }
+        public int ButtonStyle { get { return _control.Style; } set { _control.Style = value; } }
         /// <summary>
         /// This reads the result straight from the inner control, so it stays valid only while that
         /// control exists.

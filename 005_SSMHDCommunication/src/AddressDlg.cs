@@ -499,7 +499,7 @@ namespace SSMHDCommunication
 					// and DPI factor because MessageDlg takes unscaled bounds; the 0.5 rounds to
 					// the nearest value.
 					PopupForm parent = (PopupForm)this.Parent;
-					float scale = BaseGlobals.ZoomFactor * BaseGlobals.DpiFactor;
+					double scale = BaseGlobals.ZoomFactor * BaseGlobals.DpiFactor;
 					int width = (int)( parent.Bounds.Width / scale + 0.5 );
 					int height = (int)( parent.Bounds.Height / scale + 0.5 );
 					MessageDlg msgDlg = new MessageDlg( SSMHDLanguage.SSMHDStrings.STR("The ID must be greater than 0"), 4, true,

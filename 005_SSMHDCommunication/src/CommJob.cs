@@ -913,9 +913,8 @@ namespace SSMHDCommunication
 						_statusStr = SSMHDLanguage.SSMHDStrings.STR( "Connecting" );
 						_portStr = SSMHDLanguage.SSMHDStrings.STR( "Port" ) + ": " + AvailableCOMPorts[parts];
 						_baudStr = SSMHDLanguage.SSMHDStrings.STR( "Baud" ) + ": ";
-						// Remove(0, 3) drops the first three characters of the enum name, so
-						// baud57600 displays as "57600".
-						_baudStr += tempSettings._portBaud.ToString().Remove( 0, 3 );
+						// The enum value is the rate itself, so baud57600 displays as "57600".
+						_baudStr += ((int) tempSettings._portBaud).ToString();
 						_baudStr = _baudStr + " " + SSMHDLanguage.SSMHDStrings.STR( "bps" );
 
 						BroadcastOnOffMsg saveInfoBroadcast = new BroadcastOnOffMsg( HDMsg.AccessType.Reset, false );

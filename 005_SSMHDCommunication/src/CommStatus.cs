@@ -9,14 +9,17 @@ namespace SSMHDCommunication
         /// Not connected to the gateway
         /// </summary>
         disconnected = 0,
+        Disconnected = 0,
         /// <summary>
         /// Attempting to connect to the gateway
         /// </summary>
         connecting = 1,
+        Connecting = 1, Synchronizing = 1,
         /// <summary>
         /// Successfully connected to the gateway
         /// </summary>
         connected = 2,
+        Communicating = 2,
         /// <summary>
         /// Attempting to disconnect from the gateway
         /// </summary>

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using LorvoRa;
+using Time = LorvoRa.Time;
 
 using WxCommunication;
 using HDProtocol;
@@ -419,9 +420,8 @@ namespace SSMHDCommunication
 			{
 				WxCommPort.WxCommSettingsStruct tmpSettings = HDDriver.WxCommSettings;
 
-				idString = tmpSettings._portBaud.ToString();
-				// Any "bps" already in the baud enum name is removed so that the translated unit
-				// appears only once.
+				idString = ((int) tmpSettings._portBaud).ToString();
+				// The baud value is the plain rate, so the translated unit appears only once.
 				idString = idString.Replace("bps","");
 				idString = idString + " " + SSMHDLanguage.SSMHDStrings.STR("bps");
 			}

@@ -4,7 +4,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using WxCommunication;
-using WxCommunication.SerialComm;
+using static WxCommunication.SerialComm;
 using HDProtocol;
 using LorvoRa;
 using SSMHDLanguage;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using HDProtocol;
-using SSMHDLanguage.Resources;
 
 namespace SSMHDCommunication
 {

@@ -284,7 +284,7 @@ namespace SSMHDCommunication {
 		private bool BackupBroadcastOnOff(ref LoadSaveLog save) {
 			BroadcastOnOffMsg broadcastOnOffMsg=new BroadcastOnOffMsg(HDMsg.AccessType.Read, false);
 			if (broadcastOnOffMsg.Communicate() && broadcastOnOffMsg.ValidResponse) {
-				save.SetStringData("BroadcastMsg.State", broadcastOnOffMsg.MsgState.ToString());
+				save.SetStringData("BroadcastMsg.State", (broadcastOnOffMsg.MsgState == BroadcastOnOffMsg.State.on) ? "on" : "off");
 				return true;
 			}
 			return false;

@@ -23,7 +23,7 @@ namespace SSMHDCommunication
 	{
 		public enum CompatibilityStatus
 		{
-			incompatible=0,
+			incompatible=0, updateAvailable=0,
 			compatible,
 			upgradeDsp,
 			upgradeFpga,

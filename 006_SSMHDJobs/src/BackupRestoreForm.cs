@@ -8,7 +8,6 @@ using WxCommunication;
 using SSMHDCommunication;
 using LorvoRa;
 using SSMHDLanguage;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace SSMHDJobs
 {
@@ -2117,7 +2116,7 @@ namespace SSMHDJobs
 			BroadcastOnOffMsg msg = new BroadcastOnOffMsg(HDMsg.AccessType.get, false);
 			if (msg.Communicate() && msg.ValidResponse)
 			{
-				save.SetStringData("BroadcastMsg.State", msg.MsgState.ToString());
+				save.SetStringData("BroadcastMsg.State", msg.MsgState == BroadcastOnOffMsg.State.on ? "on" : "off");
 				return true;
 			}
 			return false;

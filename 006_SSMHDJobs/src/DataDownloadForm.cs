@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using HDProtocol;
 using LorvoRa;
 using LorvoRa.Time;
 using SSMHDCommunication;
@@ -275,11 +276,11 @@ namespace SSMHDJobs
 				new Rectangle(11, 209, 213, 39)
 			};
 			_portals = new PortalsPanel(new Rectangle(81, 299, 79, 13));
-			_portals.AddPortal("Portal3", new Point(2, 2), isSelected: false);
-			_portals.AddPortal("Portal10", new Point(18, 2), isSelected: false);
-			_portals.AddPortal("Portal4", new Point(34, 2), isSelected: false);
-			_portals.AddPortal("Portal5", new Point(50, 2), isSelected: true);
-			_portals.AddPortal("Portal6", new Point(66, 2), isSelected: false);
+			_portals.AddPortal("Portal3", new Point(2, 2), selected: false);
+			_portals.AddPortal("Portal10", new Point(18, 2), selected: false);
+			_portals.AddPortal("Portal4", new Point(34, 2), selected: false);
+			_portals.AddPortal("Portal5", new Point(50, 2), selected: true);
+			_portals.AddPortal("Portal6", new Point(66, 2), selected: false);
 			base.ShowTitleBar = true;
 			_downloadsClicked = false;
 			_calendarButtonClicked = -1;

@@ -205,11 +205,11 @@ namespace SSMHDJobs
 			Controls.Add(_closeBtn);
 
 			Portals = new PortalsPanel(new Rectangle(81, 299, 79, 13));
-			Portals.AddPortal("Portal3", new Point(2, 2));
-			Portals.AddPortal("Portal10", new Point(18, 2));
+			Portals.AddPortal("Portal3", new Point(2, 2), false);
+			Portals.AddPortal("Portal10", new Point(18, 2), false);
 			Portals.AddPortal("Portal4", new Point(34, 2), true);
-			Portals.AddPortal("Portal5", new Point(50, 2));
-			Portals.AddPortal("Portal6", new Point(66, 2));
+			Portals.AddPortal("Portal5", new Point(50, 2), false);
+			Portals.AddPortal("Portal6", new Point(66, 2), false);
 			this.Controls.Add(Portals);
 
 			_deleteStorage = false;
@@ -700,7 +700,7 @@ namespace SSMHDJobs
 		// ---------------------------------------------------------------------
 		//	FormatDate
 		// ---------------------------------------------------------------------
-		private string FormatDate( Time.Timestamp time )
+		private string FormatDate( LorvoRa.Time.Timestamp time )
 		{
 			string year = time.Year.ToString( CultureInfo.InvariantCulture );
 			// The year is cut to its last two digits for an mm/dd/yy display; a year of two digits

@@ -202,9 +202,9 @@ namespace SSMHDJobs
             {
                 string filePath = pair.Value;
 
-                // If there is no backslash, LastIndexOf gives -1, the index becomes 0, and the
-                // whole path is used as the name.
-                int startIndex = filePath.LastIndexOf(@"\") + 1;
+                // If there is no separator, LastIndexOfAny gives -1, the index becomes 0, and the
+                // whole path is used as the name. Mono joins the folder and name with '/'.
+                int startIndex = filePath.LastIndexOfAny(new[] { '\\', '/' }) + 1;
 
                 string filename = filePath.Substring(startIndex, filePath.Length - startIndex);
 

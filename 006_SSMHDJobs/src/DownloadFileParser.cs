@@ -476,10 +476,10 @@ namespace SSMHDJobs {
 
             _dateIndexArr = new int[3];
 
-            // Default
+            // Each field's slot counts the fields written before it, so all start at 0.
             _dateIndexArr[0] = 0;
-            _dateIndexArr[1] = 1;
-            _dateIndexArr[2] = 2;
+            _dateIndexArr[1] = 0;
+            _dateIndexArr[2] = 0;
 
             if (yearIndex > monthIndex || yearIndex > dayIndex)
             {

@@ -294,7 +294,9 @@ namespace SSMHDJobs
             Controls.Add(_exportXlsCheckBox);
 
             // Determine if MS Excel is installed
-            Type objApiType = Type.GetTypeFromProgID("Excel.Application");
+            // Mono has no COM ProgID lookup and throws; that counts as no Excel found.
+            Type objApiType = null;
+            try { objApiType = Type.GetTypeFromProgID("Excel.Application"); } catch (NotImplementedException) { }
             _excelInstalled = objApiType != null;
             // The Excel box is disabled where the full framework is missing or no Excel was found.
             // ExportButtonClick still checks both cases itself.

@@ -506,7 +506,7 @@ namespace SSMHDJobs
 		/// </summary>
 		private bool FetchAutoCfg()
 		{
-			AutoCfgMsg msg = new AutoCfgMsg();	// by defualt, AccessType is Read
+			AutoCfgMsg msg = new AutoCfgMsg(HDMsg.AccessType.Read);	// by defualt, AccessType is Read
 			// send it to the sensor
 			if (msg.Communicate())
 			{
@@ -528,7 +528,7 @@ namespace SSMHDJobs
 		/// </summary>
 		private bool FetchClassConfig()
 		{
-			ClassificationConfigMsg msgClassConfig = new ClassificationConfigMsg();
+			ClassificationConfigMsg msgClassConfig = new ClassificationConfigMsg(HDMsg.AccessType.Read);
 			msgClassConfig.Communicate();
 			if (msgClassConfig.ValidResponse == true)
 			{
@@ -596,7 +596,7 @@ namespace SSMHDJobs
 				{
 					
 					slotsbetweencycles = 0;
-					AutoCfgMsg s = new AutoCfgMsg();
+					AutoCfgMsg s = new AutoCfgMsg(HDMsg.AccessType.Read);
 					if (s.Communicate())
 					{
 						msgArr[1] = s;
@@ -788,19 +788,19 @@ namespace SSMHDJobs
 			//Legacy Sensor
 			if (HDDriver.IsLegacy)
 			{
-				SavedCfgMsg msgSaved = new SavedCfgMsg();
+				SavedCfgMsg msgSaved = new SavedCfgMsg(HDMsg.AccessType.Read);
 				if (msgSaved.Communicate())
 				{
-					LaneInformationMsg msgLaneInfo = new LaneInformationMsg();
+					LaneInformationMsg msgLaneInfo = new LaneInformationMsg(HDMsg.AccessType.Read);
 					if (msgLaneInfo.Communicate())
 					{
-						RadarTuningMsg msgRadarTun = new RadarTuningMsg();
+						RadarTuningMsg msgRadarTun = new RadarTuningMsg(HDMsg.AccessType.Read);
 						if (msgRadarTun.Communicate())
 						{
-							RadarTuningMsg2 msgRadarTun2 = new RadarTuningMsg2();
+							RadarTuningMsg2 msgRadarTun2 = new RadarTuningMsg2(HDMsg.AccessType.Read);
 							if (msgRadarTun2.Communicate())
 							{
-								ApproachInformationMsg msgApproachInfo = new ApproachInformationMsg();
+								ApproachInformationMsg msgApproachInfo = new ApproachInformationMsg(HDMsg.AccessType.Read);
 								if (msgApproachInfo.Communicate())
 								{
 									numLanes = msgSaved.NumLanes;
@@ -848,7 +848,7 @@ namespace SSMHDJobs
 			//Smartsensor HD and Tracker
 			else
 			{
-				SavedLaneMsg msg = new SavedLaneMsg(0);
+				SavedLaneMsg msg = new SavedLaneMsg(0, HDMsg.AccessType.read);
 				if (msg.Communicate())
 				{
 					numLanes = msg.NumConfiguredLanes;
@@ -863,7 +863,7 @@ namespace SSMHDJobs
 					int i;
 					for (i = 0; i < numLanes; i++)
 					{
-						msg = new SavedLaneMsg((byte)i);
+						msg = new SavedLaneMsg((byte)i, HDMsg.AccessType.read);
 						if (!msg.Communicate())
 						{
 							break;

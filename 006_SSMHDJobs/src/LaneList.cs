@@ -1232,9 +1232,7 @@ namespace SSMHDJobs
                     if (line.IndexOf("State = ") == 0)
                     {
                         line = line.Remove(0, 8);
-                        // These values are compared with lower-case text. StreamOut writes
-                        // Enum.ToString(), so files it writes load only if the enum names produce
-                        // these exact strings.
+                        // These values are compared with the lower-case names StreamOut writes.
                         if (line == "active")
                         {
                             lane.State = LaneState.ACTIVE;
@@ -1470,8 +1468,10 @@ namespace SSMHDJobs
                 sw.WriteLine("Name = " + ((HDLane)_lanes[i]).Description.ToString());
                 sw.WriteLine("Near = " + ((HDLane)_lanes[i]).NearRangeInFeet.ToString());
                 sw.WriteLine("Far = " + ((HDLane)_lanes[i]).FarRangeInFeet.ToString());
-                sw.WriteLine("State = " + ((HDLane)_lanes[i]).State.ToString());
-                sw.WriteLine("Direction = " + ((HDLane)_lanes[i]).Direction.ToString());
+                // The enums carry several names per value, so ToString() may give any of them;
+                // the names StreamIn reads are written by value instead.
+                sw.WriteLine("State = " + new string[] { "active", "inactive", "excluded", "auto", "undefined" }[(int)((HDLane)_lanes[i]).State]);
+                sw.WriteLine("Direction = " + new string[] { "right", "left", "both", "undefined" }[(int)((HDLane)_lanes[i]).Direction]);
                 sw.WriteLine("DefaultLoopSizeFactor = " + ((HDLane)_lanes[i]).DefaultLoopSizeFactor.ToString());
                 sw.WriteLine("SpeedMultiplier = " + ((HDLane)_lanes[i]).SpeedMultiplier.ToString());
                 sw.WriteLine("ThresholdMultiplier = " + ((HDLane)_lanes[i]).ThresholdMultiplier.ToString());

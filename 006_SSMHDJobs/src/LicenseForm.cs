@@ -11,10 +11,7 @@ using System.Drawing.Text;
 using System.Collections.Generic;
 
 using LorvoRa;
-using LorvoRa.Socket;
-using LorvoRa.Logging;
 using LorvoRa.Time;
-using LorvoRa.FieldMonitor;
 using SSMHDCommunication;
 
 namespace SSMHDJobs

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using LorvoRa;
-using HDProtocolNS;
 using Obdelin.SS125Protocol;
 
 using SSMHDLanguage;

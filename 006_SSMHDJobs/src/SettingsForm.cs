@@ -1216,19 +1216,19 @@ namespace SSMHDJobs
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 
             //perform this for every message
-            _msgGeneral = new GeneralConfigurationMsg();
+            _msgGeneral = new GeneralConfigurationMsg(HDMsg.AccessType.Get);
             if (!(_msgGeneral.Communicate()) || _msgGeneral.ResponsePacket.Payload == null)
             {
                 return false;
             }
 
-            _msgRF = new RadarChannelMsg();
+            _msgRF = new RadarChannelMsg(HDMsg.AccessType.Get);
             if (!(_msgRF.Communicate()) || _msgRF.ResponsePacket.Payload == null)
             {
                 return false;
             }
 
-            _msgIDConfig = new IDConfigurationMsg();
+            _msgIDConfig = new IDConfigurationMsg(HDMsg.AccessType.Get);
             _msgIDConfig.SlotSelect = 4; //RTMS device tab
             if (!(_msgIDConfig.Communicate()) || _msgIDConfig.ResponsePacket.Payload == null)
             {
@@ -1242,13 +1242,13 @@ namespace SSMHDJobs
                 return false;
             }
 
-            _msgUART = new UARTConfigurationMsg();
+            _msgUART = new UARTConfigurationMsg(HDMsg.AccessType.Get);
             if (!(_msgUART.Communicate()) || _msgUART.ResponsePacket.Payload == null)
             {
                 return false;
             }
 
-            _msgDAQConfig = new DAQConfigMsg();
+            _msgDAQConfig = new DAQConfigMsg(HDMsg.AccessType.Get);
             // The reply must carry exactly 2 data bytes. Any other length fails the whole query.
             if (!(_msgDAQConfig.Communicate()) ||
                 _msgDAQConfig.ResponsePacket.Payload.Data.Length != 2)
@@ -1256,7 +1256,7 @@ namespace SSMHDJobs
                 return false;
             }
 
-            _msgProtocol = new CommunicationProtocolMsg();
+            _msgProtocol = new CommunicationProtocolMsg(HDMsg.AccessType.Get);
 
             //Fetch RTMS and SS105 Selections
             if (!(_msgProtocol.Communicate()) || _msgProtocol.ResponsePacket.Payload == null)
@@ -1264,7 +1264,7 @@ namespace SSMHDJobs
                 return false;
             }
 
-            _msgLoopConfiguration = new DataConfigurationMsg();
+            _msgLoopConfiguration = new DataConfigurationMsg(HDMsg.AccessType.Get);
             _msgLoopConfiguration.Communicate();
 
             // A failed loop configuration read fails the whole query, unlike max vehicle length.
@@ -1273,7 +1273,7 @@ namespace SSMHDJobs
                 return false;
             }
 
-            _vehicleLengthMsg = new MaxVehicleLengthMsg();
+            _vehicleLengthMsg = new MaxVehicleLengthMsg(HDMsg.AccessType.Get);
             _vehicleLengthMsg.Communicate();
             // This setting is optional. Without a valid reply the box is disabled, shows "255.0",
             // and _vehicleLengthMsg is null so the save skips it.
@@ -1396,7 +1396,7 @@ namespace SSMHDJobs
                     {
                         // count is reset only when a reply with a different timestamp arrives.
                         // Until then a query is sent on every 50 ms pass.
-                        SystemTimeMsg msg = new SystemTimeMsg();
+                        SystemTimeMsg msg = new SystemTimeMsg(HDMsg.AccessType.Get);
                         msg.Communicate();
                         if (msg.ValidResponse && msg.Timestamp != oldTime)
                         {

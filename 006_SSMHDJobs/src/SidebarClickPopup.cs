@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
-using Excel = Microsoft.Office.Interop.Excel;
 using HDProtocol;
 using LorvoRa;
 using SSMHDLanguage;

@@ -4,8 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Resources;
 using System.Collections;
 using System.Windows.Forms;
-using HD.Communication;
-using HD.Protocol;
 using LorvoRa;
 using SSMHDLanguage;
 using SSMHDJobs;

@@ -4,9 +4,6 @@ using System.Windows.Forms;
 using LorvoRa;
 using HDProtocol;
 using WxCommunication;
-using WxCommSysMessages;
-using HDCommunication;
-using WxUtils;
 using SSMHDLanguage;
 namespace SSMHDJobs
 {

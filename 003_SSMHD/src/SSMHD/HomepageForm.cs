@@ -712,7 +712,7 @@ namespace SSMHD
 										args[i] = args[i] + " bps";
 										break;
 									case 5: // AddedDelay
-										valueName = "AddedDelay";
+										valueName = "AddedDelaySerial";
 										break;
 									case 6: // BufferSize
 										valueName = "BufferSize";
@@ -743,7 +743,7 @@ namespace SSMHD
 										valueName = "PortNumber";
 										break;
 									case 5: // AddedDelay
-										valueName = "AddedDelay";
+										valueName = "AddedDelayNetwork";
 										break;
 									case 6: // BufferSize
 										valueName = "BufferSize";

@@ -1,0 +1,210 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using HDProtocol;
+using LorvoRa;
+using SSMHDCommunication;
+using Xunit;
+
+namespace SSMHD.Tests
+{
+	/// <summary>
+	/// Connect, password check and address book of 005, run as HomepageForm joins them: a CommJob
+	/// on a shown window, settings from the registry, the virtual sensor behind the driver.
+	/// </summary>
+	public class CommunicationTests : IDisposable
+	{
+		private const uint HKCU = BaseRegistry.HKEY_CURRENT_USER;
+		private const string CommKey = @"Software\OBDELIN\SSMCE\COMM";
+		private const string SimKey = @"Software\OBDELIN\SSMCE\Simulator";
+		private const string BooksKey = @"Software\OBDELIN\SSMCE\AddressBooks";
+		private readonly string _dir = Path.Combine( Path.GetTempPath(), "comm-" + Guid.NewGuid().ToString( "N" ) );
+		private readonly List<string> _messages = new List<string>();
+		private BaseForm _host;
+
+		public CommunicationTests()
+		{
+			Directory.CreateDirectory( _dir );
+		}
+
+		public void Dispose()
+		{
+			if ( _host != null )
+				_host.Dispose();
+			HDDriver.Close();
+			Directory.Delete( _dir, true );
+		}
+
+		/// <summary>A virtual sensor file for ID 42 on subnet 7, password protected when a password is given.</summary>
+		private string WriteSim( string password )
+		{
+			List<string> lines = new List<string> { "HD Virtual Sensor", "20150309", "test", "42", "7", "Diagnostic", "1", "50", "false" };
+			if ( password != null )
+			{
+				string encoded = new SensorLoginMsg( HDMsg.AccessType.read ).EncodePassword( password );
+				lines.Add( "password=" + BitConverter.ToString( encoded.Select( c => (byte) c ).ToArray() ).Replace( "-", "" ) );
+			}
+			string path = Path.Combine( _dir, "sensor.sim" );
+			File.WriteAllLines( path, lines );
+			return path;
+		}
+
+		/// <summary>A CommJob on a shown window, with the registry naming the virtual sensor file.</summary>
+		private CommJob NewJob( string simFile )
+		{
+			BaseRegistry reg = new BaseRegistry( true );
+			reg.SetString( HKCU, CommKey, "ConnectionType", "Simulator" );
+			reg.SetString( HKCU, SimKey, "RecentSimulation", simFile );
+			Form none = null;
+			_host = new BaseForm( ref none, new Point( 0, 0 ), false, false, false );
+			_host.Show();
+			Form parent = _host;
+			return new CommJob( ref parent );
+		}
+
+		private static void Click( Control button )
+		{
+			typeof( Control ).GetMethod( "OnClick", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( button, new object[] { EventArgs.Empty } );
+		}
+
+		/// <summary>
+		/// Answers the windows a connect opens while it runs: types password into the password
+		/// popup and presses OK, and closes each message box, keeping its text.
+		/// </summary>
+		private Timer Answer( string password )
+		{
+			Timer timer = new Timer { Interval = 100 };
+			timer.Tick += ( s, e ) =>
+			{
+				foreach ( Form form in Application.OpenForms.Cast<Form>().ToList() )
+				{
+					PopupForm popup = form as PopupForm;
+					if ( popup != null && popup.Popup is PasswordPopup )
+					{
+						popup.Popup.Controls.OfType<TextBox>().First().Text = password;
+						Click( popup.Popup.Controls.Cast<Control>().First( c => c.Text == "OK" ) );
+					}
+					else if ( form is MessageDlg )
+					{
+						_messages.Add( string.Join( " ", form.Controls.OfType<MessageCtrl>().First().Message ) );
+						form.Close();
+					}
+				}
+			};
+			timer.Start();
+			return timer;
+		}
+
+		[Fact]
+		public void VirtualConnectReachesConnectedWithTheFilesDeviceIdAndDisconnects()
+		{
+			CommJob job = NewJob( WriteSim( null ) );
+			using ( Timer timer = Answer( null ) )
+			{
+				job.Connect( new Point( 1, 1 ), true );
+			}
+			Assert.Empty( _messages );
+
+			Assert.Equal( CommStatus.connected, job.ConnectionInfo._status );
+			Assert.Equal( "007/00042", job.ConnectionInfo._deviceId );
+			// The virtual sensor's licence record grants nothing.
+			Assert.Equal( 0, License.Instance.MaxLanesAllowed );
+
+			job.Disconnect();
+			Assert.Equal( CommStatus.disconnected, job.ConnectionInfo._status );
+			Assert.False( HDDriver.IsOpen );
+		}
+
+		[Fact]
+		public void VirtualConnectWithoutFileNameFailsWithItsMessage()
+		{
+			CommJob job = NewJob( "" );
+			using ( Timer timer = Answer( null ) )
+			{
+				job.Connect( new Point( 1, 1 ), true );
+			}
+			Assert.Contains( "Please specify a virtual sensor file!", _messages );
+			Assert.Equal( CommStatus.disconnected, job.ConnectionInfo._status );
+		}
+
+		[Theory]
+		[InlineData( "abcd", CommStatus.connected )]
+		[InlineData( "dcba", CommStatus.disconnected )]
+		public void ProtectedVirtualSensorLetsInOnlyTheRightPassword( string typed, CommStatus expected )
+		{
+			CommJob job = NewJob( WriteSim( "abcd" ) );
+			using ( Timer timer = Answer( typed ) )
+			{
+				job.Connect( new Point( 1, 1 ), true );
+			}
+			Assert.Equal( expected, job.ConnectionInfo._status );
+			Assert.Equal( expected == CommStatus.disconnected, _messages.Contains( "Invalid password, connection failed!" ) );
+			job.Disconnect();
+		}
+
+		[Fact]
+		public void AddressBookExportedToAbfImportsBackWithTheSameEntries()
+		{
+			string[] entries = { "Serial?003/00012?SN1?Depot?COM1?9600 bps", "Internet?007/00042?SN2?Bridge?127.0.0.1?10001" };
+			BaseRegistry reg = new BaseRegistry( true );
+			reg.SetString( HKCU, BooksKey, "Book1", "Site" );
+			reg.SetInt( HKCU, BooksKey, "ActiveBook", 1 );
+			reg.SetString( HKCU, BooksKey, "TypeFilter", "All" );
+			reg.SetString( HKCU, BooksKey + @"\Site", "entry0", entries[0] );
+			reg.SetString( HKCU, BooksKey + @"\Site", "entry1", entries[1] );
+			Form none = null;
+			_host = new BaseForm( ref none, new Point( 0, 0 ), false, false, false );
+			Form parent = _host;
+			AddressBookForm book = new AddressBookForm( ref parent, new AddressBookItem(), new Point( 0, 0 ), false, false, false );
+			book.Show();
+
+			// The file dialogs get these names; the book name comes from the part after the last backslash.
+			string file = null;
+			Timer timer = new Timer { Interval = 100 };
+			timer.Tick += ( s, e ) =>
+			{
+				foreach ( OpenSaveDialog osd in Application.OpenForms.OfType<OpenSaveDialog>().ToList() )
+				{
+					osd.FileName = file;
+					osd.DialogResult = DialogResult.OK;
+				}
+			};
+			timer.Start();
+			file = _dir + @"\Site.abf";
+			typeof( AddressBookForm ).GetMethod( "ExportBook", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( book, null );
+			File.Copy( Path.Combine( _dir, "Site.abf" ), Path.Combine( _dir, "Copy.abf" ) );
+			file = _dir + @"\Copy.abf";
+			typeof( AddressBookForm ).GetMethod( "ImportBook", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( book, null );
+			timer.Dispose();
+
+			ArrayList names = (ArrayList) typeof( AddressBookForm ).GetField( "_addressBookNames", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( book );
+			ArrayList books = (ArrayList) typeof( AddressBookForm ).GetField( "_addressBookInfo", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( book );
+			Hashtable imported = (Hashtable) books[names.IndexOf( "Copy" )];
+			Assert.Equal( entries.OrderBy( x => x ), imported.Values.Cast<AddressBookItem>().Select( i => i.toString() ).OrderBy( x => x ) );
+			book.Dispose();
+		}
+
+		[Fact]
+		public void LoadSaveLogReadsBackWhatSaveFileWrote()
+		{
+			string path = Path.Combine( _dir, "backup.ssc" );
+			LoadSaveLog save = new LoadSaveLog( path, "write" );
+			save.SetStringData( "FileVersion", "1.0" );
+			save.SetStringData( "Description", "Depot = north" );
+			save.SetStringData( "EventPushCfg.PushEnabled", true );
+			Assert.False( File.Exists( path ) );
+			Assert.True( save.SaveFile() );
+
+			bool category = true;
+			LoadSaveLog load = new LoadSaveLog( path, "read" );
+			Assert.Equal( "Depot = north", load.GetStringData( "Description", ref category ) );
+			Assert.True( load.GetBoolData( "EventPushCfg.PushEnabled", ref category ) );
+			Assert.Equal( "", load.GetStringData( "Location", ref category ) );
+		}
+	}
+}
