@@ -6,8 +6,9 @@ namespace LorvoRa
 {
     /// <summary>
     /// Base of the self-drawn dialogs. Subclasses set Width/Height in pixels, draw into the
-    /// back buffer _bitmap and call base.OnPaint last, which draws the title bar (15 u high, with
-    /// the close X when UseCloseBtn) and puts _bitmap on screen. By default the dialog is dragged
+    /// back buffer _bitmap and call base.OnPaint last, which draws the title bar when ShowTitleBar
+    /// (15 u high, over the dialog's own top; with the close X when UseCloseBtn) and puts _bitmap
+    /// on screen. By default the dialog is dragged
     /// by its title bar; DragState.overridden raises DragDlg instead and the other values forbid
     /// dragging. Close() closes the hosting PopupForm and raises DlgBoxEventNotice.
     /// </summary>
@@ -60,7 +61,8 @@ namespace LorvoRa
         public BaseDlgBox()
         {
             Title = "";
-            ShowTitleBar = true;
+            // Only dialogs that leave room for it (their layout starts 15 u down) turn the title bar on.
+            ShowTitleBar = false;
             BackColor = Color.White;
             DragAbility = DragState.Allowed;
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint, true);

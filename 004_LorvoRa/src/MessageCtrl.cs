@@ -34,6 +34,7 @@ namespace LorvoRa
 
         public MessageCtrl(string text, int style, bool wrap)
         {
+            ShowTitleBar = true;
             UseCloseBtn = true;
             Wrap = wrap;
             _message = (text ?? "").Replace("\r\n", "\n").Split('\n');

@@ -735,7 +735,7 @@ namespace SSMHDCommunication {
 				// The book name is the file name without its folder or extension. For example,
 				// "C:\books\Site.abf" gives the folder "C:\books\" (start 9) and the name "Site"
 				// (length 13 - 9 = 4). A name with no dot would give a negative length.
-				int start = importName.LastIndexOf(@"\") + 1;
+				int start = importName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
 				ldir = importName.Substring(0, start);
 				int length = importName.LastIndexOf(".") - start;
 				importName = importName.Substring(start, length);
@@ -841,10 +841,10 @@ namespace SSMHDCommunication {
 					myStream.WriteLine(prod.toString());
 				}
 				myStream.Close();
-				// Only the folder, with a trailing backslash, is stored, so it can be used as the
+				// Only the folder, with a trailing separator, is stored, so it can be used as the
 				// starting path of the next export dialog.
-				ldir = osd.FileName.Substring(0, osd.FileName.LastIndexOf(@"\"));
-				ldir += "\\";
+				ldir = osd.FileName.Substring(0, osd.FileName.LastIndexOf(Path.DirectorySeparatorChar));
+				ldir += Path.DirectorySeparatorChar;
 				vkey.SetString(HKEY_CURRENT_USER, @"Software\OBDELIN\SSMCE\AddressBooks", "LastExportLocation", ldir);
 			}
 		}

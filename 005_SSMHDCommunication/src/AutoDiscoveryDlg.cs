@@ -47,7 +47,7 @@ namespace SSMHDCommunication
 			{
 				foreach ( object port in comPorts )
 				{
-					if ( ( (string) port != SSMHDLanguage.SSMHDStrings.STR( "Search" ) ) && ( (string) port != "Search" ) )
+					if ( (string) port != SSMHDLanguage.SSMHDStrings.STR( "Search" ) )
 						_comPorts.Add( (string) port );
 				}
 			}

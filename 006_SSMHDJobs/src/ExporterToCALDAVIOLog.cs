@@ -9,7 +9,8 @@ using SSMHDLanguage;
 namespace SSMHDJobs
 {
     /// <summary>
-    /// The ExporterToCALDAVIOLog class can be used to export a download file to a plain text log:
+    /// The ExporterToCALDAVIOLog class can be used to export a download file to a plain text log
+    /// (".log", which the downloads manager purges from its temporary folder):
     /// the download's details, then one block per interval with a fixed-width line per lane and
     /// approach.
     /// </summary>
@@ -53,7 +54,7 @@ namespace SSMHDJobs
             {
                 Directory.CreateDirectory(destinationDir);
             }
-            return ExportToText(UniquePath(destinationDir + _sourceFilename.Replace(".csv", ".txt")));
+            return ExportToText(UniquePath(destinationDir + _sourceFilename.Replace(".csv", ".log")));
         }
 
         /// <summary>
@@ -68,7 +69,7 @@ namespace SSMHDJobs
                 DirectoryInfo newFolder = Directory.CreateDirectory(tempSource);
                 newFolder.Attributes = FileAttributes.Hidden | FileAttributes.Directory;
             }
-            string destinationPath = UniquePath(tempSource + _sourceFilename.Replace(".csv", ".txt"));
+            string destinationPath = UniquePath(tempSource + _sourceFilename.Replace(".csv", ".log"));
             if (!ExportToText(destinationPath))
             {
                 return false;
@@ -86,7 +87,7 @@ namespace SSMHDJobs
             string candidatePath = destinationPath;
             while (File.Exists(candidatePath))
             {
-                candidatePath = destinationPath.Replace(".txt", _downloadFileManager.GetCurrentDateTimeString() + ".txt");
+                candidatePath = destinationPath.Replace(".log", _downloadFileManager.GetCurrentDateTimeString() + ".log");
             }
             return candidatePath;
         }

@@ -19,7 +19,7 @@ namespace SSMHDJobs
 		#region Member Variables
 
 		private const int              REFRESH_MS = 5000;
-		private static readonly int[]  COLUMNS_X  = { 14, 64, 94, 122, 148, 176, 202 };
+		private static readonly int[]  COLUMNS_X  = { 12, 50, 72, 102, 136, 164, 198 };
 		private readonly Timer         _timer;
 		private readonly CALDAVIOBaseButton _closeBtn;
 		private readonly CALDAVIOBaseLabel  _intervalLbl;

@@ -159,10 +159,10 @@ namespace SSMHDJobs
             SizeF size = new SizeF(0, 0);
             int x = 0;
 
-            // Both buttons start visible on every paint, and only the progress styles hide them. A
-            // style change therefore restores them without extra code.
-            _yesBtn.Visible = true;
-            _noBtn.Visible = true;
+            // The buttons are visible in every style but the progress one. They are set to their
+            // final state here: showing and then hiding them again in each paint invalidates the
+            // dialog from inside its own paint, over and over.
+            _yesBtn.Visible = _noBtn.Visible = (_style != 1);
             // The width is converted back to unscaled units because the x and y positions passed
             // to DrawString are unscaled. For example, at zoom 1 and DPI factor 1.5 a width of 213
             // gives 142, and a 100-wide string is placed at x = 21.

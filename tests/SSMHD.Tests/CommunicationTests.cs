@@ -17,6 +17,7 @@ namespace SSMHD.Tests
 	/// Connect, password check and address book of 005, run as HomepageForm joins them: a CommJob
 	/// on a shown window, settings from the registry, the virtual sensor behind the driver.
 	/// </summary>
+	[Collection( "VirtualSensor" )]
 	public class CommunicationTests : IDisposable
 	{
 		private const uint HKCU = BaseRegistry.HKEY_CURRENT_USER;
@@ -26,6 +27,7 @@ namespace SSMHD.Tests
 		private readonly string _dir = Path.Combine( Path.GetTempPath(), "comm-" + Guid.NewGuid().ToString( "N" ) );
 		private readonly List<string> _messages = new List<string>();
 		private BaseForm _host;
+		private string _fileName;
 
 		public CommunicationTests()
 		{
@@ -73,8 +75,9 @@ namespace SSMHD.Tests
 		}
 
 		/// <summary>
-		/// Answers the windows a connect opens while it runs: types password into the password
-		/// popup and presses OK, and closes each message box, keeping its text.
+		/// Answers the windows a job opens while it runs: types password into the password
+		/// popup and presses OK, gives file dialogs _fileName, and closes each message box,
+		/// keeping its text.
 		/// </summary>
 		private Timer Answer( string password )
 		{
@@ -88,6 +91,11 @@ namespace SSMHD.Tests
 					{
 						popup.Popup.Controls.OfType<TextBox>().First().Text = password;
 						Click( popup.Popup.Controls.Cast<Control>().First( c => c.Text == "OK" ) );
+					}
+					else if ( form is OpenSaveDialog )
+					{
+						( (OpenSaveDialog) form ).FileName = _fileName;
+						form.DialogResult = DialogResult.OK;
 					}
 					else if ( form is MessageDlg )
 					{
@@ -152,6 +160,7 @@ namespace SSMHD.Tests
 		{
 			string[] entries = { "Serial?003/00012?SN1?Depot?COM1?9600 bps", "Internet?007/00042?SN2?Bridge?127.0.0.1?10001" };
 			BaseRegistry reg = new BaseRegistry( true );
+			reg.DeleteKey( HKCU, BooksKey );
 			reg.SetString( HKCU, BooksKey, "Book1", "Site" );
 			reg.SetInt( HKCU, BooksKey, "ActiveBook", 1 );
 			reg.SetString( HKCU, BooksKey, "TypeFilter", "All" );
@@ -162,25 +171,22 @@ namespace SSMHD.Tests
 			Form parent = _host;
 			AddressBookForm book = new AddressBookForm( ref parent, new AddressBookItem(), new Point( 0, 0 ), false, false, false );
 			book.Show();
-
-			// The file dialogs get these names; the book name comes from the part after the last backslash.
-			string file = null;
-			Timer timer = new Timer { Interval = 100 };
-			timer.Tick += ( s, e ) =>
+			// The books are read from the registry on the form's first timer tick.
+			for ( int i = 0; i < 25; i++ )
 			{
-				foreach ( OpenSaveDialog osd in Application.OpenForms.OfType<OpenSaveDialog>().ToList() )
-				{
-					osd.FileName = file;
-					osd.DialogResult = DialogResult.OK;
-				}
-			};
-			timer.Start();
-			file = _dir + @"\Site.abf";
-			typeof( AddressBookForm ).GetMethod( "ExportBook", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( book, null );
-			File.Copy( Path.Combine( _dir, "Site.abf" ), Path.Combine( _dir, "Copy.abf" ) );
-			file = _dir + @"\Copy.abf";
-			typeof( AddressBookForm ).GetMethod( "ImportBook", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( book, null );
-			timer.Dispose();
+				Application.DoEvents();
+				System.Threading.Thread.Sleep( 20 );
+			}
+
+			using ( Timer timer = Answer( null ) )
+			{
+				_fileName = Path.Combine( _dir, "Site.abf" );
+				typeof( AddressBookForm ).GetMethod( "ExportBook", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( book, null );
+				File.Copy( Path.Combine( _dir, "Site.abf" ), Path.Combine( _dir, "Copy.abf" ) );
+				_fileName = Path.Combine( _dir, "Copy.abf" );
+				typeof( AddressBookForm ).GetMethod( "ImportBook", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( book, null );
+			}
+			Assert.Empty( _messages );
 
 			ArrayList names = (ArrayList) typeof( AddressBookForm ).GetField( "_addressBookNames", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( book );
 			ArrayList books = (ArrayList) typeof( AddressBookForm ).GetField( "_addressBookInfo", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( book );

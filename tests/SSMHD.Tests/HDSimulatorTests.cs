@@ -24,6 +24,7 @@ namespace SSMHD.Tests
 		public void Dispose()
 		{
 			HDDriver.Close();
+			HDDriver.IsMetric = HDDriver.UseUKMeasurement = false;
 			File.Delete(_file);
 		}
 

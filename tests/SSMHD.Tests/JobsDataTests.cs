@@ -136,12 +136,14 @@ namespace SSMHD.Tests
         public void IntervalDataShowsEveryLane()
         {
             Form parent = _home;
-            IntervalDataForm form = new IntervalDataForm(ref parent, Point.Empty, false, false, false);
-            Assert.False(form.LoadFailure);
-            List<string[]> rows = Field<List<string[]>>(form, "_rows");
+            IntervalDataJob job = new IntervalDataJob(ref parent);
+            Assert.Equal(1, job.StartJob(Point.Empty));
+            List<string[]> rows = Field<List<string[]>>(Field<IntervalDataForm>(job, "_intervalDataForm"), "_rows");
             Assert.Equal(4, rows.Count);
-            Assert.True(int.Parse(rows[0][1]) > 0);
-            form.Dispose();
+            // Flow "medium" (900 vehicles an hour) gives 15 vehicles in each 60 s interval.
+            Assert.Equal("15", rows[0][1]);
+            job.QuitJob();
+            Assert.False(job.IsActive);
         }
 
         [Fact]
@@ -165,6 +167,27 @@ namespace SSMHD.Tests
             Call(form, "FetchStorageInformation");
             // 100000 intervals of 60 s are 69 days 10:40:00, shown in 30-day months.
             Assert.Equal("02:09:10:40:00", Field<string>(form, "_totalString"));
+
+            Field<CALDAVIOBaseCheckBox>(form, "_fullCheckBox").Checked = true;
+            read = new DataConfigurationMsg(HDMsg.AccessType.read);
+            Assert.True(read.Communicate());
+            Assert.Equal(DataConfigurationMsg.IntervalModeValue.fill_once, read.IntervalMode);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void ClearedStorageHasNothingToDownload()
+        {
+            Form parent = _home;
+            DataStorageForm storage = new DataStorageForm(ref parent, Point.Empty, false, false, false);
+            Call(storage, "ClearIntervalData");
+            Assert.Equal(0, Field<ProgressCtrl>(storage, "_progressCtrl").Percentage);
+            storage.Dispose();
+
+            DataDownloadForm form = null;
+            List<string> dialogs = AnswerDialogs(() => form = new DataDownloadForm(ref parent, Point.Empty, false, false, false));
+            Assert.True(form.LoadFailure);
+            Assert.Contains("Query Failed!: No data stored!", dialogs);
             form.Dispose();
         }
 
@@ -205,6 +228,20 @@ namespace SSMHD.Tests
             Assert.Equal(6, metadata.TotalIntervals);
             // Four lanes per interval.
             Assert.Equal(24, DownloadFileParser.GetDataRows().Count);
+        }
+
+        [Fact]
+        public void SpreadsheetViewIsRefusedWithoutExcel()
+        {
+            DownloadFileManager manager = new DownloadFileManager();
+            DataDownloadForm form = OpenDownloadForm("sheet");
+            AnswerDialogs(() => Call(form, "StartDownloadClick", form, EventArgs.Empty));
+            form.Close();
+            DownloadFileParser.FilePath = manager.GetSourcePath("sheet.csv");
+            DownloadReportPopup report = new DownloadReportPopup(_home, DownloadFileParser.GetMetadata());
+            List<string> dialogs = AnswerDialogs(() => Call(report, "ViewXlsButtonClick"));
+            Assert.Equal(new[] { "Failed!: No version of Excel was found" }, dialogs);
+            report.Dispose();
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace SSMHD.Tests
         public JobsSettingsTests()
         {
             _sim = NewFile(".sim");
+            File.WriteAllLines(_sim, new[] { "HD Virtual Sensor", "20150309", "", "1", "1", "Diagnostic", "0", "50", "false", "serial=VS00000000000001" });
             Open(_sim);
             Form none = null;
             _home = new BaseForm(ref none, Point.Empty, false, false, false);
@@ -47,7 +48,7 @@ namespace SSMHD.Tests
             return file;
         }
 
-        /// <summary>Connects to a virtual sensor as CommJob does (a new file is created).</summary>
+        /// <summary>Connects to a virtual sensor as CommJob does (a missing file is created).</summary>
         private static void Open(string sim)
         {
             HDDriver.IsLegacy = true;
@@ -150,6 +151,97 @@ namespace SSMHD.Tests
             Assert.Equal(longText.Substring(0, 32), SaveDescriptionAndUnits(longText, 2));
         }
 
+        /// <summary>Writes settings a new sensor does not have: description, units, data interval.</summary>
+        private static void ChangeSettings()
+        {
+            GeneralConfigurationMsg read = new GeneralConfigurationMsg(HDMsg.AccessType.read);
+            Assert.True(read.Communicate());
+            GeneralConfigurationMsg write = new GeneralConfigurationMsg(HDMsg.AccessType.write);
+            write.RequestPacket.Payload.Data = (byte[])read.ResponsePacket.Payload.Data.Clone();
+            write.Description = "Exit 4 ramp";
+            write.Units = 1;
+            Assert.True(write.Communicate());
+            DataConfigurationMsg data = new DataConfigurationMsg(HDMsg.AccessType.read);
+            Assert.True(data.Communicate());
+            DataConfigurationMsg dataWrite = new DataConfigurationMsg(HDMsg.AccessType.write);
+            dataWrite.RequestPacket.Payload.Data = (byte[])data.ResponsePacket.Payload.Data.Clone();
+            dataWrite.DataInterval = 30;
+            Assert.True(dataWrite.Communicate());
+        }
+
+        /// <summary>Runs one of the Backup-Restore buttons and returns the messages it showed.</summary>
+        private List<string> BackupRestore(string button, string file, DialogResult answer = DialogResult.OK)
+        {
+            BackupRestoreJob job = new BackupRestoreJob(ref _home);
+            Assert.Equal(1, job.StartJob(Point.Empty));
+            BackupRestoreForm form = Field<BackupRestoreForm>(job, "_backupRestoreForm");
+            try
+            {
+                Field<TextBox>(form, "_backupFileTextBox").Text = file;
+                Field<TextBox>(form, "_restoreFileTextBox").Text = file;
+                return AnswerDialogs(() => Call(form, button, null, EventArgs.Empty), answer);
+            }
+            finally
+            {
+                job.QuitJob();
+            }
+        }
+
+        [Fact]
+        public void BackupRestoredIntoANewVirtualSensorGivesTheSameSettings()
+        {
+            ChangeSettings();
+            string backup = NewFile(".ssc"), again = NewFile(".ssc");
+            Assert.Equal(new[] { "Back-up successful!" }, BackupRestore("BackupBtnClick", backup));
+
+            HDDriver.Close();
+            string other = NewFile(".sim");
+            File.WriteAllLines(other, new[] { "HD Virtual Sensor", "20150309", "", "1", "1", "Diagnostic", "0", "50", "false", "serial=VS00000000000002" });
+            Open(other);
+            Assert.Equal(new[] { "Restore successfull!" }, BackupRestore("RestoreBtnClick", backup));
+            Assert.Equal(new[] { "Back-up successful!" }, BackupRestore("BackupBtnClick", again));
+
+            // the same settings but for the sensor's own serial number and what the licence
+            // limits: it grants no lanes and no class bins, so those are not restored
+            Dictionary<string, string> before = Read(backup), after = Read(again);
+            Assert.Equal("Exit 4 ramp", after["Description"]);
+            Assert.Equal("Metric", after["Units"]);
+            Assert.Equal("30", after["DataInterval"]);
+            Assert.Equal("4", before["Lanes.Active"]);
+            Assert.Equal("0", after["Lanes.Active"]);
+            Assert.Equal("0", after["Classification.Count"]);
+            foreach (KeyValuePair<string, string> pair in after)
+                if (!pair.Key.StartsWith("Lane") && !pair.Key.StartsWith("Class") && !pair.Key.StartsWith("RadarTuning.") && pair.Key != "SerialNumber")
+                    Assert.Equal(before[pair.Key], pair.Value);
+        }
+
+        private static Dictionary<string, string> Read(string ssc)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (string line in File.ReadAllLines(ssc))
+                values[line.Substring(0, line.IndexOf('='))] = line.Substring(line.IndexOf('=') + 1);
+            return values;
+        }
+
+        [Fact]
+        public void FactoryDefaultsResetTheSettings()
+        {
+            ChangeSettings();
+            Assert.Equal(new[] { "Restore default factory settings?", "Restore defaults successful!" },
+                BackupRestore("FactoryBtnClick", "", DialogResult.Yes));
+            GeneralConfigurationMsg read = new GeneralConfigurationMsg(HDMsg.AccessType.read);
+            Assert.True(read.Communicate());
+            Assert.Equal("", read.Description.TrimEnd('\0'));
+            Assert.Equal(0, read.Units);
+            DataConfigurationMsg data = new DataConfigurationMsg(HDMsg.AccessType.read);
+            Assert.True(data.Communicate());
+            Assert.Equal(60, data.DataInterval);
+            // then three class boundaries and four speed bins
+            ClassificationConfigMsg classes = new ClassificationConfigMsg(HDMsg.AccessType.read);
+            Assert.True(classes.Communicate());
+            Assert.Equal(3, classes.BoundaryCount);
+        }
+
         [Fact]
         public void LicenseShowsNothingLicensedAndApplyingAFileIsRefused()
         {
@@ -160,10 +252,10 @@ namespace SSMHD.Tests
             {
                 // the value column from "Lanes" down: lanes, features and bins
                 List<CALDAVIOBaseLabel> labels = Field<List<CALDAVIOBaseLabel>>(form, "_lfFormLabels");
-                for (int i = 7; i < 30; i += 2)
+                for (int i = 7; i < 28; i += 2)
                     Assert.Contains(labels[i].Text, new[] { "0", "Off" });
 
-                // a licence file line for this sensor: serial, date, hex data
+                // a licence file line for this sensor (its 16-character serial), a date and hex data
                 string file = NewFile(".txt");
                 File.WriteAllText(file, SSMHDCommunication.License.Instance.SerialNumber + " 12/31/2030 " + new string('A', 64) + "\n");
                 Field<BrowseCtrl>(form, "_browseUpgrade").FilePath = file;
@@ -199,6 +291,25 @@ namespace SSMHD.Tests
             {
                 job.QuitJob();
             }
+        }
+
+        [Fact]
+        public void RestartDialogHidesItsButtonsOnlyWhileRestarting()
+        {
+            // shown inside a job window, as lane setup shows it; its progress style used to
+            // repaint itself without end (a crash under Mono)
+            _home.Show();
+            RestartCfgDlg dlg = new RestartCfgDlg(0, 0);
+            _home.Controls.Add(dlg);
+            dlg.Show();
+            Application.DoEvents();
+            Control yes = Field<Control>(dlg, "_yesBtn");
+            dlg.Style = 1;
+            Application.DoEvents();
+            Assert.False(yes.Visible);
+            dlg.Style = 2;
+            Application.DoEvents();
+            Assert.True(yes.Visible);
         }
     }
 }

@@ -46,7 +46,7 @@ namespace SSMHD.Tests
                 Assert.Equal("Yes", lang.STR("Yes"));
                 File.WriteAllText(Path.Combine(dir, "test.lang"), "Testish\nTestique\nYes\t[Yes]\nLine\\none\t[Two\\nlines]\n");
                 lang.RegisterTranslationLanguageFilesPath(dir);
-                Assert.Contains("Testique", lang.LanguageNames.ToArray());
+                Assert.Equal(new object[] { "English", "Testique" }, lang.LanguageNames.ToArray());
                 Assert.Equal("Testique", lang.GetForeignName("Testish"));
                 Assert.Equal("Testish", lang.GetEnglishName("Testique"));
 
@@ -151,6 +151,41 @@ namespace SSMHD.Tests
             Assert.Null(error);
             Assert.Equal(DialogResult.Yes, answer);
             Assert.True(result);
+        }
+
+        [Fact]
+        public void ModalPopupBlocksUntilTheDialogCloses()
+        {
+            string log = "";
+            Exception error = null;
+            Thread t = new Thread(() =>
+            {
+                try
+                {
+                    Form none = null;
+                    BaseForm form = new BaseForm(ref none, new Point(0, 0), false, false, false);
+                    form.Shown += (s, e) => form.BeginInvoke(new Action(() =>
+                    {
+                        BaseDlgBox dlg = new BaseDlgBox { Width = 100, Height = 60 };
+                        dlg.DlgBoxEventNotice += (o, r) => log += r + ";";
+                        dlg.VisibleChanged += (o, a) => { if (dlg.Visible) dlg.BeginInvoke(new Action(dlg.Close)); };
+                        form.CreatePopup(dlg, "Test", true);
+                        log += "returned;";
+                        log += (form.BaseFormPopup == null) + ";";
+                        form.Close();
+                    }));
+                    Application.Run(form);
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            });
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            Assert.True(t.Join(30000), "the popup did not close");
+            Assert.Null(error);
+            Assert.Equal("close;returned;True;", log);
         }
     }
 }

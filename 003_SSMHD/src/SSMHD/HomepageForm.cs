@@ -898,6 +898,7 @@ namespace SSMHD
                     var sf = new StringFormat { Alignment = StringAlignment.Center };
                     BaseGlobals.DrawString(g, "Version " + HDDriver.CALDAVIOBuildNumber.ToString(2), new Font("Tahoma", 8, FontStyle.Regular), Color.White, 120, 155, sf, true);
                     g.Dispose();
+                    pe.Graphics.DrawImage(_bitmap, 0, 0);
                     base.OnPaint(pe);
                 } else {
                     _background.Dispose();

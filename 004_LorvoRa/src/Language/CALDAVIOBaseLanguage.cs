@@ -11,7 +11,8 @@ namespace LorvoRa.Language
     /// loaded or the key has no translation.
     ///
     /// Language files are UTF-8 text files named *.lang, found in the folder registered with
-    /// RegisterTranslationLanguageFilesPath and among the given assembly's resources:
+    /// RegisterTranslationLanguageFilesPath and among the resources of the assemblies given to
+    /// the tables (so the library's table and the program's load the same languages):
     ///   line 1: the English name of the language (e.g. "German")
     ///   line 2: its own name (e.g. "Deutsch")
     ///   then one line per string: the English text, a TAB, the translation.
@@ -21,24 +22,32 @@ namespace LorvoRa.Language
     {
         private const string RegistryKey = @"Software\OBDELIN\CALDAVIOMatrix\Language";
         private const string Revert = "Revert";
+        private const string English = "English";
 
         /// <summary>The folder of the language files, shared by every table of the program.</summary>
         private static string _filesPath = "";
 
-        private Assembly _assembly;
+        /// <summary>The assemblies given to any table; their language resources serve every table.</summary>
+        private static ArrayList _assemblies = new ArrayList();
+
         private Hashtable _forward = new Hashtable();
         private Hashtable _table = new Hashtable();
 
         public CALDAVIOBaseLanguage(bool translationBuild, Assembly assembly)
         {
             TranslationBuild = translationBuild;
-            _assembly = assembly;
+            lock (_assemblies)
+                if (assembly != null && !_assemblies.Contains(assembly))
+                    _assemblies.Add(assembly);
         }
 
         #region Properties
         public bool TranslationBuild { get; set; }
 
-        /// <summary>The foreign names of the languages found.</summary>
+        /// <summary>
+        /// The foreign names of the languages found, after "English" (the built-in texts) so the
+        /// user can return to it; empty when no language was found.
+        /// </summary>
         public ArrayList LanguageNames
         {
             get
@@ -47,6 +56,8 @@ namespace LorvoRa.Language
                 foreach (string[] header in Headers())
                     if (!names.Contains(header[1]))
                         names.Add(header[1]);
+                if (names.Count > 0 && !names.Contains(English))
+                    names.Insert(0, English);
                 return names;
             }
         }
@@ -141,12 +152,13 @@ namespace LorvoRa.Language
                 foreach (string f in files)
                     AddHeader(list, "file:" + f);
             }
-            if (_assembly != null)
-            {
-                foreach (string r in _assembly.GetManifestResourceNames())
+            Assembly[] assemblies;
+            lock (_assemblies)
+                assemblies = (Assembly[])_assemblies.ToArray(typeof(Assembly));
+            foreach (Assembly a in assemblies)
+                foreach (string r in a.GetManifestResourceNames())
                     if (r.EndsWith(".lang", StringComparison.OrdinalIgnoreCase))
-                        AddHeader(list, "res:" + r);
-            }
+                        AddHeader(list, "res:" + a.FullName + "|" + r);
             return list;
         }
 
@@ -177,7 +189,8 @@ namespace LorvoRa.Language
                     text = File.ReadAllText(source.Substring(5), Encoding.UTF8);
                 else
                 {
-                    using (Stream s = _assembly.GetManifestResourceStream(source.Substring(4)))
+                    string[] parts = source.Substring(4).Split('|');
+                    using (Stream s = Assembly.Load(parts[0]).GetManifestResourceStream(parts[1]))
                     using (StreamReader r = new StreamReader(s, Encoding.UTF8))
                         text = r.ReadToEnd();
                 }
