@@ -484,7 +484,9 @@ namespace SSMHDJobs
 				if (laneMsg.Communicate() && laneMsg.ValidResponse)
 				{
 					volume[i] = laneMsg.Volume;
-					speed[i] = laneMsg.AveSpeed;
+					// Lanes travelled away from the sensor report a negative speed; the sidebar shows
+					// the magnitude.
+					speed[i] = Math.Abs(laneMsg.AveSpeed);
 					int[] cls = laneMsg.Classification;
 					for (int c = 0; cls != null && c < MAX_CLASSES && c < cls.Length; c++)
 					{

@@ -103,14 +103,14 @@ namespace SSMHD.Tests
 		{
 			File.WriteAllLines(_file, new[] { "HD Virtual Sensor", "20150309", "", "1", "1", "Diagnostic", "2", "55", "false" });
 			Assert.True(Open());
-			Thread.Sleep(1200);
 			GetEventsMsg events = new GetEventsMsg();
-			Assert.True(events.Communicate());
+			for (int i = 0; i < 50 && !(events.Communicate() && events.ValidEvent); i++)
+				Thread.Sleep(100);
 			Assert.True(events.ValidEvent);
 			Assert.Equal(55, events.Velocity);
 			Assert.True(events.ValidSpeed);
-			Assert.Equal(0, events.Lane);
-			Assert.Equal(26, events.Range);		// the first lane spans 20-32 ft
+			Assert.Equal(new[] { 26, 38, 54, 66 }[events.Lane], events.Range);		// lane centres of a new sensor (ft)
+			Assert.Equal(events.Lane >= 2, events.IsDirectionNegative);		// lanes 3 and 4 are left lanes
 			Assert.Equal(18, events.Length);
 		}
 

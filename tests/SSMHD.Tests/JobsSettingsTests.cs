@@ -123,7 +123,7 @@ namespace SSMHD.Tests
             try
             {
                 Assert.Equal(units, Field<ComboBox>(form, "_unitsCombo").SelectedIndex);
-                return Field<Control>(form, "_descriptionBox").Text.TrimEnd('\0');
+                return Field<Control>(form, "_descriptionBox").Text;
             }
             finally
             {

@@ -1,0 +1,79 @@
+// Stand-in for the sensor device, which is not rebuilt: a console program that listens on
+// 127.0.0.1, takes the Z1 packets the program sends over its TCP (or, through socat, serial)
+// link and answers each one through the program's own virtual sensor, HDSimulator.
+// Usage: SensorStandIn [port (default 10001)] [virtual sensor .sim file (default standin.sim)]
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using HDProtocol;
+
+namespace SensorStandIn
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			int port = args.Length > 0 ? int.Parse(args[0]) : 10001;
+			string file = Path.GetFullPath(args.Length > 1 ? args[1] : "standin.sim");
+			HDSimulator sensor = new HDSimulator(file, 0, 0);
+			if (sensor.Start() != 1)
+			{
+				Console.WriteLine("Virtual sensor " + file + " failed to start: error " + sensor._lastError);
+				return 1;
+			}
+			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Start();
+			Console.WriteLine("Sensor stand-in " + sensor.SimulationSubnet + "/" + sensor.SimulationId + " on 127.0.0.1:" + port);
+			while (true)
+			{
+				using (TcpClient client = listener.AcceptTcpClient())
+				{
+					try
+					{
+						Serve(client.GetStream(), sensor);
+					}
+					catch (IOException) { }
+				}
+				sensor.Stop();
+				sensor.Start();
+			}
+		}
+
+		/// <summary>Answers each request packet on the stream until the link closes.</summary>
+		private static void Serve(Stream link, HDSimulator sensor)
+		{
+			byte[] header = new byte[11];
+			while (Read(link, header, 11))
+			{
+				// The size field holds the payload length less one.
+				byte[] payload = new byte[header[9] + 1];
+				if (!Read(link, payload, payload.Length))
+					return;
+				Z1Packet request = new Z1Packet(PacketMode.request);
+				request.Payload = new Z1Payload(payload);
+				request.Header = new Z1Header(header);
+				Z1Packet reply = sensor.ProcessRequest(request);
+				if (reply != null && reply.Buffer != null)
+					link.Write(reply.Buffer, 0, reply.Length);
+			}
+		}
+
+		/// <summary>Reads count bytes, after skipping anything before a packet's "Z1" start.</summary>
+		private static bool Read(Stream link, byte[] buffer, int count)
+		{
+			for (int got = 0; got < count; )
+			{
+				int n = link.Read(buffer, got, count - got);
+				if (n <= 0)
+					return false;
+				got += n;
+				if (count == 11 && got >= 2 && (buffer[0] != 0x5a || buffer[1] != 0x31))
+				{
+					Array.Copy(buffer, 1, buffer, 0, --got);
+				}
+			}
+			return true;
+		}
+	}
+}
