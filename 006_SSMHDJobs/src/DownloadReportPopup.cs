@@ -294,9 +294,7 @@ namespace SSMHDJobs
             Controls.Add(_exportXlsCheckBox);
 
             // Determine if MS Excel is installed
-            // Mono has no COM ProgID lookup and throws; that counts as no Excel found.
-            Type objApiType = null;
-            try { objApiType = Type.GetTypeFromProgID("Excel.Application"); } catch (NotImplementedException) { }
+            Type objApiType; try { objApiType = Type.GetTypeFromProgID("Excel.Application"); } catch (NotImplementedException) { objApiType = null; } // Mono: no COM, so no Excel
             _excelInstalled = objApiType != null;
             // The Excel box is disabled where the full framework is missing or no Excel was found.
             // ExportButtonClick still checks both cases itself.
