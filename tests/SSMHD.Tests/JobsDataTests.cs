@@ -20,6 +20,7 @@ namespace SSMHD.Tests
     public class JobsDataTests : IDisposable
     {
         private readonly string _dir;
+        private readonly string _configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private Form _home;
 
         public JobsDataTests()
@@ -49,6 +50,8 @@ namespace SSMHD.Tests
         {
             HDDriver.Close();
             _home.Dispose();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _configHome);
+            Directory.Delete(_dir, true);
         }
 
         private static T Field<T>(object o, string name)
