@@ -594,9 +594,9 @@ namespace SSMHDCommunication
 
         public void DisplayErrorLog()
         {
-            // On the full framework, Notepad is started from the Windows directory through _spawnl
+            // On the full framework under Windows, Notepad is started from the Windows directory through _spawnl
             // with mode 1. Otherwise the built-in file viewer shows the same relative file.
-            if (BaseGlobals.FullFramework)
+            if (BaseGlobals.FullFramework && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 StringBuilder sb = new StringBuilder(256);
                 GetWindowsDirectory(sb, 256);
