@@ -65,6 +65,9 @@ namespace SSMHDCommunication
 			this.Width = 1;
 			this.Height = 1;
 			Parent = form;
+			// The connection threads Invoke the status handler on this hidden control; it needs a
+			// handle to run it on the window's thread (Mono runs it on the calling thread otherwise).
+			CreateHandle();
 			_connectionStatusEvent = new ConnectionStatusEvent( ConnectionEventHandler );
 			HDDriver.SerialTimeout = 300;
 			HDDriver.NetworkTimeout = 300;

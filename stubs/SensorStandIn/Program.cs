@@ -1,6 +1,7 @@
 // Stand-in for the sensor device, which is not rebuilt: a console program that listens on
-// 127.0.0.1, takes the Z1 packets the program sends over its TCP (or, through socat, serial)
-// link and answers each one through the program's own virtual sensor, HDSimulator.
+// 127.0.0.1, takes the Z1 packets the program sends over its TCP link (socat can join a pseudo
+// serial port to it, but Mono's SerialPort cannot open a pty: see README) and answers each one
+// through the program's own virtual sensor, HDSimulator.
 // Usage: SensorStandIn [port (default 10001)] [virtual sensor .sim file (default standin.sim)]
 using System;
 using System.IO;
@@ -16,7 +17,8 @@ namespace SensorStandIn
 		{
 			int port = args.Length > 0 ? int.Parse(args[0]) : 10001;
 			string file = Path.GetFullPath(args.Length > 1 ? args[1] : "standin.sim");
-			HDSimulator sensor = new HDSimulator(file, 0, 0);
+			// A new file gets subnet 0, sensor ID 1 (the program refuses ID 0 when settings are saved).
+			HDSimulator sensor = new HDSimulator(file, 1, 0);
 			if (sensor.Start() != 1)
 			{
 				Console.WriteLine("Virtual sensor " + file + " failed to start: error " + sensor._lastError);
@@ -25,9 +27,25 @@ namespace SensorStandIn
 			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			Console.WriteLine("Sensor stand-in " + sensor.SimulationSubnet + "/" + sensor.SimulationId + " on 127.0.0.1:" + port);
+			Listen(listener, sensor);
+			return 0;
+		}
+
+		/// <summary>Serves one link at a time until the listener is stopped.</summary>
+		public static void Listen(TcpListener listener, HDSimulator sensor)
+		{
 			while (true)
 			{
-				using (TcpClient client = listener.AcceptTcpClient())
+				TcpClient client;
+				try
+				{
+					client = listener.AcceptTcpClient();
+				}
+				catch (Exception)
+				{
+					return;		// listener stopped
+				}
+				using (client)
 				{
 					try
 					{

@@ -985,6 +985,8 @@ namespace SSMHD
         private void HandleUpdateFinished(string result)
         {
         	System.Console.WriteLine(SSMHDStrings.STR(result));
+        	// A command-line connect updates firmware too, but has no bulk upgrade to step on.
+        	if (_bulkUpgrade == null) return;
         	_bulkUpgrade.logResult(result);
         	_nextUpgrade = true;
         	_timer.Interval = 300;
