@@ -28,6 +28,7 @@ namespace SSMHD.Tests
 		private TcpListener _listener;
 		private Thread _standIn;
 		private BaseForm _host;
+		private CommJob _job;
 
 		public LinkTests()
 		{
@@ -37,6 +38,9 @@ namespace SSMHD.Tests
 		public void Dispose()
 		{
 			HDDriver.CommandLineUpdate = false;
+			// Stops the job's link monitor before its window goes.
+			if (_job != null && _job.ConnectionInfo._status != CommStatus.disconnected)
+				_job.Disconnect();
 			HDDriver.Close();
 			if (_host != null)
 				_host.Dispose();
@@ -70,24 +74,29 @@ namespace SSMHD.Tests
 			_host = new BaseForm(ref none, new Point(0, 0), false, false, false);
 			_host.Show();
 			Form parent = _host;
-			return new CommJob(ref parent);
+			_job = new CommJob(ref parent);
+			return _job;
 		}
 
 		/// <summary>
-		/// Connects with the stored settings and waits until the connect handler has run to its end
-		/// (it runs on the connection thread, version check included).
+		/// Connects with the stored settings and waits until the connect handler (version check
+		/// included) has run to its end; tick runs every 100 ms, also inside modal dialogs.
 		/// </summary>
-		private static void Connect(CommJob job, Action tick)
+		private static void Connect(CommJob job, EventHandler tick)
 		{
 			bool done = false;
 			job.ConnectStatusChange += state => done |= state != CommStatus.connecting;
-			job.Connect(new Point(1, 1), true);
-			DateTime end = DateTime.Now.AddSeconds(90);
-			while (!done && DateTime.Now < end)
+			using (Timer timer = new Timer { Interval = 100 })
 			{
-				Application.DoEvents();
-				tick();
-				Thread.Sleep(50);
+				timer.Tick += tick;
+				timer.Start();
+				job.Connect(new Point(1, 1), true);
+				DateTime end = DateTime.Now.AddSeconds(90);
+				while (!done && DateTime.Now < end)
+				{
+					Application.DoEvents();
+					Thread.Sleep(20);
+				}
 			}
 		}
 
@@ -97,12 +106,12 @@ namespace SSMHD.Tests
 			CommJob job = StandInAndJob();
 			bool upgradeOffered = false;
 			// The new sensor's firmware is older than the program's: decline the upgrade.
-			Connect(job, () =>
+			Connect(job, (sender, e) =>
 			{
 				foreach (VersionControlForm form in Application.OpenForms.OfType<VersionControlForm>().ToList())
 				{
 					upgradeOffered = form.Status == VersionControlForm.CompatibilityStatus.updateAvailable;
-					form.BeginInvoke(new MethodInvoker(form.Close));
+					form.Close();
 				}
 			});
 
@@ -112,7 +121,6 @@ namespace SSMHD.Tests
 			GeneralConfigurationMsg config = new GeneralConfigurationMsg(HDMsg.AccessType.read);
 			Assert.True(config.Communicate());
 			Assert.StartsWith("VSLINK01", config.SerialNumber);
-			job.Disconnect();
 		}
 
 		[Fact]
@@ -123,7 +131,7 @@ namespace SSMHD.Tests
 			job.UpdateFinished = r => result = r;
 			// The command line path installs without asking.
 			HDDriver.CommandLineUpdate = true;
-			Connect(job, () => { });
+			Connect(job, (sender, e) => { });
 
 			Assert.Equal("Success", result);
 			VersionInformationMsg version = new VersionInformationMsg();
