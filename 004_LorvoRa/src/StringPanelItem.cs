@@ -11,16 +11,16 @@ namespace LorvoRa
         {
             Label = new CALDAVIOBaseLabel();
             EnabledColor = Color.White;
-            DisabledColor = Color.Gray;
+            SelectedColor = Color.Gray;
             MouseDownColor = Color.Black;
             State = ItemState.enabled;
         }
 
-        public StringPanelItem(CALDAVIOBaseLabel label, Color enabled, Color disabled, Color mouseDown)
+        public StringPanelItem(CALDAVIOBaseLabel label, Color enabled, Color selected, Color mouseDown)
         {
             Label = label;
             EnabledColor = enabled;
-            DisabledColor = disabled;
+            SelectedColor = selected;
             MouseDownColor = mouseDown;
             State = ItemState.enabled;
         }
@@ -30,7 +30,8 @@ namespace LorvoRa
         public Rectangle TextRect { get { return Label.TextRect; } set { Label.TextRect = value; } }
         public ItemState State { get; set; }
         public Color EnabledColor { get; set; }
-        public Color DisabledColor { get; set; }
+        /// <summary>Colour of a text shown but not changeable (Selected), e.g. while connected.</summary>
+        public Color SelectedColor { get; set; }
         public Color MouseDownColor { get; set; }
         /// <summary>Outline the text rectangle while pressed.</summary>
         public bool ShowClickRect { get; set; }
@@ -46,9 +47,12 @@ namespace LorvoRa
             switch (State)
             {
                 case ItemState.hidden:
-                    return;
                 case ItemState.disabled:
-                    Label.TextColor = DisabledColor;
+                    // Texts of other pages share their places (ConnectMenuPanel), so a disabled
+                    // text is not drawn.
+                    return;
+                case ItemState.Selected:
+                    Label.TextColor = SelectedColor;
                     break;
                 case ItemState.mousedown:
                     Label.TextColor = MouseDownColor;

@@ -103,6 +103,7 @@ namespace SSMHD.Tests
 		{
 			File.WriteAllLines(_file, new[] { "HD Virtual Sensor", "20150309", "", "1", "1", "Diagnostic", "2", "55", "false" });
 			Assert.True(Open());
+			Assert.True(new GeneralConfigurationMsg(HDMsg.AccessType.read).Communicate());	// takes the sensor's units, as the program does
 			GetEventsMsg events = new GetEventsMsg();
 			for (int i = 0; i < 50 && !(events.Communicate() && events.ValidEvent); i++)
 				Thread.Sleep(100);
