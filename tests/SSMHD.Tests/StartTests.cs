@@ -47,6 +47,7 @@ namespace SSMHD.Tests
 		private static void RunMain(params string[] args)
 		{
 			HomepageForm home = null;
+			double zoom = BaseGlobals.ZoomFactor;	// Main applies the stored zoom; later tests expect theirs
 			using (Timer timer = new Timer { Interval = 300 })
 			{
 				timer.Tick += (s, e) => { home = Application.OpenForms.OfType<HomepageForm>().FirstOrDefault(); if (home != null) home.Close(); };
@@ -55,6 +56,7 @@ namespace SSMHD.Tests
 			}
 			// The closed window's own timer would go on to the command-line connect.
 			((Timer) typeof(HomepageForm).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(home)).Dispose();
+			BaseGlobals.ZoomFactor = zoom;
 		}
 
 		[Fact]
