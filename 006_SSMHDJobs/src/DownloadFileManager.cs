@@ -536,11 +536,11 @@ namespace SSMHDJobs
 
 
         /// <summary>
-        /// Opens the location of the log files in windows explorer.
+        /// Opens the location of the log files in windows explorer (elsewhere, the desktop's file manager).
         /// </summary>
         public void OpenFileLocation()
         {
-            System.Diagnostics.Process.Start("explorer.exe", _downloadDirectory);
+            System.Diagnostics.Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT ? "explorer.exe" : "xdg-open", _downloadDirectory);
         }
         
 
