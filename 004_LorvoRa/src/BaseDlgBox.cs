@@ -63,6 +63,8 @@ namespace LorvoRa
             Title = "";
             // Only dialogs that leave room for it (their layout starts 15 u down) turn the title bar on.
             ShowTitleBar = false;
+            // A titled dialog closes from its X unless it says otherwise.
+            UseCloseBtn = true;
             BackColor = Color.White;
             DragAbility = DragState.Allowed;
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint, true);

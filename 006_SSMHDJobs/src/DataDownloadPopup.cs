@@ -49,6 +49,8 @@ namespace SSMHDJobs
             Width = BaseGlobals.MultiAdjust(WIDTH, true, true);
             Height = BaseGlobals.MultiAdjust(HEIGHT, true, true);
             ShowTitleBar = true;
+            // The transfer ends through Cancel, which the running timer hears.
+            UseCloseBtn = false;
             DragAbility = DragState.None;
 
             Font labelFont = new Font("Tahoma", 8.0f, FontStyle.Regular);

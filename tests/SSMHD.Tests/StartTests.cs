@@ -115,5 +115,39 @@ namespace SSMHD.Tests
 			home._commJob.Disconnect();
 			home.Dispose();
 		}
+
+		[Fact]
+		public void BuildVersionClosesFromItsTitleBarX()
+		{
+			Form none = null;
+			HomepageForm home = new HomepageForm(ref none, new Point(0, 0), false, false, false);
+			home.Show();
+			Pump(3000);
+			int ticks = 0;
+			bool closedByX = false;
+			using (Timer timer = new Timer { Interval = 300 })
+			{
+				timer.Tick += (s, e) =>
+				{
+					PopupForm popup = Application.OpenForms.OfType<PopupForm>().FirstOrDefault();
+					if (popup == null)
+						return;
+					BaseDlgBox dlg = (BaseDlgBox) popup.Popup;
+					if (ticks++ == 0)
+					{
+						typeof(BaseDlgBox).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+							.Invoke(dlg, new object[] { new MouseEventArgs(MouseButtons.Left, 1, dlg.Width - 4, 4, 0) });
+						closedByX = popup.IsDisposed || !popup.Visible;
+					}
+					else
+						popup.Close();	// a dialog without its X would keep the home window locked
+				};
+				timer.Start();
+				typeof(HomepageForm).GetMethod("ContextMenuItem2Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(home, new object[] { null, EventArgs.Empty });
+			}
+			Assert.True(closedByX);
+			Assert.Empty(Application.OpenForms.OfType<PopupForm>());
+			home.Dispose();
+		}
 	}
 }
