@@ -113,10 +113,10 @@ namespace LorvoRa
             return MultiAdjust(x, y, width, height, true, true, false);
         }
 
-        /// <summary>Location (px) of a control placed at x,y (u) in a form's client area.</summary>
+        /// <summary>Location (u, with ReferencePt added) of a control placed at x,y (u) in a form's client area; IconButton.Location zooms it.</summary>
         public static Point RefPtAdjust(int x, int y)
         {
-            return MultiAdjust(x, y, true, true, true);
+            return MultiAdjust(x, y, false, false, true);
         }
         #endregion
 

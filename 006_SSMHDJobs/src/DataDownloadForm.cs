@@ -1035,15 +1035,15 @@ namespace SSMHDJobs
 
 		/// <summary>
 		/// Chooses the local application-data downloads folder, swapping "Roaming" for "Local".
-		/// When that base folder does not exist, the folder next to the executable is used instead.
-		/// The full-framework branch leaves that fallback base empty.
+		/// When that base folder does not exist, the Downloads folder in the current folder (next to
+		/// the executable on the compact framework) is used instead, where DownloadFileManager looks.
 		/// </summary>
 		private bool CreateDownloadFile()
 		{
 			string text = "";
 			if (BaseGlobals.FullFramework)
 			{
-				Directory.GetCurrentDirectory();
+				text = Directory.GetCurrentDirectory();
 			}
 			else
 			{

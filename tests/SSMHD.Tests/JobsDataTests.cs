@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using HDProtocol;
@@ -125,6 +126,26 @@ namespace SSMHD.Tests
         }
 
         [Fact]
+        public void DefinitionsBinButtonsLieInsideTheFormAtZoom2()
+        {
+            double zoom = BaseGlobals.ZoomFactor;
+            BaseGlobals.ZoomFactor = 2;
+            try
+            {
+                Form parent = _home;
+                DataDefinitionForm form = new DataDefinitionForm(ref parent, Point.Empty, false, false, false);
+                Assert.Equal(new Point(244, 256), Field<IconButton>(form, "_btnAddClass").ActualLocation);
+                foreach (IconButton button in form.Controls.OfType<IconButton>())
+                    Assert.True(form.ClientRectangle.Contains(new Rectangle(button.ActualLocation, button.Size)), button.ActualLocation + " outside " + form.ClientSize);
+                form.Dispose();
+            }
+            finally
+            {
+                BaseGlobals.ZoomFactor = zoom;
+            }
+        }
+
+        [Fact]
         public void ClassBinsNeedALicence()
         {
             Form parent = _home;
@@ -231,6 +252,31 @@ namespace SSMHD.Tests
             Assert.Equal(6, metadata.TotalIntervals);
             // Four lanes per interval.
             Assert.Equal(24, DownloadFileParser.GetDataRows().Count);
+        }
+
+        [Fact]
+        public void DownloadWithoutApplicationDataFolderIsListedByTheDownloadsManager()
+        {
+            string cwd = Directory.GetCurrentDirectory();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_dir, "none"));
+            Directory.CreateDirectory(Path.Combine(_dir, "cwd"));
+            Directory.SetCurrentDirectory(Path.Combine(_dir, "cwd"));
+            try
+            {
+                DataDownloadForm form = OpenDownloadForm("fresh");
+                AnswerDialogs(() => Call(form, "StartDownloadClick", form, EventArgs.Empty));
+                form.Close();
+                Form parent = _home;
+                DownloadsManagerForm manager = new DownloadsManagerForm(ref parent, Point.Empty, false, false, false);
+                CALDAVIOBaseListView list = Field<CALDAVIOBaseListView>(manager, "_downloadsListView");
+                Assert.Equal(1, list.NumRows);
+                Assert.Equal("fresh", list.GetRow(0)[1]);
+                manager.Dispose();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
         }
 
         [Fact]
