@@ -105,8 +105,9 @@ namespace SSMHDJobs
 
             SizeF size = new SizeF(0, 0);
             int x = 0;
-            _yesBtn.Visible = true;
-            _noBtn.Visible = true;
+            // Set to their final state at once: showing and then hiding them again in each paint
+            // invalidates the dialog from inside its own paint, over and over.
+            _yesBtn.Visible = _noBtn.Visible = (_style != 2);
 
             // Text is centred in unscaled design units: for a 142-unit width and an 80-unit
             // string, x is (142 - 80) / 2 = 31.

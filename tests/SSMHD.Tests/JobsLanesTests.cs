@@ -232,6 +232,53 @@ namespace SSMHD.Tests
         }
 
         [Fact]
+        public void LaneSaveThroughThePromptReturnsAndReachesTheSensor()
+        {
+            LaneConfigForm form = OpenLaneSetup();
+            // Yes in the save prompt; its saving style used to repaint itself without end (a crash under Mono)
+            System.Windows.Forms.Timer yes = new System.Windows.Forms.Timer { Interval = 100 };
+            yes.Tick += (s, e) =>
+            {
+                foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                {
+                    PopupForm popup = f as PopupForm;
+                    if (popup != null && popup.Popup is OkCancelDlg)
+                    {
+                        Call(Field<Button>(popup.Popup, "_yesBtn"), "OnClick", EventArgs.Empty);
+                    }
+                }
+            };
+            try
+            {
+                // the lanes in the unlicensed beam made excluded areas, which the licence allows
+                RoadwayCtrl roadway = Field<RoadwayCtrl>(form, "_roadwayCtrl");
+                int y = BaseGlobals.MultiAdjust(33 + 2 * 15 + 6, true, true), x = BaseGlobals.MultiAdjust(60, true, true);
+                foreach (int bin in new[] { 26, 38 })
+                {
+                    Call(form, "RoadwayCtrlMouseUp", roadway, bin, null, roadway.RoadwayLaneList.GetLaneAtBin(bin));
+                    RoadwayClickPopup popup = Field<RoadwayClickPopup>(form, "_roadwayPopup");
+                    Call(popup, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                    Call(popup, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                    Call(form, "OnMouseDown", new object[] { null });
+                }
+                yes.Start();
+                form.OkCancelButtonClick(Field<object>(form, "_okButton"), EventArgs.Empty);
+                WaitFor(() => false, 1500);
+                Assert.True(form.CloseTheThing);
+
+                SavedCfgMsg saved = new SavedCfgMsg(HDMsg.AccessType.read);
+                Assert.True(saved.Communicate());
+                Assert.Equal(LaneState.excluded, saved.LanesArr[0]._state);
+            }
+            finally
+            {
+                yes.Stop();
+                yes.Dispose();
+                form.Dispose();
+            }
+        }
+
+        [Fact]
         public void VerificationDataThreadTurnsSimulatedEventsIntoVehicles()
         {
             string log = Path.Combine(Path.GetTempPath(), "jobs2-" + Guid.NewGuid().ToString("N") + ".csv");
