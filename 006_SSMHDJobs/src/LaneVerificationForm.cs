@@ -162,6 +162,7 @@ namespace SSMHDJobs
 			_roadwayCtrl.ShowLaneNames = _viewPrefs._showNames;
 			_roadwayCtrl.ShowLaneDirections = _viewPrefs._showDirection;
 			_roadwayCtrl.MouseDown += RoadwayMouseDown;
+			_roadwayCtrl.RoadwayMouseUp += RoadwayMouseUp;
 
 			_vehModeCtrl = new VehModeCtrl(_viewPrefs._vehChar);
 			_vehModeCtrl.Location = BaseGlobals.MultiAdjust(new Point(27, 254), true, true, true);
@@ -197,15 +198,10 @@ namespace SSMHDJobs
 			if (Initialize())
 			{
 				Cursor.Current = Cursors.Default;
-				_dataThreadKilled = false;
-				_killThread = false;
-				_dataThread = new Thread(new ThreadStart(FetchDataThread));
-				_dataThread.IsBackground = true;
-				_dataThread.Start();
 				_updateTimer = new System.Windows.Forms.Timer();
 				_updateTimer.Interval = BaseGlobals.FullFramework ? 10 : 30;
 				_updateTimer.Tick += new EventHandler(UpdateTimerTick);
-				_updateTimer.Enabled = true;
+				StartDataThread();
 			}
 			else
 			{
@@ -297,6 +293,19 @@ namespace SSMHDJobs
 		}
 
 		/// <summary>
+		/// Starts the data thread and the UI timer that applies its results.
+		/// </summary>
+		private void StartDataThread()
+		{
+			_dataThreadKilled = false;
+			_killThread = false;
+			_dataThread = new Thread(new ThreadStart(FetchDataThread));
+			_dataThread.IsBackground = true;
+			_dataThread.Start();
+			_updateTimer.Enabled = true;
+		}
+
+		/// <summary>
 		/// Reads the lane configuration and the class boundaries once; false if either fails.
 		/// </summary>
 		private bool Initialize()
@@ -346,7 +355,8 @@ namespace SSMHDJobs
 		}
 
 		/// <summary>
-		/// Reads the saved lanes into the roadway; only active lanes report traffic, in range order.
+		/// Reads the saved lanes into the roadway, with the tuning and approaches Lane Adjustment
+		/// saves back; only active lanes report traffic, in range order.
 		/// </summary>
 		private bool FetchSavedLanes()
 		{
@@ -360,6 +370,13 @@ namespace SSMHDJobs
 				}
 				LaneInformationMsg msgLaneInfo = new LaneInformationMsg(HDMsg.AccessType.Read);
 				bool names = msgLaneInfo.Communicate();
+				RadarTuningMsg msgRadarTun = new RadarTuningMsg(HDMsg.AccessType.Read);
+				RadarTuningMsg2 msgRadarTun2 = new RadarTuningMsg2(HDMsg.AccessType.Read);
+				ApproachInformationMsg msgApproachInfo = new ApproachInformationMsg(HDMsg.AccessType.Read);
+				if (!msgRadarTun.Communicate() || !msgRadarTun2.Communicate() || !msgApproachInfo.Communicate())
+				{
+					return false;
+				}
 				for (int i = 0; i < msgSaved.NumLanes; i++)
 				{
 					HDLane lane = new HDLane();
@@ -370,6 +387,15 @@ namespace SSMHDJobs
 					if (names && msgLaneInfo.Lanes != null && i < msgLaneInfo.Lanes.Length)
 					{
 						lane.Description = msgLaneInfo.Lanes[i].Description;
+					}
+					lane.TuningParams.ThresholdMultiplier = msgRadarTun.TuningParams[i].ThresholdMultiplier;
+					lane.TuningParams.VolumeMultiplier = msgRadarTun.TuningParams[i].VolumeMultiplier;
+					lane.TuningParams.SpeedMultiplier = msgRadarTun.TuningParams[i].SpeedMultiplier;
+					lane.TuningParams.MinGapMultiplier = msgRadarTun.TuningParams[i].MinGapMultiplier;
+					lane.TuningParams.DirectionProtection = msgRadarTun2.TuningParams[i];
+					for (int j = 0; msgApproachInfo.Approaches != null && j < 4 && j < msgApproachInfo.Approaches.Length; j++)
+					{
+						lane.Approaches[j] = Array.IndexOf(msgApproachInfo.Approaches[j].Lanes, i) >= 0;
 					}
 					lanes.AddLane(lane, true);
 				}
@@ -786,6 +812,48 @@ namespace SSMHDJobs
 			OnMouseDown(e);
 		}
 
+		/// <summary>
+		/// A click on a lane opens Lane Adjustment for it; a click outside the lanes passes no lane
+		/// list and does nothing.
+		/// </summary>
+		private void RoadwayMouseUp(object sender, int binSelected, LaneList lanes, HDLane lane)
+		{
+			if (lanes == null)
+			{
+				return;
+			}
+			Form parent = this;
+			LaneTuningPopup popup = new LaneTuningPopup(ref parent, ActualLocation, false, false, false, lanes, lane, true);
+			popup.OnSave += LaneTuningSaved;
+			popup.ShowDialog();
+			popup.Dispose();
+			BringToFront();
+		}
+
+		/// <summary>
+		/// Writes the adjusted lanes to the sensor as the lane setup saves them, with the data
+		/// thread stopped meanwhile, and reads them back into the roadway.
+		/// </summary>
+		private void LaneTuningSaved(LaneList update)
+		{
+			Cursor.Current = Cursors.WaitCursor;
+			TerminateDataThread(10);
+			if (update.SaveList())
+			{
+				_roadwayCtrl.InitializeLaneLists();
+				FetchSavedLanes();
+			}
+			else
+			{
+				MessageDlg dlg = new MessageDlg(SSMHDStrings.STR("Save failed!"), MessageDlg.MessageDlgButtons.ok, true, ActualBounds);
+				dlg.Text = SSMHDStrings.STR("Failed!");
+				dlg.Icon = Icon;
+				dlg.ShowDialog();
+			}
+			StartDataThread();
+			Cursor.Current = Cursors.Default;
+		}
+
 		private void SidebarMouseDown(object sender, MouseEventArgs e)
 		{
 			OnMouseDown(e);
@@ -831,6 +899,7 @@ namespace SSMHDJobs
 		/// </summary>
 		private void VehicleModeSelected(object sender, int what)
 		{
+			OnMouseDown(null);
 			char mode = (char)32;
 			switch (what)
 			{

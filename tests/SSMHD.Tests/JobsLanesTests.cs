@@ -279,6 +279,49 @@ namespace SSMHD.Tests
         }
 
         [Fact]
+        public void VerificationClickOnALaneOpensLaneAdjustmentAndOutsideTheLanesNothing()
+        {
+            LaneVerificationForm form = new LaneVerificationForm(ref _home, Point.Empty, false, false, false);
+            // the lane each Lane Adjustment opened for (its checked row), then closed
+            List<string> opened = new List<string>();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                {
+                    if (f is LaneTuningPopup)
+                    {
+                        List<Control> all = new List<Control> { f };
+                        for (int i = 0; i < all.Count; i++)
+                            all.AddRange(System.Linq.Enumerable.Cast<Control>(all[i].Controls));
+                        opened.Add(f.Text + ": " + string.Join(",", System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(all,
+                            c => c.GetType() == typeof(CheckBox) && ((CheckBox)c).CheckState == CheckState.Checked), c => c.Text.Trim((char)0))));
+                        f.Close();
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                Assert.False(form.LoadFailure);
+                RoadwayCtrl roadway = Field<RoadwayCtrl>(form, "_roadwayCtrl");
+                // bin 150 lies outside every lane, bin 38 in Lane 2 (32-44 ft)
+                foreach (int bin in new[] { 150, 38 })
+                {
+                    int y = BaseGlobals.MultiAdjust(250 - bin, true, true);
+                    Call(roadway, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, BaseGlobals.MultiAdjust(60, true, true), y, 0));
+                }
+                Assert.Equal(new[] { "Lane Adjustment: Lane 2" }, opened);
+            }
+            finally
+            {
+                timer.Stop();
+                timer.Dispose();
+                form.Dispose();
+            }
+        }
+
+        [Fact]
         public void VerificationDataThreadTurnsSimulatedEventsIntoVehicles()
         {
             string log = Path.Combine(Path.GetTempPath(), "jobs2-" + Guid.NewGuid().ToString("N") + ".csv");
