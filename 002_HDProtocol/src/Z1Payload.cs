@@ -354,8 +354,10 @@ namespace HDProtocol
 		boundary,
 		excluded,
 		inactive,
-		// sLane: a saved (active) lane, aLane: an automatic lane
-		ACTIVE = sLane, lane = sLane, AUTO = aLane, BOUNDARY = boundary, EXCLUDED = excluded, INACTIVE = inactive,
+		// sLane: a saved (active) lane, aLane: an automatic lane; lane: a value of its own that a
+		// lane map (LaneList.GetBinTypeArr) gives no bin, so vehicles in saved lanes are shown
+		lane,
+		ACTIVE = sLane, AUTO = aLane, BOUNDARY = boundary, EXCLUDED = excluded, INACTIVE = inactive,
 		UNDEFINED = undefined, empty = undefined
 	}
 
