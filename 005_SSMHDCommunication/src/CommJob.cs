@@ -308,10 +308,11 @@ namespace SSMHDCommunication
 				PasswordResult result = CheckPassword( true );
 				if ( ( result != PasswordResult.valid ) && ( result != PasswordResult.loggedIn ) )
 				{
+					_statusStr = SSMHDLanguage.SSMHDStrings.STR( "Connect" );
 					if ( HDDriver.CommandLineUpdate == true )
 					{
 						UpdateFinished( "Password" );
-						TerminateConnection( false ); //false means don't display/animate connection info
+						ConnectionEventHandler( CommStatus.disconnected );
 						return;
 					}
 					else
@@ -325,7 +326,7 @@ namespace SSMHDCommunication
 							messageDlg.ShowDialog();
 							Update();
 						}
-						TerminateConnection( false );
+						ConnectionEventHandler( CommStatus.disconnected );
 						System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 						return;
 					}
@@ -820,23 +821,8 @@ namespace SSMHDCommunication
 							_connectionInfo._connectedTimestamp = new LorvoRa.Time.Timestamp();
 							HDDriver.RouterErrorLog.AddEntry( (int) 400, broadcastOnMsg.RequestPacket.Payload.MsgID, _connectionInfo._connectedTimestamp );
 							ConnectionEventHandler( CommStatus.connected );
-
-							PasswordResult result = this.CheckPassword( true );
-							if ( ( result != PasswordResult.valid ) && ( result != PasswordResult.loggedIn ) )
-							{
-								if ( ( result == PasswordResult.invalid ) || ( result == PasswordResult.loginFailed ) )
-								{
-									MessageDlg msg = new MessageDlg( SSMHDLanguage.SSMHDStrings.STR( "Invalid password, connection failed!" ), MessageDlg.DlgType.TimedOk, true, ((BaseForm) Parent).ActualBounds, 2000, 130, 80); 
-									msg.Icon = ((Form) Parent).Icon; 
-									msg.Text = SSMHDLanguage.SSMHDStrings.STR( "Invalid!" );
-									msg.ShowDialog();
-									Update();
-								}
-								this.TerminateConnection( true );
-								return;
-							}
-
-							License.Instance.Init();
+							if ( ConnectionInfo._status == CommStatus.connected )
+								License.Instance.Init();
 							return;
 							//end if sensor has responded
 						}

@@ -26,6 +26,7 @@ namespace SSMHD.Tests
 		private const string BooksKey = @"Software\OBDELIN\SSMCE\AddressBooks";
 		private readonly string _dir = Path.Combine( Path.GetTempPath(), "comm-" + Guid.NewGuid().ToString( "N" ) );
 		private readonly List<string> _messages = new List<string>();
+		private readonly HashSet<PasswordPopup> _prompts = new HashSet<PasswordPopup>();
 		private BaseForm _host;
 		private string _fileName;
 
@@ -76,8 +77,8 @@ namespace SSMHD.Tests
 
 		/// <summary>
 		/// Answers the windows a job opens while it runs: types password into the password
-		/// popup and presses OK, gives file dialogs _fileName, and closes each message box,
-		/// keeping its text.
+		/// popup (kept in _prompts) and presses OK, gives file dialogs _fileName, and closes each
+		/// message box, keeping its text.
 		/// </summary>
 		private Timer Answer( string password )
 		{
@@ -89,6 +90,7 @@ namespace SSMHD.Tests
 					PopupForm popup = form as PopupForm;
 					if ( popup != null && popup.Popup is PasswordPopup )
 					{
+						_prompts.Add( (PasswordPopup) popup.Popup );
 						popup.Popup.Controls.OfType<TextBox>().First().Text = password;
 						Click( popup.Popup.Controls.Cast<Control>().First( c => c.Text == "OK" ) );
 					}
@@ -152,6 +154,27 @@ namespace SSMHD.Tests
 			}
 			Assert.Equal( expected, job.ConnectionInfo._status );
 			Assert.Equal( expected == CommStatus.disconnected, _messages.Contains( "Invalid password, connection failed!" ) );
+			job.Disconnect();
+		}
+
+		[Fact]
+		public void RefusedPasswordLeavesTheTileAtConnectAndTheNextConnectAsksOnce()
+		{
+			CommJob job = NewJob( WriteSim( "abcd" ) );
+			using ( Timer timer = Answer( "dcba" ) )
+			{
+				job.Connect( new Point( 1, 1 ), true );
+			}
+			Assert.Single( _prompts );
+			Assert.Equal( CommStatus.disconnected, job.ConnectionInfo._status );
+			Assert.Equal( CommStatus.disconnected, job._connectPanel.ConnectionState );
+
+			using ( Timer timer = Answer( "abcd" ) )
+			{
+				job.Connect( new Point( 1, 1 ), true );
+			}
+			Assert.Equal( 2, _prompts.Count );
+			Assert.Equal( CommStatus.connected, job._connectPanel.ConnectionState );
 			job.Disconnect();
 		}
 
