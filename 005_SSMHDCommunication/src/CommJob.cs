@@ -1100,7 +1100,7 @@ namespace SSMHDCommunication
 		/// </summary>
 		private void SensorSearch()
 		{
-			_wxCommSettings._portType = _connectMenuPanel.ConnectionType;
+			_wxCommSettings = _connectMenuPanel.WxCommSettings;
 			_sensorSearchDlg = new AutoDiscoveryDlg( _wxCommSettings, _connectMenuPanel._portCombo.Items );
 			_sensorSearchDlg.Location = BaseGlobals.MultiAdjust( 4, 62, true, true, true );
 			_sensorSearchDlg.ButtonClicked += new AutoDiscoveryDlg.OkCancelEvent( this.AutoDetectionButtonClicked );

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using HDProtocol;
@@ -16,8 +17,8 @@ using Timer = System.Windows.Forms.Timer;
 namespace SSMHD.Tests
 {
 	/// <summary>
-	/// The TCP link, firmware upgrade and bulk upgrade file, against the sensor stand-in
-	/// (stubs/SensorStandIn) run in this process on 127.0.0.1.
+	/// The TCP link, sensor search, firmware upgrade and bulk upgrade file, against the sensor
+	/// stand-in (stubs/SensorStandIn) run in this process on 127.0.0.1.
 	/// </summary>
 	public class LinkTests : IDisposable
 	{
@@ -121,6 +122,49 @@ namespace SSMHD.Tests
 			GeneralConfigurationMsg config = new GeneralConfigurationMsg(HDMsg.AccessType.read);
 			Assert.True(config.Communicate());
 			Assert.StartsWith("VSLINK01", config.SerialNumber);
+		}
+
+		private static void Click(Control button)
+		{
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
+		}
+
+		[Fact]
+		public void SensorSearchSearchesThePortTypedInTheConnectMenu()
+		{
+			CommJob job = StandInAndJob();
+			// The connect menu shows the stand-in's port; the stored settings name a port where
+			// nothing listens.
+			TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+			closed.Start();
+			new BaseRegistry(true).SetString(HKCU, CommKey + @"\Network", "PortNumber", ((IPEndPoint)closed.LocalEndpoint).Port.ToString());
+			closed.Stop();
+			typeof(CommJob).GetMethod("RetrieveSettingsFromRegistry", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(job, null);
+
+			// Presses Search, and Cancel once the search has ended, keeping the sensors listed.
+			string[] found = null;
+			bool searched = false;
+			using (Timer timer = new Timer { Interval = 100 })
+			{
+				timer.Tick += (sender, e) =>
+				{
+					foreach (PopupForm popup in Application.OpenForms.OfType<PopupForm>().Where(p => p.Popup is AutoDiscoveryDlg).ToList())
+					{
+						Control search = popup.Popup.Controls.Cast<Control>().First(c => c.Text == "Search");
+						if (!searched)
+							Click(search);
+						else if (search.Enabled && found == null)
+						{
+							found = popup.Popup.Controls.OfType<ListBox>().First().Items.Cast<string>().ToArray();
+							Click(popup.Popup.Controls.Cast<Control>().First(c => c.Text == "Cancel"));
+						}
+						searched = true;
+					}
+				};
+				timer.Start();
+				typeof(CommJob).GetMethod("SensorSearch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(job, null);
+			}
+			Assert.Equal(new[] { "007/00042" }, found);
 		}
 
 		[Fact]
