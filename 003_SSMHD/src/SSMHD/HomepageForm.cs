@@ -492,6 +492,8 @@ namespace SSMHD
 							CreatePanels();
 							_commJob = new CommJob(ref tmpForm);
 							_commJob.ConnectStatusChange += HandleConnectStatusChange;
+							_commJob._connectPanel.MouseDown += PanelContextMenu;
+							_commJob.UpdateFinished += HandleUpdateFinished;
 
 							EnablePanels(true, false, false, false, false);
 							InitializeHomepage();
