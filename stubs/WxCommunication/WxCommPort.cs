@@ -1,7 +1,9 @@
 // Stand-in: replaces the maker's outside WxCommunication library, which can't be had.
 // Serial links go through System.IO.Ports.SerialPort, network ("inet") links through a TCP stream.
+// A pseudo-terminal (socat), which Mono's SerialPort can't open, is read as a plain device stream.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Net.Sockets;
@@ -63,6 +65,9 @@ namespace WxCommunication
 		private SerialPort _serial;
 		private TcpClient _tcp;
 		private NetworkStream _stream;
+		private FileStream _device;		// a serial device SerialPort can't open (Unix), fed to _rx by _reader
+		private Thread _reader;
+		private readonly List<byte> _rx = new List<byte>();
 		private WxError _lastError = WxError.WX_COMM_NO_ERROR;
 
 		public WxCommPort()
@@ -107,7 +112,7 @@ namespace WxCommunication
 		{
 			get
 			{
-				if ((_serial != null && _serial.IsOpen) || (_tcp != null && _tcp.Connected))
+				if ((_serial != null && _serial.IsOpen) || (_tcp != null && _tcp.Connected) || _device != null)
 					return PortState.OPEN;
 				return PortState.CLOSED;
 			}
@@ -163,7 +168,18 @@ namespace WxCommunication
 					_serial.Handshake = _settings._portFlow == SerialComm.Handshake.hardware ? Handshake.RequestToSend : Handshake.None;
 					if (_settings._rxBufSize > 0)
 						_serial.ReadBufferSize = (int)_settings._rxBufSize;
-					_serial.Open();
+					try
+					{
+						_serial.Open();
+					}
+					catch (Exception) when (Environment.OSVersion.Platform == PlatformID.Unix)
+					{
+						// Mono's SerialPort reads the modem lines, which a pseudo-terminal refuses.
+						_serial = null;
+						_device = new FileStream(name, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+						_reader = new Thread(ReadDevice) { IsBackground = true };
+						_reader.Start(_device);
+					}
 				}
 			}
 			catch (Exception)
@@ -187,9 +203,33 @@ namespace WxCommunication
 			try { if (_serial != null) _serial.Close(); } catch (Exception) { }
 			try { if (_stream != null) _stream.Close(); } catch (Exception) { }
 			try { if (_tcp != null) _tcp.Close(); } catch (Exception) { }
+			try { if (_device != null) _device.Close(); } catch (Exception) { }
+			if (_reader != null)
+				_reader.Abort();	// a read blocked on the closed device would take the next link's bytes
 			_serial = null;
 			_stream = null;
 			_tcp = null;
+			_device = null;
+			_reader = null;
+			lock (_rx)
+				_rx.Clear();
+		}
+
+		/// <summary>Feeds _rx from a device opened as a plain stream until it is closed.</summary>
+		private void ReadDevice(object stream)
+		{
+			FileStream device = (FileStream)stream;
+			byte[] tmp = new byte[4096];
+			try
+			{
+				for (int n; (n = device.Read(tmp, 0, tmp.Length)) > 0; )
+					lock (_rx)
+						if (_device == device)
+							_rx.AddRange(new ArraySegment<byte>(tmp, 0, n));
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		/// <summary>Sends len bytes; returns the count sent, or 0 with LastError set.</summary>
@@ -207,6 +247,8 @@ namespace WxCommunication
 					}
 					_stream.Write(buf, 0, len);
 				}
+				else if (_device != null)
+					_device.Write(buf, 0, len);
 				else
 				{
 					if (_serial == null || !_serial.IsOpen)
@@ -243,6 +285,18 @@ namespace WxCommunication
 						throw new IOException();	// the peer closed the connection
 				}
 				return _stream.Read(buf, offset, Math.Min(count, Math.Max(1, _tcp.Client.Available)));
+			}
+			if (_device != null)
+			{
+				lock (_rx)
+				{
+					count = Math.Min(count, _rx.Count);
+					_rx.CopyTo(0, buf, offset, count);
+					_rx.RemoveRange(0, count);
+				}
+				if (count == 0)
+					Thread.Sleep(Math.Min(left, 5));
+				return count;
 			}
 			if (_serial == null || !_serial.IsOpen)
 				throw new IOException();
@@ -347,6 +401,14 @@ namespace WxCommunication
 					byte[] tmp = new byte[4096];
 					while (_stream != null && _stream.DataAvailable)
 						count += (uint)_stream.Read(tmp, 0, tmp.Length);
+				}
+				else if (_device != null)
+				{
+					lock (_rx)
+					{
+						count = (uint)_rx.Count;
+						_rx.Clear();
+					}
 				}
 				else if (_serial != null && _serial.IsOpen)
 				{

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -16,7 +17,7 @@ using Timer = System.Windows.Forms.Timer;
 namespace SSMHD.Tests
 {
 	/// <summary>
-	/// The TCP link, firmware upgrade and bulk upgrade file, against the sensor stand-in
+	/// The TCP and serial links, firmware upgrade and bulk upgrade file, against the sensor stand-in
 	/// (stubs/SensorStandIn) run in this process on 127.0.0.1.
 	/// </summary>
 	public class LinkTests : IDisposable
@@ -27,6 +28,7 @@ namespace SSMHD.Tests
 		private HDSimulator _sensor;
 		private TcpListener _listener;
 		private Thread _standIn;
+		private Process _socat;
 		private BaseForm _host;
 		private CommJob _job;
 
@@ -44,6 +46,11 @@ namespace SSMHD.Tests
 			HDDriver.Close();
 			if (_host != null)
 				_host.Dispose();
+			if (_socat != null)
+			{
+				_socat.Kill();
+				_socat.WaitForExit();
+			}
 			if (_listener != null)
 			{
 				_listener.Stop();
@@ -118,6 +125,29 @@ namespace SSMHD.Tests
 			Assert.Equal(CommStatus.connected, job.ConnectionInfo._status);
 			Assert.True(upgradeOffered);
 			Assert.Equal("007/00042", job.ConnectionInfo._deviceId);
+			GeneralConfigurationMsg config = new GeneralConfigurationMsg(HDMsg.AccessType.read);
+			Assert.True(config.Communicate());
+			Assert.StartsWith("VSLINK01", config.SerialNumber);
+		}
+
+		[Fact]
+		public void SerialConnectThroughAPseudoTerminalReadsTheSerialNumber()
+		{
+			StandInAndJob();
+			// socat joins a pseudo-terminal to the stand-in. The port is opened as the serial connect
+			// opens each port it tries (CommJob's search would walk every port the system lists).
+			string tty = Path.Combine(_dir, "tty");
+			_socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + tty + " tcp:127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port) { UseShellExecute = false });
+			for (DateTime end = DateTime.Now.AddSeconds(10); !File.Exists(tty) && DateTime.Now < end; )
+				Thread.Sleep(50);
+			WxCommPort.WxCommSettingsStruct settings = new WxCommPort.WxCommSettingsStruct(CommType.serial);
+			settings._portName = "//./" + tty;
+			// an isolated sensor, legacy until its versions are read, as CommJob connects
+			HDDriver.DestNet = 0xff;
+			HDDriver.DestID = 0xffff;
+			HDDriver.IsLegacy = true;
+			Assert.True(HDDriver.Open(settings));
+
 			GeneralConfigurationMsg config = new GeneralConfigurationMsg(HDMsg.AccessType.read);
 			Assert.True(config.Communicate());
 			Assert.StartsWith("VSLINK01", config.SerialNumber);
