@@ -1,7 +1,7 @@
 // Stand-in for the sensor device, which is not rebuilt: a console program that listens on
-// 127.0.0.1, takes the Z1 packets the program sends over its TCP link (socat can join a pseudo
-// serial port to it, but Mono's SerialPort cannot open a pty: see README) and answers each one
-// through the program's own virtual sensor, HDSimulator.
+// 127.0.0.1, takes the Z1 packets the program sends over its TCP link (or over a pseudo serial
+// port socat joins to it: see README) and answers each one through the program's own virtual
+// sensor, HDSimulator, at the address its file holds.
 // Usage: SensorStandIn [port (default 10001)] [virtual sensor .sim file (default standin.sim)]
 using System;
 using System.IO;
@@ -19,6 +19,12 @@ namespace SensorStandIn
 			string file = Path.GetFullPath(args.Length > 1 ? args[1] : "standin.sim");
 			// A new file gets subnet 0, sensor ID 1 (the program refuses ID 0 when settings are saved).
 			HDSimulator sensor = new HDSimulator(file, 1, 0);
+			if (sensor.Start() == 1 && (sensor.SimulationId != 1 || sensor.SimulationSubnet != 0))
+			{
+				// The virtual sensor also answers the address it is made with: remake it with the file's.
+				sensor.Stop();
+				sensor = new HDSimulator(file, (ushort)sensor.SimulationId, (byte)sensor.SimulationSubnet);
+			}
 			if (sensor.Start() != 1)
 			{
 				Console.WriteLine("Virtual sensor " + file + " failed to start: error " + sensor._lastError);
