@@ -245,6 +245,9 @@ namespace SSMHD.Tests
         [Fact]
         public void LicenseShowsNothingLicensedAndApplyingAFileIsRefused()
         {
+            // a new virtual sensor, whose serial number fills the licence record's 16 characters
+            HDDriver.Close();
+            Open(NewFile(".sim"));
             LicenseJob job = new LicenseJob(ref _home);
             Assert.Equal(1, job.StartJob(Point.Empty));
             LicenseForm form = Field<LicenseForm>(job, "_licenseForm");
