@@ -971,6 +971,9 @@ namespace SSMHDCommunication
 							traffViewBroadcastOn.RequestPacket.Header.DestID = 0xffff;
 							traffViewBroadcastOn.RequestPacket.Header.DestNet = 0xff;
 							traffViewBroadcastOn.Communicate();
+							// The driver's destination is the last request's: the next try asks the chosen address again.
+							HDDriver.DestNet = addrNet;
+							HDDriver.DestID = addrID;
 
 							//user canceled
 							if ( this.CancelConnection == true )
