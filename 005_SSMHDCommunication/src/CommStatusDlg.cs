@@ -201,12 +201,14 @@ namespace SSMHDCommunication
 
 			_timer = new System.Windows.Forms.Timer();
 			// The dialog refreshes about every 0.8 s while it is open. KillTimer stops the timer
-			// on dispose so that no tick reaches a disposed dialog.
+			// on dispose, and every close (its buttons, its title bar X) stops it too, so that no
+			// tick reaches a dialog without a parent.
 			_timer.Interval = 800;
 			_timer.Tick += new System.EventHandler(this.TimerTick);
 			_timer.Enabled = true;
 
 			this.Disposed += new System.EventHandler(this.KillTimer);
+			this.DlgBoxEventNotice += delegate { _timer.Enabled = false; };
 		}
 		#endregion
 

@@ -179,6 +179,40 @@ namespace SSMHD.Tests
 		}
 
 		[Fact]
+		public void ConnectionInfoClosedByItsXLetsALaterFailedMessagePass()
+		{
+			CommJob job = NewJob( WriteSim( null ) );
+			using ( Timer timer = Answer( null ) )
+			{
+				job.Connect( new Point( 1, 1 ), true );
+			}
+			using ( Timer timer = new Timer { Interval = 300 } )
+			{
+				timer.Tick += ( s, e ) =>
+				{
+					PopupForm popup = Application.OpenForms.OfType<PopupForm>().FirstOrDefault( f => f.Popup is CommStatusDlg );
+					if ( popup != null )
+						typeof( BaseDlgBox ).GetMethod( "OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance )
+							.Invoke( popup.Popup, new object[] { new MouseEventArgs( MouseButtons.Left, 1, popup.Popup.Width - 4, 4, 0 ) } );
+				};
+				timer.Start();
+				typeof( CommJob ).GetMethod( "ShowCommStatusDlg", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( job, null );
+			}
+			Assert.Empty( Application.OpenForms.OfType<PopupForm>() );
+
+			VersionInformationMsg other = new VersionInformationMsg();
+			other.RequestPacket.Header.DestID = 4321;
+			Assert.False( other.Communicate() );
+			// the closed dialog's timer would resize its missing parent for the new error count
+			for ( int i = 0; i < 100; i++ )
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep( 20 );
+			}
+			job.Disconnect();
+		}
+
+		[Fact]
 		public void AddressBookExportedToAbfImportsBackWithTheSameEntries()
 		{
 			string[] entries = { "Serial?003/00012?SN1?Depot?COM1?9600 bps", "Internet?007/00042?SN2?Bridge?127.0.0.1?10001" };
