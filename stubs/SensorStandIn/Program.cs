@@ -80,6 +80,19 @@ namespace SensorStandIn
 				Z1Packet reply = sensor.ProcessRequest(request);
 				if (reply != null && reply.Buffer != null)
 					link.Write(reply.Buffer, 0, reply.Length);
+				// After a stored interval's first record (0x73) the sensor sends its further lane and
+				// approach records unasked, then an empty one (sub-ID 0xFF) that ends them; the virtual
+				// sensor hands them out on listen requests.
+				if (request.Payload.MsgID == 0x73 && request.Payload.Access == HDMsg.AccessType.read && reply != null && reply.Payload.MsgSubID == 1)
+				{
+					request.Payload.Access = HDMsg.AccessType.listen;
+					do
+					{
+						request.Header.Sequence++;
+						reply = sensor.ProcessRequest(request);
+						link.Write(reply.Buffer, 0, reply.Length);
+					} while (reply.Payload.MsgSubID == 1);
+				}
 			}
 		}
 

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using HDProtocol;
@@ -276,6 +278,46 @@ namespace SSMHD.Tests
             finally
             {
                 Directory.SetCurrentDirectory(cwd);
+            }
+        }
+
+        [Fact]
+        public void DownloadOverTcpFromTheStandInWritesEveryInterval()
+        {
+            // The same sensor file behind the stand-in, reached over TCP.
+            HDDriver.Close();
+            HDSimulator sensor = new HDSimulator(Path.Combine(_dir, "data.sim"), 1, 1);
+            Assert.Equal(1, sensor.Start());
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            System.Threading.Thread standIn = new System.Threading.Thread(() => SensorStandIn.Program.Listen(listener, sensor)) { IsBackground = true };
+            standIn.Start();
+            WxCommPort.WxCommSettingsStruct settings = new WxCommPort.WxCommSettingsStruct(CommType.inet);
+            settings._netAddress.AddressString = "127.0.0.1";
+            settings._portNum.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            HDDriver.DestNet = 1;
+            HDDriver.DestID = 1;
+            try
+            {
+                Assert.True(HDDriver.Open(settings));
+                DataDownloadForm form = OpenDownloadForm("tcp");
+                List<string> dialogs = AnswerDialogs(() => Call(form, "StartDownloadClick", form, EventArgs.Empty));
+                string file = Field<string>(form, "_logFileName");
+                form.Close();
+
+                Assert.Contains(dialogs, d => d.Contains("Download Report"));
+                DownloadFileParser.FilePath = file;
+                int intervals = DownloadFileParser.GetMetadata().TotalIntervals;
+                Assert.True(intervals >= 120);
+                // Four lanes per interval: the first record answers the request, the sensor sends the others.
+                Assert.Equal(4 * intervals, DownloadFileParser.GetDataRows().Count);
+            }
+            finally
+            {
+                HDDriver.Close();
+                listener.Stop();
+                standIn.Join(5000);
+                sensor.Stop();
             }
         }
 
