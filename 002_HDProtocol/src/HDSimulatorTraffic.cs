@@ -511,23 +511,13 @@ namespace HDProtocol
 			return v;
 		}
 
-		/// <summary>Lanes (0-based) of each approach of msg 17 that has lanes.</summary>
+		/// <summary>Active lanes (0-based) of each approach of msg 17 that has lanes.</summary>
 		private List<List<int>> Approaches(int laneCount)
 		{
 			List<List<int>> result = new List<List<int>>();
-			byte[] a = Get(17, 0);
-			if (a == null)
-				return result;
-			int n = a[0], pos = 2 + 10 * n;
-			for (int i = 0; i < n && 2 + 9 * n + i < a.Length; i++)
+			foreach (List<int> approach in ApproachLanes())
 			{
-				List<int> lanes = new List<int>();
-				for (int k = 0; k < a[2 + 9 * n + i] && pos < a.Length; k++, pos++)
-				{
-					int lane = a[pos] > 0 ? a[pos] - 1 : 0;
-					if (lane < laneCount && !lanes.Contains(lane))
-						lanes.Add(lane);
-				}
+				List<int> lanes = approach.FindAll(lane => lane < laneCount);
 				if (lanes.Count > 0)
 					result.Add(lanes);
 			}

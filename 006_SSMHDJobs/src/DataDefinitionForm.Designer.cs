@@ -1595,6 +1595,7 @@ namespace SSMHDJobs
 
             do
             {
+                noFail = true;
                 if (HDDriver.IsLegacy)
                 {
                     var laneMsg = new ActiveLaneInformationMsg(HDMsg.AccessType.ACCESS_TYPE_READ_ONLY);

@@ -858,8 +858,6 @@ namespace SSMHDJobs
 						return true;
 					}
 
-					arr.Add(msg.Lane);
-
 					int i;
 					for (i = 0; i < numLanes; i++)
 					{

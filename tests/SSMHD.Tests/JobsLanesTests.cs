@@ -115,9 +115,12 @@ namespace SSMHD.Tests
             return form;
         }
 
-        [Fact]
-        public void LaneSetupReadsTheSensorsSavedLanes()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void LaneSetupReadsTheSensorsSavedLanes(bool legacy)
         {
+            HDDriver.IsLegacy = legacy;
             LaneConfigForm form = OpenLaneSetup();
             try
             {
@@ -231,9 +234,13 @@ namespace SSMHD.Tests
             }
         }
 
-        [Fact]
-        public void LaneSaveThroughThePromptReturnsAndReachesTheSensor()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void LaneSaveThroughThePromptReturnsAndReachesTheSensor(bool legacy)
         {
+            // lanes read and saved through the older or the current messages (0x0C and others, or 38)
+            HDDriver.IsLegacy = legacy;
             LaneConfigForm form = OpenLaneSetup();
             // Yes in the save prompt; its saving style used to repaint itself without end (a crash under Mono)
             System.Windows.Forms.Timer yes = new System.Windows.Forms.Timer { Interval = 100 };
@@ -266,9 +273,15 @@ namespace SSMHD.Tests
                 WaitFor(() => false, 1500);
                 Assert.True(form.CloseTheThing);
 
+                // read back through the older message
+                HDDriver.IsLegacy = true;
                 SavedCfgMsg saved = new SavedCfgMsg(HDMsg.AccessType.read);
                 Assert.True(saved.Communicate());
+                // the two lanes made one excluded area; the active lanes past the licence are not saved
+                Assert.Equal(1, saved.NumLanes);
                 Assert.Equal(LaneState.excluded, saved.LanesArr[0]._state);
+                Assert.Equal(20.0, saved.LanesArr[0]._nearRange);
+                Assert.Equal(44.0, saved.LanesArr[0]._farRange);
             }
             finally
             {

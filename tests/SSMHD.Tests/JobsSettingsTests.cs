@@ -131,11 +131,16 @@ namespace SSMHD.Tests
             }
         }
 
-        [Fact]
-        public void SettingsWritesDescriptionAndUnitsAndShowsThemWhenOpenedAgain()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SettingsWritesDescriptionAndUnitsAndShowsThemWhenOpenedAgain(bool legacy)
         {
+            // the older or the current message layouts (0 or 0x2A)
+            HDDriver.IsLegacy = legacy;
             Assert.Equal("North ramp", SaveDescriptionAndUnits("North ramp", 1));
-            // written with SaveToFlash: a new connection to the same sensor file still has them
+            // written with SaveToFlash: a new connection to the same sensor file still has them,
+            // read through the older layout
             HDDriver.Close();
             Open(_sim);
             GeneralConfigurationMsg read = new GeneralConfigurationMsg(HDMsg.AccessType.read);
