@@ -261,10 +261,16 @@ namespace LorvoRa
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            base.OnMouseDown(e);
-            if (e == null || _state == PanelState.Disabled || e.Button != MouseButtons.Left)
+            // A left press on an image item belongs to the item, which acts on its release: the
+            // panel's MouseDown is raised only for presses on the panel itself (the connect menu
+            // hides on it).
+            bool left = e != null && _state != PanelState.Disabled && e.Button == MouseButtons.Left;
+            int hit = left ? HitImage(new Point(e.X, e.Y)) : -1;
+            if (hit < 0)
+                base.OnMouseDown(e);
+            if (!left)
                 return;
-            _pressedImage = HitImage(new Point(e.X, e.Y));
+            _pressedImage = hit;
             if (_pressedImage >= 0)
             {
                 ImagePanelItem item = (ImagePanelItem)_images[_pressedImage];

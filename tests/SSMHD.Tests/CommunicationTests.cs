@@ -213,6 +213,36 @@ namespace SSMHD.Tests
 		}
 
 		[Fact]
+		public void PressOnTheConnectMenusAddressBookIconReachesItsClick()
+		{
+			CommJob job = NewJob( WriteSim( null ) );
+			ConnectMenuPanel menu = job._connectMenuPanel;
+			_host.Controls.Add( menu );
+			typeof( CommJob ).GetMethod( "CommTypeClick", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( job, new object[] { "Serial", 0 } );
+			Rectangle icon = menu.Images.OfType<ImagePanelItem>().First( i => i.Name == "Phonebook" ).GetImageRect();
+			MouseEventArgs at = new MouseEventArgs( MouseButtons.Left, 1, icon.X + icon.Width / 2, icon.Y + icon.Height / 2, 0 );
+			typeof( Control ).GetMethod( "OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( menu, new object[] { at } );
+			// A menu hidden by the press gets no release.
+			Assert.True( menu.Visible );
+
+			bool opened = false;
+			using ( Timer timer = new Timer { Interval = 100 } )
+			{
+				timer.Tick += ( s, e ) =>
+				{
+					foreach ( AddressBookForm book in Application.OpenForms.OfType<AddressBookForm>().ToList() )
+					{
+						opened = true;
+						book.DialogResult = DialogResult.Cancel;
+					}
+				};
+				timer.Start();
+				typeof( Control ).GetMethod( "OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( menu, new object[] { at } );
+			}
+			Assert.True( opened );
+		}
+
+		[Fact]
 		public void AddressBookExportedToAbfImportsBackWithTheSameEntries()
 		{
 			string[] entries = { "Serial?003/00012?SN1?Depot?COM1?9600 bps", "Internet?007/00042?SN2?Bridge?127.0.0.1?10001" };
