@@ -28,6 +28,7 @@ namespace HDProtocol
 				Narrow(data, 2, legacy, 3, 32);
 				Narrow(data, 66, legacy, 35, 32);
 				Array.Copy(data, 130, legacy, 67, 17);
+				UnitsChanging(legacy);
 				_store[0] = legacy;
 				return data;
 			}

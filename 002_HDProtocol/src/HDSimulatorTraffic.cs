@@ -45,6 +45,32 @@ namespace HDProtocol
 			}
 		}
 
+		/// <summary>
+		/// A general configuration write (record as kept: sub, then data) that switches between feet
+		/// (0) and metres (1, 2): the kept lanes (msg 12 sub 0 and 1) stay where they are on the road,
+		/// so their ranges are given in the new unit.
+		/// </summary>
+		private void UnitsChanging(byte[] general)
+		{
+			int units = general.Length > 83 ? general[83] : 0;
+			if ((units == 0) == (Units == 0))
+				return;
+			double factor = units == 0 ? 3.2808399 : 1 / 3.2808399;
+			for (int keySub = 0; keySub < 2; keySub++)
+			{
+				byte[] cfg = Get(0x0C, keySub) ?? (keySub == 0 ? Default(0x0C, 0) : null);
+				for (int i = 0; cfg != null && cfg.Length > 1 && i < cfg[1] && 2 + 6 * i + 5 < cfg.Length; i++)
+					for (int p = 2 + 6 * i; p < 6 + 6 * i; p += 2)
+					{
+						int raw = Math.Min(0xFFFF, (int)(((cfg[p] << 8) | cfg[p + 1]) * factor + 0.5));
+						cfg[p] = (byte)(raw >> 8);
+						cfg[p + 1] = (byte)raw;
+					}
+				if (cfg != null)
+					_store[(0x0C << 8) | keySub] = cfg;
+			}
+		}
+
 		/// <summary>The file's average speed in the sensor's speed unit (mph, km/h when metric).</summary>
 		private double SensorSpeed
 		{

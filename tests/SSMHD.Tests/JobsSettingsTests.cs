@@ -149,6 +149,26 @@ namespace SSMHD.Tests
             Assert.Equal("North ramp", read.Description.TrimEnd('\0'));
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void UnitsChangedInSettingsKeepTheSensorsLanesWhereTheyAreOnTheRoad(bool legacy)
+        {
+            HDDriver.IsLegacy = legacy;
+            // a new sensor's first lane is 20-32 ft: in metres after Metric, in feet again after Standard
+            foreach (double feetPerUnit in new[] { 3.2808399, 1.0 })
+            {
+                SaveDescriptionAndUnits("North ramp", feetPerUnit == 1.0 ? 0 : 1);
+                HDDriver.IsLegacy = true;
+                SavedCfgMsg saved = new SavedCfgMsg(HDMsg.AccessType.read);
+                Assert.True(saved.Communicate());
+                HDDriver.IsLegacy = legacy;
+                Assert.Equal(4, saved.NumLanes);
+                Assert.Equal(20 / feetPerUnit, saved.LanesArr[0]._nearRange, 1);
+                Assert.Equal(32 / feetPerUnit, saved.LanesArr[0]._farRange, 1);
+            }
+        }
+
         [Fact]
         public void SettingsKeepsOnlyTheCharactersTheDescriptionFieldTakes()
         {
