@@ -68,11 +68,11 @@ namespace SensorStandIn
 		private static void Serve(Stream link, HDSimulator sensor)
 		{
 			byte[] header = new byte[11];
-			while (Read(link, header, 11))
+			while (Read(link, header, 11, true))
 			{
 				// The size field holds the payload length less one.
 				byte[] payload = new byte[header[9] + 1];
-				if (!Read(link, payload, payload.Length))
+				if (!Read(link, payload, payload.Length, false))
 					return;
 				Z1Packet request = new Z1Packet(PacketMode.request);
 				request.Payload = new Z1Payload(payload);
@@ -96,8 +96,8 @@ namespace SensorStandIn
 			}
 		}
 
-		/// <summary>Reads count bytes, after skipping anything before a packet's "Z1" start.</summary>
-		private static bool Read(Stream link, byte[] buffer, int count)
+		/// <summary>Reads count bytes; for a header, after skipping anything before a packet's "Z1" start.</summary>
+		private static bool Read(Stream link, byte[] buffer, int count, bool header)
 		{
 			for (int got = 0; got < count; )
 			{
@@ -105,7 +105,7 @@ namespace SensorStandIn
 				if (n <= 0)
 					return false;
 				got += n;
-				if (count == 11 && got >= 2 && (buffer[0] != 0x5a || buffer[1] != 0x31))
+				if (header && got >= 2 && (buffer[0] != 0x5a || buffer[1] != 0x31))
 				{
 					Array.Copy(buffer, 1, buffer, 0, --got);
 				}

@@ -131,6 +131,21 @@ namespace SSMHD.Tests
 			Assert.StartsWith("VSLINK01", config.SerialNumber);
 		}
 
+		[Fact]
+		public void SevenCharacterPasswordIsSetOverTcpAndOnlyItLogsIn()
+		{
+			CommJob job = StandInAndJob();
+			Connect(job, (sender, e) => Application.OpenForms.OfType<VersionControlForm>().ToList().ForEach(form => form.Close()));
+			// as the connect menu's password key turns protection on; 7 characters make an 11-byte payload
+			PasswordEnableDisableMsg enable = new PasswordEnableDisableMsg(HDMsg.AccessType.Reset, false);
+			enable.PasswordEnabled = true;
+			enable.Password = "tr4ffic";
+			Assert.True(enable.Communicate());
+
+			Assert.False(new SensorLoginMsg(HDMsg.AccessType.Reset, true, "tr4ffix").Communicate());
+			Assert.True(new SensorLoginMsg(HDMsg.AccessType.Reset, true, "tr4ffic").Communicate());
+		}
+
 		private static void Click(Control button)
 		{
 			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
