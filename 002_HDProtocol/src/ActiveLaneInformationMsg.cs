@@ -124,8 +124,8 @@ namespace HDProtocol
 						RequestPacket.Payload.Data = new byte[3];
 						RequestPacket.Payload.Data[0] = lhs;
 					}
-					// The setter writes byte 2, while the getter reads byte 1.
-					RequestPacket.Payload.Data[2] = value;
+					// The setter writes byte 1, which is the byte the getter reads.
+					RequestPacket.Payload.Data[1] = value;
 				}
 			}
 		}
@@ -163,7 +163,7 @@ namespace HDProtocol
 				else
 				{
 					// When the buffer grows, bytes 0 and 1 are carried over and capped at 22.
-					len = (value *17)+1;
+					len = (value *17)+3;
 					byte rhs = 0;
 					byte lhs = 0;
 					if(RequestPacket.Payload.Data == null || RequestPacket.Payload.Data.Length < len )
@@ -260,10 +260,13 @@ namespace HDProtocol
 				int size = 16;
 				if(_isLegacy)
 					size = 8;
+				int header = 3;
+				if(_isLegacy)
+					header = 1;
 				// Every lane takes a description of the given size plus one direction byte. For
-				// example, 2 newer lanes take 1+2*17 = 35 bytes.
-				base.RequestPacket.Payload.Data = new Byte[1+(value.Length*(size+1))];
-				int pos = 1; // array position. start after the length byte.
+				// example, 2 newer lanes take 3+2*17 = 37 bytes.
+				base.RequestPacket.Payload.Data = new Byte[header+(value.Length*(size+1))];
+				int pos = header; // array position. start after the header.
 				int id = pos+size; // direction byte position, after the description
 				
 				for(int i=0;i<value.Length;i++)
@@ -288,14 +291,13 @@ namespace HDProtocol
 					}
 					else
 					{						
-						for(int j=0;j<desc.Length;j++)
+						for(int j=0;j<desc.Length && j<size/2;j++)
 						{
 							byte lhs = (byte)(desc[j] & 0xff);
-							// The j++ here advances the loop over the description characters while
-							// the byte index moves as well.
-							byte rhs = (byte)((desc[j++] & 0xff00)>>8);
-							RequestPacket.Payload.Data[pos + j] = rhs;
-							RequestPacket.Payload.Data[pos + j +1] = lhs;
+							// Each character takes two bytes, the high byte first.
+							byte rhs = (byte)((desc[j] & 0xff00)>>8);
+							RequestPacket.Payload.Data[pos + (2*j)] = rhs;
+							RequestPacket.Payload.Data[pos + (2*j) +1] = lhs;
 						}
 					}
 
@@ -303,7 +305,7 @@ namespace HDProtocol
 					pos += (size+1);
 					id = pos+size;
 				}
-				RequestPacket.Payload.Data[0] = (byte)value.Length;
+				RequestPacket.Payload.Data[header-1] = (byte)value.Length;
 				if(_isLegacy)
 					RequestPacket.Payload.MsgSubID = (byte)value.Length;
 			}
