@@ -209,7 +209,7 @@ namespace HDProtocol
                             RequestPacket.Payload.Data[jj] = 0;
                         }
 
-                        string tempString = value[ii];
+                        string tempString = value[ii] ?? "";
                         int counter = 0;
 
                         // Start at 1 = same thing as offset+0
@@ -240,7 +240,7 @@ namespace HDProtocol
                 byte[] direction = new byte[NumApproachesInMsg];
 
                 // Skip the configured ApDesc
-                int offset = NumApproachesInMsg * 8 + 1;
+                int offset = NumApproachesInMsg * (_isLegacy ? 8 : 16) + 1;
 
                 // Copy out the data portion from the response message
                 for (int i = 0; i < direction.Length; i++) // Because this is out of order, we need to go through and save off each direction
@@ -279,9 +279,9 @@ namespace HDProtocol
             }
             set
             {
-                // Directions are placed after the TMSID and 8 bytes per approach, counted from the
-                // request's MsgSubID, which must be set before this runs.
-                int size = RequestPacket.Payload.MsgSubID * 8 + 1;
+                // Directions are placed after the TMSID and one description block per approach (8 bytes
+                // legacy, 16 new), counted from the request's MsgSubID, which must be set before this runs.
+                int size = RequestPacket.Payload.MsgSubID * (_isLegacy ? 8 : 16) + 1;
 
                 // Increase size of the actual data array if necessary
                 if (RequestPacket.Payload.Data.Length < value.Length + size)
