@@ -185,6 +185,7 @@ namespace HDProtocol
 
 
 
+                int msgStartLoc = byteLoc;
                 byte[] dataBt = null;
                 if (numMsgs == 1)
                 {
@@ -229,6 +230,7 @@ namespace HDProtocol
                             dataBt[incomingLoc] = _dataArr[m++];
 
                         byteLoc = dataBt.Length - 5;
+                        numMsgs = (_dataArr.Length + 5) / MAX_BYTES_PER_MSG + 1;
                     }
 
                     else
@@ -263,6 +265,7 @@ namespace HDProtocol
                     bRet = Communicate();
                     if (MessageResult == 61)
                     {
+                        byteLoc = msgStartLoc;
                         i--;
                         break;
                     }
