@@ -25,9 +25,8 @@ namespace HDProtocol
 				if(RequestPacket.Payload == null || RequestPacket.Payload.Data == null) return pwd;
 				for(int i=0;i< RequestPacket.Payload.Data[0];i++)
 				{
-					// Adding a byte to a string appends its decimal digits, not the character, so
-					// "A" comes back as "65".
-					pwd += RequestPacket.Payload.Data[i+1];
+					// Each byte is cast to a char so the character is appended, not its decimal digits.
+					pwd += (char)RequestPacket.Payload.Data[i+1];
 				}
 				return pwd;
 			}
@@ -42,7 +41,7 @@ namespace HDProtocol
 				string newPwd = "";
 				for(int i=0;i<RequestPacket.Payload.Data[pos];i++)
 				{
-					newPwd += RequestPacket.Payload.Data[pos+1+i];
+					newPwd += (char)RequestPacket.Payload.Data[pos+1+i];
 				}
 				return newPwd;
 			}

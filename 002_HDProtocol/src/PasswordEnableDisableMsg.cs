@@ -101,9 +101,8 @@ namespace HDProtocol
                 // value to the string.
                 for (int i = 0; i < RequestPacket.Payload.Data.Length; i++)
                 {
-                    // This appends each byte's decimal value, not its character. For example,
-                    // bytes 65 and 66 produce "6566".
-                    strPassword += RequestPacket.Payload.Data[i];
+                    // Each byte is cast to a char so the character is appended, not its decimal digits.
+                    strPassword += (char)RequestPacket.Payload.Data[i];
                 }
                 SensorLoginMsg loginMsg = new SensorLoginMsg(AccessType.read);
                 loginMsg.DecodePassword(strPassword);
