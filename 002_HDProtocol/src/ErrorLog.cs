@@ -84,9 +84,14 @@ namespace HDProtocol
 
             set
             {
-                // With an empty log the setter does nothing at all, so the capacity stays
-                // unchanged until an entry exists.
-                if (_numEntries > 0)
+                // With an empty log only the backing array and capacity are replaced, as there
+                // are no entries to keep.
+                if (_numEntries == 0)
+                {
+                    _entryArr = new ErrorLogEntry[value];
+                    _maxSz = value;
+                }
+                else
                 {                    
                     int i = 0;
                     ErrorLogEntry[] tempArr;
