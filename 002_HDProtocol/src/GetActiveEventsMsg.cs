@@ -133,7 +133,8 @@ namespace HDProtocol
         {
             get
             {
-                // Holds the value from the last Velocity_F read, or true if none has run yet.
+                //reading the velocity refreshes the direction flag
+                float velocity = Velocity_F;
                 return _negDirection;
             }
         }
