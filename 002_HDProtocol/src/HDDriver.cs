@@ -631,8 +631,8 @@ namespace HDProtocol
 			do
 			{
 				retry = false;
-				int send_result = 0;
-				if ((int)_requestPacket.Payload.Access < 2)
+				int send_result = (tmpList != null) ? 1 : 0;
+				if ((int)_requestPacket.Payload.Access < 2 && tmpList == null)
 				{
 					_port.FlushRxBuffer();
 					_bulkBuffer.Clear();
@@ -1038,9 +1038,9 @@ namespace HDProtocol
 		{
 
 			// which releases are needed to be supported
-			if (_major_version > year) return true;
-			else if (_major_version == year && _minor_version > day) return true;
-			else if (_major_version == year && _minor_version == month && _build_version >= day) return true;
+			if (_sensorYear > year) return true;
+			else if (_sensorYear == year && _sensorMonth > month) return true;
+			else if (_sensorYear == year && _sensorMonth == month && _sensorDay >= day) return true;
 
 			return false;
 		}
