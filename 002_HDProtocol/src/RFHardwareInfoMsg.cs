@@ -58,9 +58,9 @@ namespace HDProtocol
                 else if (value < 2013)
                     value = 2013;
 
-                // The year is stored through StoreBytesToBuffer with the plain integer, not
-                // through IntToBinaryCodedDecimal, even though reads decode it as BCD.
-                StoreBytesToBuffer(RequestPacket.Payload.Data, 0, 2, value);
+                // The year is stored as two BCD bytes, matching how reads decode it.
+                RequestPacket.Payload.Data[0] = (byte)(((value / 1000 % 10) << 4) | (value / 100 % 10));
+                RequestPacket.Payload.Data[1] = (byte)(((value / 10 % 10) << 4) | (value % 10));
             }
         }
         #endregion
@@ -84,7 +84,7 @@ namespace HDProtocol
                 else if (value < 1)
                     value = 1;
 
-                StoreBytesToBuffer(RequestPacket.Payload.Data, 2, 1, value);
+                RequestPacket.Payload.Data[2] = (byte)(((value / 10) << 4) | (value % 10));
             }
         }
         #endregion
@@ -108,7 +108,7 @@ namespace HDProtocol
                 else if (value < 1)
                     value = 1;
 
-                StoreBytesToBuffer(RequestPacket.Payload.Data, 3, 1, value);
+                RequestPacket.Payload.Data[3] = (byte)(((value / 10) << 4) | (value % 10));
             }
         }
         #endregion
