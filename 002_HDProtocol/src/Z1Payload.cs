@@ -118,8 +118,8 @@ namespace HDProtocol
 		}
 
 		/// <summary>
-		/// Data assigned later is copied in from index 3; the buffer grows when too short but never
-		/// shrinks, so shorter data leaves old bytes behind.
+		/// Data assigned later is copied in from index 3; the buffer is resized to fit the data
+		/// whenever its length differs.
 		/// </summary>
 		public byte[] Buffer
 		{
@@ -127,13 +127,13 @@ namespace HDProtocol
 			{
 				if (_data != null)
 				{
-					if (_buffer.Length < (_data.Length + 4))
+					if (_buffer.Length != (_data.Length + 4))
 					{
 						byte data0 = _buffer[0];
 						byte data1 = _buffer[1];
 						byte data2 = _buffer[2];
 
-						// Growing drops the old checksum byte, so the checksum must be regenerated
+						// Resizing drops the old checksum byte, so the checksum must be regenerated
 						// after this.
 						_buffer = new byte[_data.Length + 4];
 
