@@ -117,6 +117,22 @@ namespace SSMHD.Tests
 		}
 
 		[Fact]
+		public void PressAndReleaseOnTheZoomControlsEdgeKeepsTheZoom()
+		{
+			Form none = null;
+			HomepageForm home = new HomepageForm(ref none, new Point(0, 0), false, false, false);
+			home.Show();
+			Pump(3000);
+			double zoom = BaseGlobals.ZoomFactor;
+			Rectangle zoomTool = (Rectangle) typeof(HomepageForm).GetField("_zoomToolRect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(home);
+			MouseEventArgs edge = new MouseEventArgs(MouseButtons.Left, 1, zoomTool.X + 1, zoomTool.Y + zoomTool.Height / 2, 0);
+			typeof(HomepageForm).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(home, new object[] { edge });
+			typeof(HomepageForm).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(home, new object[] { edge });
+			Assert.Equal(zoom, BaseGlobals.ZoomFactor);
+			home.Dispose();
+		}
+
+		[Fact]
 		public void BuildVersionClosesFromItsTitleBarX()
 		{
 			Form none = null;

@@ -425,7 +425,7 @@ namespace SSMHD
                         Update();
             			new MessageDlg(SSMHDStrings.STR("Magnification too large for current screen resolution."), (int) BoxType.Warning, true, ActualBounds, 3000, 170, 80) { Text = SSMHDStrings.STR("Cannot magnify"), Icon = Icon }.ShowDialog();
             		}
-	            	else if (_tmpZoom != BaseGlobals.ZoomFactor)
+	            	else if (_tmpZoom > 0 && _tmpZoom != BaseGlobals.ZoomFactor)
     	        	{
     	        		// The order matters. Open windows are closed and the form is hidden before
     	        		// relocating. Relocation needs the old ZoomFactor, and resizing then
