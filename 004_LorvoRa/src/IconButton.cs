@@ -527,7 +527,7 @@ namespace LorvoRa
             int height = (int)(((float)Height / (BaseGlobals.ZoomFactor * BaseGlobals.DpiFactor)) + 0.5);
             int x = 0;
             int y = 0;
-            if (_icons != null && _icons.Length != 0 && _iconIndex >= 0)
+            if (_icons != null && _icons.Length != 0 && _iconIndex >= 0 && _iconIndex < _icons.Length)
             {
                 _icon = _icons[_iconIndex];
                 if (_icon.Width < width)
