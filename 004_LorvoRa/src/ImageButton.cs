@@ -155,7 +155,7 @@ namespace LorvoRa
         {
             set
             {
-                _bitmap = value;
+                _image = value;
                 this.Invalidate();
             }
         }
