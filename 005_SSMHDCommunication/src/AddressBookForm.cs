@@ -110,6 +110,7 @@ namespace SSMHDCommunication {
 				_bookCombo.Bounds = BaseGlobals.MultiAdjust(4, 8, 140, 17, true, true, true);
 			}
 			_bookCombo.SelectedIndexChanged += new EventHandler(BookComboSelectedIndexChanged);
+			_bookCombo.MouseDown += new MouseEventHandler(BookCombo_MouseDown);
 			Controls.Add(_bookCombo);
 
 			// Address List View
@@ -799,7 +800,11 @@ namespace SSMHDCommunication {
 				sr.Close();
 
 				// Last few things
-				_bookCombo.SelectedIndex = index;
+				if (_bookCombo.SelectedIndex == index) {
+					BookComboSelectedIndexChanged(_bookCombo, EventArgs.Empty);
+				} else {
+					_bookCombo.SelectedIndex = index;
+				}
 			}
 		}
 
