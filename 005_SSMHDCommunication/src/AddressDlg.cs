@@ -229,6 +229,7 @@ namespace SSMHDCommunication
 
 					_okButton.Bounds = BaseGlobals.MultiAdjust( 41, 75, 64, 17 ); 
 					_cancelButton.Bounds = BaseGlobals.MultiAdjust( 115, 75, 64, 17 );
+					_okButton.Enabled = false;
 					break;
 				case Style.filter_book:
 				{
