@@ -418,10 +418,6 @@ namespace SSMHDCommunication
 										_caldavioVersionOlder = true;
 									}
 								}
-								else
-								{
-									_caldavioVersionOlder = false;
-								}
 							}
 
 							if (i == 3)	// If FPAA
@@ -496,6 +492,7 @@ namespace SSMHDCommunication
 			}
 			catch(Exception)
 			{
+				status = CompatibilityStatus.incompatible;
 			}
 			return status;
 		}
