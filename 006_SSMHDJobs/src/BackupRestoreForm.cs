@@ -994,8 +994,8 @@ namespace SSMHDJobs
 						save.SetStringData("Lane" + i + ".Description", li.Lanes[i].Description.Trim('\0'));
 						save.SetStringData("Lane" + i + ".Direction", li.Lanes[i].Direction.ToString());
 						save.SetStringData("Lane" + i + ".State", li.Lanes[i].State.ToString());
-						save.SetStringData("Lane" + i + ".NearRange", sm.LanesArr[i]._nearRange.ToString("0.00"));
-						save.SetStringData("Lane" + i + ".FarRange", sm.LanesArr[i]._farRange.ToString("0.00"));
+						save.SetStringData("Lane" + i + ".NearRange", sm.LanesArr[i]._nearRange.ToString("0.00", _decimalFormat));
+						save.SetStringData("Lane" + i + ".FarRange", sm.LanesArr[i]._farRange.ToString("0.00", _decimalFormat));
 					}
 					return true;
 				}
@@ -1041,15 +1041,15 @@ namespace SSMHDJobs
 							}
 							save.SetStringData("Lane" + i + ".Direction", laneDirection.ToString());
 							save.SetStringData("Lane" + i + ".State", ((int)slm.State).ToString());
-							save.SetStringData("Lane" + i + ".NearRange", slm.NearBoundary.ToString("0.00"));
-							save.SetStringData("Lane" + i + ".FarRange", slm.FarBoundary.ToString("0.00"));
+							save.SetStringData("Lane" + i + ".NearRange", slm.NearBoundary.ToString("0.00", _decimalFormat));
+							save.SetStringData("Lane" + i + ".FarRange", slm.FarBoundary.ToString("0.00", _decimalFormat));
 							// On newer drivers the tuning values are stored per lane here.
 							// BackupRadarTuning therefore writes nothing for them.
-							save.SetStringData("RadarTuning.Lane" + i + ".DefaultLoopSizeFactor", slm.DefaultLoopSizeAddFactor.ToString("0.00"));
-							save.SetStringData("RadarTuning.Lane" + i + ".SpeedMultiplier", slm.SpeedMultiplier.ToString("0.00"));
-							save.SetStringData("RadarTuning.Lane" + i + ".ThresholdMultiplier", slm.ThresholdMultiplier.ToString("0.00"));
-							save.SetStringData("RadarTuning.Lane" + i + ".VolumeMultiplier", slm.VolumeMultiplier.ToString("0.00"));
-							save.SetStringData("RadarTuning.Lane" + i + ".MinGapMultiplier", slm.MinGapMultiplier.ToString("0.00"));
+							save.SetStringData("RadarTuning.Lane" + i + ".DefaultLoopSizeFactor", slm.DefaultLoopSizeAddFactor.ToString("0.00", _decimalFormat));
+							save.SetStringData("RadarTuning.Lane" + i + ".SpeedMultiplier", slm.SpeedMultiplier.ToString("0.00", _decimalFormat));
+							save.SetStringData("RadarTuning.Lane" + i + ".ThresholdMultiplier", slm.ThresholdMultiplier.ToString("0.00", _decimalFormat));
+							save.SetStringData("RadarTuning.Lane" + i + ".VolumeMultiplier", slm.VolumeMultiplier.ToString("0.00", _decimalFormat));
+							save.SetStringData("RadarTuning.Lane" + i + ".MinGapMultiplier", slm.MinGapMultiplier.ToString("0.00", _decimalFormat));
 							save.SetStringData("RadarTuning.Lane" + i + ".DirectionProtection", slm.DirectionProtection.ToString());
 							save.SetStringData("Lane" + i + ".ApproachesBitmap", slm.ApproachesBitmap.ToString());
 						}
@@ -1411,7 +1411,7 @@ namespace SSMHDJobs
 			// Only bits 8..15 count as the whole part, so the result is always below 256.
 			float feet = (float)((size & 0xFF00) >> 8);
 			feet += (float)(size & 0xFF) / 256.0f;
-			temp = feet.ToString("0.0");
+			temp = feet.ToString("0.0", _decimalFormat);
 			return temp;
 		}
 		/// <summary>
@@ -1810,7 +1810,7 @@ namespace SSMHDJobs
 				save.SetStringData("Classification.Count", cc.BoundaryCount.ToString());
 				for (int i = 0; i < cc.BoundaryCount; i++)
 				{
-					save.SetStringData("Class" + i + ".UpperBound", cc.ClassificationBoundaries[i].ToString("0.00"));
+					save.SetStringData("Class" + i + ".UpperBound", cc.ClassificationBoundaries[i].ToString("0.00", _decimalFormat));
 				}
 				return true;
 			}
@@ -1885,7 +1885,7 @@ namespace SSMHDJobs
 				// returned.
 				for (int i = 0; i < msg.BoundaryCount && i < msg.SpeedBoundaries.Length; i++)
 				{
-					save.SetStringData("SpeedBin" + i + ".UpperBound", msg.SpeedBoundaries[i].ToString("0.00"));
+					save.SetStringData("SpeedBin" + i + ".UpperBound", msg.SpeedBoundaries[i].ToString("0.00", _decimalFormat));
 				}
 				return true;
 			}
@@ -2345,11 +2345,11 @@ namespace SSMHDJobs
 					save.SetStringData("RadarTuning.ConfiguredLanes", msg.ConfiguredLanes.ToString());
 					for (int i = 0; i < msg.ConfiguredLanes; i++)
 					{
-						save.SetStringData("RadarTuning.Lane" + i + ".DefaultLoopSizeFactor", msg.TuningParams[i].DefaultLoopSizeFactor.ToString("0.00"));
-						save.SetStringData("RadarTuning.Lane" + i + ".MinGapMultiplier", msg.TuningParams[i].MinGapMultiplier.ToString("0.00"));
-						save.SetStringData("RadarTuning.Lane" + i + ".SpeedMultiplier", msg.TuningParams[i].SpeedMultiplier.ToString("0.00"));
-						save.SetStringData("RadarTuning.Lane" + i + ".ThresholdMultiplier", msg.TuningParams[i].ThresholdMultiplier.ToString("0.00"));
-						save.SetStringData("RadarTuning.Lane" + i + ".VolumeMultiplier", msg.TuningParams[i].VolumeMultiplier.ToString("0.00"));
+						save.SetStringData("RadarTuning.Lane" + i + ".DefaultLoopSizeFactor", msg.TuningParams[i].DefaultLoopSizeFactor.ToString("0.00", _decimalFormat));
+						save.SetStringData("RadarTuning.Lane" + i + ".MinGapMultiplier", msg.TuningParams[i].MinGapMultiplier.ToString("0.00", _decimalFormat));
+						save.SetStringData("RadarTuning.Lane" + i + ".SpeedMultiplier", msg.TuningParams[i].SpeedMultiplier.ToString("0.00", _decimalFormat));
+						save.SetStringData("RadarTuning.Lane" + i + ".ThresholdMultiplier", msg.TuningParams[i].ThresholdMultiplier.ToString("0.00", _decimalFormat));
+						save.SetStringData("RadarTuning.Lane" + i + ".VolumeMultiplier", msg.TuningParams[i].VolumeMultiplier.ToString("0.00", _decimalFormat));
 					}
 					return true;
 				}

@@ -217,7 +217,17 @@ namespace SSMHD.Tests
         {
             ChangeSettings();
             string backup = NewFile(".ssc"), again = NewFile(".ssc");
-            Assert.Equal(new[] { "Back-up successful!" }, BackupRestore("BackupBtnClick", backup));
+            // made where a comma is the decimal separator; restore reads a point
+            System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new[] { "Back-up successful!" }, BackupRestore("BackupBtnClick", backup));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             HDDriver.Close();
             string other = NewFile(".sim");
