@@ -672,7 +672,7 @@ namespace SSMHDJobs
 
             if (interval[2] < 10)
             {
-                str += "0" + interval[2] + " : ";
+                str += "0" + interval[2] + " ";
             }
             else{str += interval[2] + " ";}
 
@@ -1650,9 +1650,9 @@ namespace SSMHDJobs
                         var err = laneMsg1.LastErrorString;
                     }
                 }
-            } while (!noFail);
+            } while (false);
 
-            noFail = FetchApproachDefinitions();
+            noFail = noFail && FetchApproachDefinitions();
 
             return noFail;
         }
