@@ -1017,10 +1017,10 @@ namespace SSMHDJobs
 					text = text.Insert(9, "0");
 				}
 			}
-			else if (dateTime.Hour > 12)
+			else if (dateTime.Hour > 12 || dateTime.Hour == 0)
 			{
 				text = text.Remove(9, 2);
-				text = text.Insert(9, dateTime.Hour.ToString());
+				text = text.Insert(9, dateTime.Hour.ToString("00"));
 			}
 			// Drops anything after the seconds, such as an AM/PM designator. In "03/04/24 13:05:09
 			// PM" the last time separator is at index 14, so everything from index 17 on is
