@@ -471,10 +471,12 @@ namespace SSMHDJobs
             string location = _markedForDeleteDirectory + filename;
 
             // A name clash with an earlier deletion is avoided by adding the time suffix before
-            // ".csv". A companion file without ".csv" keeps its name, so moving it fails.
+            // ".csv". A companion file without ".csv" gets the suffix at the end of its name.
             if (File.Exists(location))
             {
-                location = location.Replace(".csv", GetCurrentDateTimeString() + ".csv");
+                location = location.Contains(".csv")
+                    ? location.Replace(".csv", GetCurrentDateTimeString() + ".csv")
+                    : location + GetCurrentDateTimeString();
             }
 
             try
