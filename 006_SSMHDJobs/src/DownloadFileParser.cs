@@ -125,7 +125,10 @@ namespace SSMHDJobs {
         {
             // Reading rows also fills the lane list, so both come from the same pass.
             if (_lanes == null && !ParseDataRows())
+            {
                 _lanes = null;
+                _dataRows = null;
+            }
 
             return _lanes;
         }
@@ -406,7 +409,7 @@ namespace SSMHDJobs {
 
                 // 13 is length of the "Total Bins:" string
                 int start = totalInterval.IndexOf("Total Bins:") + 13;
-                int end = totalInterval.Length - 13;
+                int end = totalInterval.Length - start;
                 string totalIntervalNumber = totalInterval.Substring(start, end);
                 _metadata.TotalIntervals = int.Parse(totalIntervalNumber);
 
@@ -518,7 +521,12 @@ namespace SSMHDJobs {
             // The date separator is the character after whichever of year or month is not last;
             // "dd.MM.yyyy" gives '.'.
             if (_dateIndexArr[0] == 0 || _dateIndexArr[0] == 1)
-                _dateSeparator = dateTimeFormat[yearIndex + 2];
+            {
+                int yearEnd = yearIndex;
+                while (yearEnd < dateTimeFormat.Length && dateTimeFormat[yearEnd] == 'y')
+                    yearEnd++;
+                _dateSeparator = dateTimeFormat[yearEnd];
+            }
             else if (_dateIndexArr[1] == 0 || _dateIndexArr[1] == 1)
                 _dateSeparator = dateTimeFormat[monthIndex + 2];
 
