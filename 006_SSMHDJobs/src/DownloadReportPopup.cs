@@ -609,11 +609,14 @@ namespace SSMHDJobs
             _longDateFormat = _longDateFormat.Replace("dddd ", "");
             _longDateFormat = _longDateFormat.Replace(",dddd", "");
             _longDateFormat = _longDateFormat.Replace("dddd", "");
-            // This relies on the normalised pattern having an 8-character date, a separator at
-            // index 8 and an 8-character time. With "MM/dd/yy HH:mm:ss tt" that gives "MM/dd/yy"
-            // and "HH:mm:ss". A pattern that breaks this layout gives a wrong split or throws.
-            _shortDateFormat = format.Substring(0, 8);
-            _timeFormat = format.Substring(9, 8);
+            // The split is made at the space that joined the two patterns, and the time takes at
+            // most 8 characters. With "MM/dd/yy HH:mm:ss tt" that gives "MM/dd/yy" and "HH:mm:ss".
+            int split = format.IndexOf(' ');
+            foreach (char c in dateTimeInfo.ShortDatePattern)
+                if (c == ' ')
+                    split = format.IndexOf(' ', split + 1);
+            _shortDateFormat = format.Substring(0, split);
+            _timeFormat = format.Substring(split + 1, Math.Min(8, format.Length - split - 1));
         }
 
 
@@ -623,7 +626,7 @@ namespace SSMHDJobs
             bool xlsChecked = _exportXlsCheckBox.Checked;
             bool txtChecked = _exportTxtCheckBox.Checked;
             // Kosmetic string manipulation
-            string path = _browseFolder.SelectedPath.Replace(@"\\", @"\");
+            string path = _browseFolder.SelectedPath.StartsWith(@"\\") ? @"\" + _browseFolder.SelectedPath.Substring(1).Replace(@"\\", @"\") : _browseFolder.SelectedPath.Replace(@"\\", @"\");
             string newPath = path.EndsWith("\\") ? path : path + "\\";
 
             // A missing format and a missing folder are both reported with the dialog left open,
