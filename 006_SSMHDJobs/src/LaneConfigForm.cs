@@ -1801,12 +1801,13 @@ namespace SSMHDJobs
 			{
 				// Overwrites any existing file. The chosen path is stored under "SaveCfgFile",
 				// while the dialog starts from "LoadCfgFile".
-				StreamWriter fs = new StreamWriter(saveDialog.FileName, false);
-
-				reg.SetString(HKEY_CURRENT_USER,
-					"Software\\OBDELIN\\SS125\\LaneCfg", "SaveCfgFile", saveDialog.FileName);
+				StreamWriter fs = null;
 				try
 				{
+					fs = new StreamWriter(saveDialog.FileName, false);
+
+					reg.SetString(HKEY_CURRENT_USER,
+						"Software\\OBDELIN\\SS125\\LaneCfg", "SaveCfgFile", saveDialog.FileName);
 					_roadwayCtrl.SaveToFile(ref fs);
 				}
 				catch (UnauthorizedAccessException)
@@ -1817,7 +1818,7 @@ namespace SSMHDJobs
 					dlg.Icon = Icon;
 					dlg.ShowDialog();
 				}
-				fs.Close();
+				if (fs != null) fs.Close();
 			}
 		}
 
@@ -2336,10 +2337,10 @@ namespace SSMHDJobs
 				{
 					return e1.SensorTimestamp.CompareTimestamp(e2.SensorTimestamp);
 				});
-				// After sorting by sensor timestamp, only the first MAX_RECENT entries are kept.
+				// After sorting by sensor timestamp, only the last (newest) MAX_RECENT entries are kept.
 				if (_recentVehEvents.Count > MAX_RECENT)
 				{
-					_recentVehEvents.RemoveRange(MAX_RECENT, _recentVehEvents.Count - MAX_RECENT);
+					_recentVehEvents.RemoveRange(0, _recentVehEvents.Count - MAX_RECENT);
 				}
 
 				_leftSidebar.UpdateCentroidArray(_recentVehEvents, false);

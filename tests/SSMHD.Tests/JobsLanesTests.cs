@@ -158,6 +158,13 @@ namespace SSMHD.Tests
                     Assert.Equal(18, veh.Length);
                     Assert.InRange(veh.Lane, 0, 3);
                 }
+
+                // past 500 vehicles in a session the newest is kept and the oldest dropped
+                while (recent.Count < 500)
+                    recent.Insert(0, recent[0]);
+                VehEvent last = recent[recent.Count - 1];
+                Assert.True(WaitFor(() => recent.Exists(v => v.SensorTimestamp.CompareTimestamp(last.SensorTimestamp) > 0), 8000));
+                Assert.Equal(500, recent.Count);
             }
             finally
             {
