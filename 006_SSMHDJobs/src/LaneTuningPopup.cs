@@ -856,10 +856,11 @@ namespace SSMHDJobs
             {
                 // val must be a boxed decimal. The master row supplies one because it passes its
                 // own decimal.
-                _config.Value = (decimal)val;
-                _track.Value = (int)_config.Value;
-                _numeric.Value = _config.Value;
-                _config.OnUpdate(_config.Value);
+                decimal dec = (decimal)val;
+                _config.Value = dec;
+                _track.Value = (int)dec;
+                _numeric.Value = dec;
+                _config.OnUpdate(dec);
             }
 
             private class NumericUnit : NumericUpDown
