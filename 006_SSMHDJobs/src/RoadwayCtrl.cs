@@ -1682,10 +1682,13 @@ namespace SSMHDJobs
 
                         if (eventString.Length > 0)
                         {
-                            SizeF eventStringSize = CreateGraphics().MeasureString(eventString, _font);
-                            if (eventStringSize.Width + 2 > ev.DisplayLength)
+                            using (Graphics mg = CreateGraphics())
                             {
-                                ev.DisplayLength = (int)eventStringSize.Width + 2;
+                                SizeF eventStringSize = mg.MeasureString(eventString, _font);
+                                if (eventStringSize.Width + 2 > ev.DisplayLength)
+                                {
+                                    ev.DisplayLength = (int)eventStringSize.Width + 2;
+                                }
                             }
                         }
 
