@@ -1250,7 +1250,7 @@ namespace SSMHDJobs
 
             _msgDAQConfig = new DAQConfigMsg(HDMsg.AccessType.Get);
             // The reply must carry exactly 2 data bytes. Any other length fails the whole query.
-            if (!(_msgDAQConfig.Communicate()) ||
+            if (!(_msgDAQConfig.Communicate()) || _msgDAQConfig.ResponsePacket.Payload == null ||
                 _msgDAQConfig.ResponsePacket.Payload.Data.Length != 2)
             {
                 return false;
@@ -2639,6 +2639,14 @@ namespace SSMHDJobs
             time.SetDateTime(dt);
 
             //store to sensor!
+            if (_timeMsg == null)
+            {
+                _timeMsg = _tmpTimeMsg;
+            }
+            if (_timeMsg == null)
+            {
+                return false;
+            }
             _timeMsg.RequestPacket.Payload = _timeMsg.ResponsePacket.Payload;
             // _timeMsg must already hold a sensor reply, taken over by TimerTick. Its payload is
             // reused as the Set request.
