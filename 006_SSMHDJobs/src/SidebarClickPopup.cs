@@ -827,7 +827,7 @@ namespace SSMHDJobs
                 {
                     if(BaseGlobals.MultiAdjust(_pausePlayLbl.TextRect, true, true, false).Contains(e.X, e.Y))
                     {
-                        if(_pausePlayBtn.Enabled)
+                        if(_isAutoCfgPopup && _pausePlayBtn.Enabled)
                         {
                             this.ButtonMouseDown(_pausePlayBtn, null);
                             _buttonPressed = 2;
@@ -887,7 +887,7 @@ namespace SSMHDJobs
                 {
                     if (BaseGlobals.MultiAdjust(_pausePlayLbl.TextRect, true, true, false).Contains(e.X, e.Y))
                     {
-                        if (_pausePlayBtn.Enabled && (pressedButton == 2))
+                        if (_isAutoCfgPopup && _pausePlayBtn.Enabled && (pressedButton == 2))
                         {
                             _buttonPressed = 2;
                         }
