@@ -655,6 +655,8 @@ namespace SSMHDJobs
                     BaseGlobals.FillPolygon(g, boxBGColor, pts, false);
                     break;
             }
+
+            g.Dispose();
         }
         #endregion Utility functions
     }

@@ -881,6 +881,8 @@ namespace SSMHDJobs
 				default:
 					break;
 			}
+
+			g.Dispose();
 		}
 
 		#endregion Private Methods
