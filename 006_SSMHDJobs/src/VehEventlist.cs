@@ -342,7 +342,7 @@ namespace SSMHDJobs
                 speed = 100;
 
             // 1 mile = 5280 feet. Calculate window in milliseconds.
-            int winMs = (int)((3600000 * this._windowDistance) / (speed * 5280));
+            int winMs = (int)((3600000L * this._windowDistance) / (speed * 5280));
 
             if (sysAge <= winMs)
             {
