@@ -476,6 +476,8 @@ namespace SSMHDJobs
             int item = GetMenuItem(e.X, e.Y);
             if (item < 0)
             {
+              _mouseDownWhere = false;
+              _mouseDownWhat = false;
               return;
             }
             else if (item == 2 || item == 3 || (item == 4 && _enableClass) || item == 5)
@@ -496,8 +498,7 @@ namespace SSMHDJobs
           }
         }
       }
-      // Cleared on every release, including the early return above, is skipped; that path returns
-      // before reaching here, so the flags stay set until the next mouse up.
+      // Cleared on every release; the early return above clears them itself before returning.
       _mouseDownWhere = false;
       _mouseDownWhat = false;
     }
