@@ -322,6 +322,7 @@ namespace SSMHDJobs
         {
           // Pressing and releasing on the already committed row clears the choice; a release off
           // the rows or on a greyed class row keeps it unchanged.
+          _mouseDownWhat = false;
           int idx = GetMenuItem(e.X, e.Y);
 
           // if not clicking any menu choice, kick out
