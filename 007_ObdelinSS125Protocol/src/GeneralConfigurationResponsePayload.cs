@@ -44,8 +44,9 @@ namespace Obdelin.SS125Protocol {
 			}
 			set {
 				byte[] orientation = Encoding.ASCII.GetBytes(value);
- 				// Longer input is cut to the field size. Shorter input leaves old bytes after it
- 				// in place, with no padding written.
+ 				// Longer input is cut to the field size. Shorter input is followed by zero bytes
+ 				// up to the field size.
+ 				System.Array.Clear(this.data, 0, 2);
  				System.Array.Copy(orientation, this.data, ((orientation.Length >= 2) ? 2 : orientation.Length));
 			}
 		}
@@ -58,6 +59,7 @@ namespace Obdelin.SS125Protocol {
 			}
 			set {
 				byte[] location = Encoding.ASCII.GetBytes(value);
+				System.Array.Clear(this.data, 2, 32);
 				System.Array.Copy(location, 0, this.data, 2, ((location.Length >= 32) ? 32 : location.Length));
 			}
 		}
@@ -72,6 +74,7 @@ namespace Obdelin.SS125Protocol {
 			}
 			set {
 				byte[] description = Encoding.ASCII.GetBytes(value);
+				System.Array.Clear(this.data, 34, 32);
 				System.Array.Copy(description, 0, this.data, 34, ((description.Length >= 32) ? 32 : description.Length));
 			}
 		}
@@ -84,6 +87,7 @@ namespace Obdelin.SS125Protocol {
 			}
 			set {
 				byte[] sn = Encoding.ASCII.GetBytes(value);
+				System.Array.Clear(this.data, 66, 16);
 				System.Array.Copy(sn, 0, this.data, 66, ((sn.Length >= 16) ? 16 : sn.Length));
 			}
 		}
