@@ -2,7 +2,7 @@ namespace Obdelin.SS125Protocol {
     /// <summary>
     /// Represents a GeneralConfigurationWritePayload.  Can be used for requests as well as responses.
     /// </summary>
-	public class GeneralConfigurationWritePayload : DataConfigurationResponsePayload {
+	public class GeneralConfigurationWritePayload : GeneralConfigurationResponsePayload {
 		
 		/// <summary>
 		/// Creates an GeneralConfigurationWritePayload
