@@ -391,9 +391,6 @@ namespace Obdelin.SS125Protocol
 				// their own message id.
 				Z1Payload bin = (Z1Payload)this.GetType().Assembly.CreateInstance(this.GetType().FullName);
 				bin.Data = splitBytes;
-				// The CRC is computed before the sub ids are set below, so it covers a header with
-				// the default sub id.
-				bin.GenerateCRC();
 				newPayloads.Add(bin);
 
 				byteArrayOffset += byteCount;
@@ -414,6 +411,8 @@ namespace Obdelin.SS125Protocol
 					// default case -- intermediate
 				else
 					((Z1Payload)newPayloads[i]).Header.MessageSubId = 1;
+				// The CRC is computed after the sub id is set, so it covers the header that is sent.
+				((Z1Payload)newPayloads[i]).GenerateCRC();
 			}
 			return (Z1Payload[])newPayloads.ToArray(typeof(Z1Payload));
 		}
