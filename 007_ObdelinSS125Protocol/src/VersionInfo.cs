@@ -59,16 +59,24 @@ namespace Obdelin.SS125Protocol
 		/// <summary>
 		/// Detect 1.3+ sensors
 		/// </summary>
-		public bool IsOneDotThreeOrGreater { get { return this.DspVersion.IsOneDotThreeOrGreater; } }
+		public bool IsOneDotThreeOrGreater { get { return this.DspVersion != null && this.DspVersion.IsOneDotThreeOrGreater; } }
 
 		public string DisplayFull()
 		{
-			return string.Format("{0}, {1}, {2}, {3}", this.DspVersion.DisplayFull(), this.AlgoVersion.DisplayFull(), this.FpgaVersion.DisplayFull(), this.FpaaVersion.DisplayFull());
+			return string.Format("{0}, {1}, {2}, {3}",
+				this.DspVersion == null ? "unknown" : this.DspVersion.DisplayFull(),
+				this.AlgoVersion == null ? "unknown" : this.AlgoVersion.DisplayFull(),
+				this.FpgaVersion == null ? "unknown" : this.FpgaVersion.DisplayFull(),
+				this.FpaaVersion == null ? "unknown" : this.FpaaVersion.DisplayFull());
 		}
 
 		public string DisplaySimple()
 		{
-			return string.Format("{0}, {1}, {2}, {3}", this.DspVersion.DisplaySimple(), this.AlgoVersion.DisplaySimple(), this.FpgaVersion.DisplaySimple(), this.FpaaVersion.DisplaySimple());
+			return string.Format("{0}, {1}, {2}, {3}",
+				this.DspVersion == null ? "unknown" : this.DspVersion.DisplaySimple(),
+				this.AlgoVersion == null ? "unknown" : this.AlgoVersion.DisplaySimple(),
+				this.FpgaVersion == null ? "unknown" : this.FpgaVersion.DisplaySimple(),
+				this.FpaaVersion == null ? "unknown" : this.FpaaVersion.DisplaySimple());
 		}
 	}
 
