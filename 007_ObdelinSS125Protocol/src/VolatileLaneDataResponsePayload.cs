@@ -320,6 +320,8 @@ namespace Obdelin.SS125Protocol {
                     // Length bins must come first, so speed and direction blocks already written
                     // are shifted up by the new block's size before it is copied in.
                     MoveData(LENGTH_BIN, bufferSize);
+                    if (speedEndIndex != 0) { speedEndIndex += bufferSize; }
+                    if (directionEndIndex != 0) { directionEndIndex += bufferSize; }
 
                     lengthBytes.CopyTo(data, BEGIN_BIN_DATA);
 
@@ -545,7 +547,7 @@ namespace Obdelin.SS125Protocol {
         private int GetSBinCount(int index) {
             int count = 0;
             try {
-                if (data[index] == SPEED_BIN) {
+                if (index >= BEGIN_BIN_DATA && data[index] == SPEED_BIN) {
                     count = data[index + 1];
                 }
             }
@@ -558,7 +560,7 @@ namespace Obdelin.SS125Protocol {
         private int GetDBinCount(int index) {
             int count = 0;
             try {
-                if (data[index] == DIRECTION_BIN) {
+                if (index >= BEGIN_BIN_DATA && data[index] == DIRECTION_BIN) {
                     count = data[index + 1];
                 }
             }
@@ -629,7 +631,7 @@ namespace Obdelin.SS125Protocol {
                 // later, or at 33. No data is moved.
                 binData.CopyTo(data, Math.Max(Math.Max(speedEndIndex, classEndIndex), BEGIN_BIN_DATA));
 
-                speedEndIndex = Math.Max(Math.Max(speedEndIndex, classEndIndex), BEGIN_BIN_DATA) + binData.Length;    
+                directionEndIndex = Math.Max(Math.Max(speedEndIndex, classEndIndex), BEGIN_BIN_DATA) + binData.Length;    
             }
         }
 
@@ -715,6 +717,7 @@ namespace Obdelin.SS125Protocol {
                     var bd = new byte[(length)];
                     System.Array.Copy(data, Math.Max(classEndIndex, BEGIN_BIN_DATA), bd, 0, (length));
                     bd.CopyTo(data, Math.Max(classEndIndex, BEGIN_BIN_DATA) + binLength);
+                    directionEndIndex += binLength;
                 } break; 
             } 
         }
