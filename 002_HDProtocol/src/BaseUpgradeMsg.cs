@@ -143,7 +143,7 @@ namespace HDProtocol
 
             int maxRetriesOccured = 0;
 
-            //WIN-1246 - Turn pushing off for new Wizard code until we receive a checksum from the Sensor's final flash message.
+            //Turn pushing off for new Wizard code until we receive a checksum from the Sensor's final flash message.
             GlobalPushEnableDisableMsg globalPushEnableDisableMsg = new GlobalPushEnableDisableMsg(AccessType.write);
             globalPushEnableDisableMsg.Communicate();
 
@@ -416,7 +416,7 @@ namespace HDProtocol
 
                     if (reboot)
                     {
-                        //WIN-37 - MUST Reboot to sync up RF H2ware infomration
+                        //MUST Reboot to sync up RF H2ware infomration
                         RebootSensorMsg rebootMessage = new RebootSensorMsg();
                         rebootMessage.Communicate();
                         Cursor.Current = Cursors.WaitCursor;

@@ -211,7 +211,7 @@ namespace HDProtocol
                 if (ResponsePacket.Payload.Data != null && ResponsePacket.Payload.Data.Length > 5)
                     dataState = ResponsePacket.Payload.Data[5];
 
-                if (dataState < 4) //Fix for WIN-1110 & WIN-1530
+                if (dataState < 4)
                     state = (LaneState)dataState;
                 return state;
             }
@@ -236,7 +236,6 @@ namespace HDProtocol
                 if (ResponsePacket.Payload.Data != null && ResponsePacket.Payload.Data.Length >= 6)
                     dataDirection = ResponsePacket.Payload.Data[6];
 
-                //Fix for WIN-1110 & WIN-1530
                 if (dataDirection < 3)
                     direction = (LaneDirection)dataDirection;
 
@@ -285,7 +284,7 @@ namespace HDProtocol
             {
                 int startIndex = 7;
 
-                //WIN-1971 - Allow direct connect to adjust desctription, which is limited to 8 UFT-16 characters (16 bytes).
+                //Allow direct connect to adjust desctription, which is limited to 8 UFT-16 characters (16 bytes).
                 int maxDescLength = 16; //8 UTF-16 characters.
 
                 for (int i = startIndex; i < startIndex + maxDescLength; i++)

@@ -16,7 +16,7 @@ using Xunit;
 namespace SSMHD.Tests
 {
     /// <summary>
-    /// The Data jobs (issue 9) through their own forms against the virtual sensor: a fresh .sim
+    /// The Data jobs through their own forms against the virtual sensor: a fresh .sim
     /// file whose interval storage (loop, 60 s) started two hours ago, so 120 intervals are stored.
     /// </summary>
     [Collection("VirtualSensor")]

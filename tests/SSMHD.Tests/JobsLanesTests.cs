@@ -14,7 +14,7 @@ using Xunit;
 namespace SSMHD.Tests
 {
     /// <summary>
-    /// The Lanes jobs (issue 8) through their own forms against the virtual sensor: a new .sim file
+    /// The Lanes jobs through their own forms against the virtual sensor: a new .sim file
     /// with heavy diagnostic traffic at 50 mph in its four default active lanes
     /// (20-32 R, 32-44 R, 48-60 L, 60-72 L ft) and nothing licensed.
     /// </summary>

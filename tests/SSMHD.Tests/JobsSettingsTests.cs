@@ -14,7 +14,7 @@ using Xunit;
 namespace SSMHD.Tests
 {
     /// <summary>
-    /// Settings and the Tools jobs (issue 7) through their own forms against the virtual sensor:
+    /// Settings and the Tools jobs through their own forms against the virtual sensor:
     /// a new .sim file, nothing licensed.
     /// </summary>
     [Collection("VirtualSensor")]
