@@ -14,7 +14,7 @@ using Xunit;
 namespace SSMHD.Tests
 {
 	/// <summary>
-	/// Connect, password check and address book of 005, run as HomepageForm joins them: a CommJob
+	/// Connect, password check and address book of SSMHDCommunication, run as HomepageForm joins them: a CommJob
 	/// on a shown window, settings from the registry, the virtual sensor behind the driver.
 	/// </summary>
 	[Collection( "VirtualSensor" )]

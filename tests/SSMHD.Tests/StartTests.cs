@@ -13,7 +13,7 @@ using Xunit;
 namespace SSMHD.Tests
 {
 	/// <summary>
-	/// The program's start (003): Main's command line, the home window's tiles and PortalKeeper.
+	/// The program's start: Main's command line, the home window's tiles and PortalKeeper.
 	/// </summary>
 	public class StartTests : IDisposable
 	{
