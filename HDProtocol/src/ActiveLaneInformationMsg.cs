@@ -236,10 +236,10 @@ namespace HDProtocol
 							// from 16 bytes.
 							for(int asciiByte=startByte+1;asciiByte<startByte+16;asciiByte+=2)
 							{
-								char xyz = (char)(ResponsePacket.Payload.Data[asciiByte-1]);
-								xyz = (char)(xyz << 8);
-								xyz = (char)(xyz + ResponsePacket.Payload.Data[asciiByte]);
-								str +=xyz;
+								char ch = (char)(ResponsePacket.Payload.Data[asciiByte-1]);
+								ch = (char)(ch << 8);
+								ch = (char)(ch + ResponsePacket.Payload.Data[asciiByte]);
+								str +=ch;
 							}
 							lanes[i] = new ActiveLaneInformation();
 							lanes[i].Description = str;

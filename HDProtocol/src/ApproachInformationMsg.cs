@@ -139,12 +139,12 @@ namespace HDProtocol
 
                         for (int j = offset; j < offset + 16; j += 2)
                         {
-                            char Byte = (char)ResponsePacket.Payload.Data[j - 1];
-                            Byte = (char)(Byte << 8);
+                            char ch = (char)ResponsePacket.Payload.Data[j - 1];
+                            ch = (char)(ch << 8);
                             // Each pair is high byte then low byte, giving 8 characters from 16
                             // bytes.
-                            Byte = (char)(Byte + ResponsePacket.Payload.Data[j]);
-                            tempString += Byte;
+                            ch = (char)(ch + ResponsePacket.Payload.Data[j]);
+                            tempString += ch;
                         }
                         descriptions[i] = tempString;
                     }

@@ -195,13 +195,13 @@ namespace HDProtocol
 		{
 			get
 			{
-				LaneStruct[] ray;
+				LaneStruct[] lanes;
 				if(ResponsePacket.Payload == null)
 					return null;
 				
 				if(NumLanes >0)
 				{
-					ray = new LaneStruct[NumLanes];
+					lanes = new LaneStruct[NumLanes];
 					int pos = 1;
 					for(int i=0; i<NumLanes;i++)
 					{
@@ -234,9 +234,9 @@ namespace HDProtocol
 								break;
 						}
 
-						ray[i] = new LaneStruct(state,direction,near,far);
+						lanes[i] = new LaneStruct(state,direction,near,far);
 					}
-					return ray;
+					return lanes;
 				}
 				return null;
 			}

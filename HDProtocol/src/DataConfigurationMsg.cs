@@ -113,14 +113,14 @@ namespace HDProtocol
                 if (ResponsePacket.Payload != null && ResponsePacket.Payload.Data != null)
                 {
                     DataPushConfiguration dpCFG = new DataPushConfiguration();
-                    byte[] test = new byte[6];
+                    byte[] pushConfig = new byte[6];
 
-                    for (int i = 0; i < test.Length; i++)
+                    for (int i = 0; i < pushConfig.Length; i++)
                     {
                         // There is no length check, so a reply shorter than the field end throws.
-                        test[i] = ResponsePacket.Payload.Data[i + 3];
+                        pushConfig[i] = ResponsePacket.Payload.Data[i + 3];
                     }
-                    dpCFG.PushConfig = test;
+                    dpCFG.PushConfig = pushConfig;
                     return dpCFG;
                 }
                 else
@@ -148,13 +148,13 @@ namespace HDProtocol
                 if (ResponsePacket.Payload != null && ResponsePacket.Payload.Data != null)
                 {
                     DataPushConfiguration dpCFG = new DataPushConfiguration();
-                    byte[] test = new byte[6];
+                    byte[] pushConfig = new byte[6];
 
-                    for (int i = 0; i < test.Length; i++)
+                    for (int i = 0; i < pushConfig.Length; i++)
                     {
-                        test[i] = ResponsePacket.Payload.Data[i + 9];
+                        pushConfig[i] = ResponsePacket.Payload.Data[i + 9];
                     }
-                    dpCFG.PushConfig = test;
+                    dpCFG.PushConfig = pushConfig;
                     return dpCFG;
                 }
                 else
@@ -180,13 +180,13 @@ namespace HDProtocol
                 if (ResponsePacket.Payload != null && ResponsePacket.Payload.Data != null)
                 {
                     DataPushConfiguration dpCFG = new DataPushConfiguration();
-                    byte[] test = new byte[6];
+                    byte[] pushConfig = new byte[6];
 
-                    for (int i = 0; i < test.Length; i++)
+                    for (int i = 0; i < pushConfig.Length; i++)
                     {
-                        test[i] = ResponsePacket.Payload.Data[i + 15];
+                        pushConfig[i] = ResponsePacket.Payload.Data[i + 15];
                     }
-                    dpCFG.PushConfig = test;
+                    dpCFG.PushConfig = pushConfig;
                     return dpCFG;
                 }
                 else

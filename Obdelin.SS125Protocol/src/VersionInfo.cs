@@ -108,9 +108,9 @@ namespace Obdelin.SS125Protocol
 				int year	= Int32.Parse(version.Substring(0, 2));
 				// The third digit is read as hex and used as the month, so A to C give October to
 				// December.
-				int week	= Convert.ToInt32(version.Substring(2, 1), 16);
+				int month	= Convert.ToInt32(version.Substring(2, 1), 16);
 				int day		= Int32.Parse(version.Substring(3, 2));
-				this.Date	= new DateTime(year + 2000, week, day);
+				this.Date	= new DateTime(year + 2000, month, day);
 			}
 			catch (Exception e)
 			{

@@ -696,11 +696,11 @@ namespace Obdelin.SS125Protocol {
                 case LENGTH_BIN: { 
                     // The length block goes first, so everything from 33 up to the furthest end
                     // index moves.
-                    int AL = Math.Max(speedEndIndex, directionEndIndex);
-                    if (AL == 0) {
+                    int lastEndIndex = Math.Max(speedEndIndex, directionEndIndex);
+                    if (lastEndIndex == 0) {
                         return;
                     }
-                    int length = AL - BEGIN_BIN_DATA;
+                    int length = lastEndIndex - BEGIN_BIN_DATA;
                     var bd = new byte[(length)];
                     System.Array.Copy(data, BEGIN_BIN_DATA, bd, 0, (length));
                     // The target range must fit within the 117-byte data array, or CopyTo throws.

@@ -87,9 +87,9 @@ namespace Obdelin.SS125Protocol {
 		// NOTE: Must have a minumum value of 3 for Laptop
 		public ushort DestID {
 			get {
-				UInt16 readyTxt = (UInt16)data[3];
-				readyTxt = (UInt16)(readyTxt << 8);
-				return (UInt16)(readyTxt + data[4]);
+				UInt16 id = (UInt16)data[3];
+				id = (UInt16)(id << 8);
+				return (UInt16)(id + data[4]);
 			}
 			set {
 				// Big-endian: the high byte goes first. For example, 0x0103 becomes 01 03.
@@ -105,9 +105,9 @@ namespace Obdelin.SS125Protocol {
 		
 		public ushort SourceID {
 			get {
-				UInt16 readyTxt = (UInt16)data[6];
-				readyTxt = (UInt16)(readyTxt << 8);
-				return (UInt16)(readyTxt + data[7]);
+				UInt16 id = (UInt16)data[6];
+				id = (UInt16)(id << 8);
+				return (UInt16)(id + data[7]);
 			}
 			set {
 				data[6] = (byte)(value >> 8 );

@@ -1904,13 +1904,13 @@ namespace SSMHDCommunication
 						}
 						else if ( index == 8 ) //speed units (maybe...)
 						{
-							string trash = "";
+							string legacyLine = "";
 							// A non-boolean line 8 comes from an older layout. The units line is
 							// inserted and the old line is kept after it, so that file grows by
 							// one line.
 							if ( ( (string) properties[8] ) != "true" && ( (string) properties[8] ) != "True" && ( (string) properties[8] ) != "False" && ( (string) properties[8] ) != "false" )
 							{
-								trash = (string) properties[8];
+								legacyLine = (string) properties[8];
 							}
 
 							if ( this._virtualFileProperties._aveSpeedUnits == 1 )
@@ -1918,8 +1918,8 @@ namespace SSMHDCommunication
 							else
 								writeFile.WriteLine( "false" );
 							
-							if ( trash != "" )
-								writeFile.WriteLine( trash );
+							if ( legacyLine != "" )
+								writeFile.WriteLine( legacyLine );
 						}
 						else
 						{

@@ -469,28 +469,28 @@ namespace SSMHDJobs
 		private void DrawBeginAndEndBoxes(ref Graphics g)
 		{
 			Font font = new Font("Tahoma", 8f, FontStyle.Bold);
-			int num = 47;
-			int num2 = 124;
-			int num3 = 166;
+			int boxX = 47;
+			int beginBoxY = 124;
+			int endBoxY = 166;
 			int width = 140;
 			int height = 19;
-			BaseGlobals.DrawRectangle(g, Color.White, num, num2, width, height, graphicsScaling: true);
-			BaseGlobals.DrawRectangle(g, Color.White, num, num3, width, height, graphicsScaling: true);
-			string text = _oldestDateStr;
-			string text2 = _newestDateStr;
-			string text3 = _oldestTimeStr;
-			string text4 = _newestTimeStr;
-			// Only the displayed text is swapped when beginning with the newest data; the stored
+			BaseGlobals.DrawRectangle(g, Color.White, boxX, beginBoxY, width, height, graphicsScaling: true);
+			BaseGlobals.DrawRectangle(g, Color.White, boxX, endBoxY, width, height, graphicsScaling: true);
+			string beginDate = _oldestDateStr;
+			string endDate = _newestDateStr;
+			string beginTime = _oldestTimeStr;
+			string endTime = _newestTimeStr;
+			// Only the displayed beginDate is swapped when beginning with the newest data; the stored
 			// oldest and newest values stay as they are.
 			if (!_beginWithOldest)
 			{
-				text2 = text;
-				text = _newestDateStr;
-				text4 = text3;
-				text3 = _newestTimeStr;
+				endDate = beginDate;
+				beginDate = _newestDateStr;
+				endTime = beginTime;
+				beginTime = _newestTimeStr;
 			}
-			BaseGlobals.DrawString(g, text + "      " + text3, font, Color.White, num + 10, num2 + 2, graphicsScaling: true);
-			BaseGlobals.DrawString(g, text2 + "      " + text4, font, Color.White, num + 10, num3 + 2, graphicsScaling: true);
+			BaseGlobals.DrawString(g, beginDate + "      " + beginTime, font, Color.White, boxX + 10, beginBoxY + 2, graphicsScaling: true);
+			BaseGlobals.DrawString(g, endDate + "      " + endTime, font, Color.White, boxX + 10, endBoxY + 2, graphicsScaling: true);
 			font.Dispose();
 		}
 
@@ -909,43 +909,43 @@ namespace SSMHDJobs
 		/// </summary>
 		private void SetDateIndexArr()
 		{
-			int num = _customDateFormat.IndexOf("yy");
-			int num2 = _customDateFormat.IndexOf("MM");
-			int num3 = _customDateFormat.IndexOf("dd");
-			switch (num)
+			int yearSlot = _customDateFormat.IndexOf("yy");
+			int monthSlot = _customDateFormat.IndexOf("MM");
+			int daySlot = _customDateFormat.IndexOf("dd");
+			switch (yearSlot)
 			{
 			case 0:
-				num = 0;
+				yearSlot = 0;
 				break;
 			case 3:
-				num = 1;
+				yearSlot = 1;
 				break;
 			case 6:
-				num = 2;
+				yearSlot = 2;
 				break;
 			}
-			switch (num2)
+			switch (monthSlot)
 			{
 			case 0:
-				num2 = 0;
+				monthSlot = 0;
 				break;
 			case 3:
-				num2 = 1;
+				monthSlot = 1;
 				break;
 			case 6:
-				num2 = 2;
+				monthSlot = 2;
 				break;
 			}
-			switch (num3)
+			switch (daySlot)
 			{
 			case 0:
-				num3 = 0;
+				daySlot = 0;
 				break;
 			case 3:
-				num3 = 1;
+				daySlot = 1;
 				break;
 			case 6:
-				num3 = 2;
+				daySlot = 2;
 				break;
 			}
 			_dateIndexArr = new int[3]
@@ -955,12 +955,12 @@ namespace SSMHDJobs
 				2
 			};
 			// The mapping is used only when the three slots are distinct and add up to 0+1+2=3.
-			// Otherwise the default year-month-day order is kept.
-			if (num != num2 && num != num3 && num2 != num3 && num + num2 + num3 == 3)
+			// Otherwise the default yearSlot-monthSlot-daySlot order is kept.
+			if (yearSlot != monthSlot && yearSlot != daySlot && monthSlot != daySlot && yearSlot + monthSlot + daySlot == 3)
 			{
-				_dateIndexArr[0] = num;
-				_dateIndexArr[1] = num2;
-				_dateIndexArr[2] = num3;
+				_dateIndexArr[0] = yearSlot;
+				_dateIndexArr[1] = monthSlot;
+				_dateIndexArr[2] = daySlot;
 			}
 		}
 
@@ -1543,24 +1543,24 @@ namespace SSMHDJobs
 
 		private Timestamp SetupBeginTimestamp()
 		{
-			int num = 2000 + _beginDateBox.FieldValues[_dateIndexArr[0]];
+			int year = 2000 + _beginDateBox.FieldValues[_dateIndexArr[0]];
 			int month = _beginDateBox.FieldValues[_dateIndexArr[1]];
 			int day = _beginDateBox.FieldValues[_dateIndexArr[2]];
 			int hour = _beginTimeBox.FieldValues[0];
 			int minute = _beginTimeBox.FieldValues[1];
 			int second = _beginTimeBox.FieldValues[2];
-			return new Timestamp(num, month, day, hour, minute, second, 0);
+			return new Timestamp(year, month, day, hour, minute, second, 0);
 		}
 
 		private Timestamp SetupEndTimestamp()
 		{
-			int num = 2000 + _endDateBox.FieldValues[_dateIndexArr[0]];
+			int year = 2000 + _endDateBox.FieldValues[_dateIndexArr[0]];
 			int month = _endDateBox.FieldValues[_dateIndexArr[1]];
 			int day = _endDateBox.FieldValues[_dateIndexArr[2]];
 			int hour = _endTimeBox.FieldValues[0];
 			int minute = _endTimeBox.FieldValues[1];
 			int second = _endTimeBox.FieldValues[2];
-			return new Timestamp(num, month, day, hour, minute, second, 0);
+			return new Timestamp(year, month, day, hour, minute, second, 0);
 		}
 
 		/// <summary>

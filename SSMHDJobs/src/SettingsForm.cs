@@ -2622,17 +2622,17 @@ namespace SSMHDJobs
             string dateVals = _dateBox.InputString.Trim();
             string timeVals = _timeBox.InputString.Trim();
 
-            int oneI = _dateIndexArr[0] * 3;
-            int twoI = _dateIndexArr[1] * 3;
-            int threeI = _dateIndexArr[2] * 3;
+            int yearStart = _dateIndexArr[0] * 3;
+            int monthStart = _dateIndexArr[1] * 3;
+            int dayStart = _dateIndexArr[2] * 3;
 
             // Parsing uses fixed offsets in the trimmed box text. Each date field is two digits
             // plus a separator, so a field at display position p starts at p*3. For example,
             // "03/15/24" with _dateIndexArr {2,0,1} reads the year at 6, the month at 0 and the
             // day at 3, giving 2024-03-15. The time is read at 0, 3 and 6 as hours, minutes and
             // seconds. This depends on BuildFormatStrings producing two-digit fields.
-            DateTime dt = new DateTime(int.Parse("20" + dateVals.Substring(oneI, 2)),
-                int.Parse(dateVals.Substring(twoI, 2)), int.Parse(dateVals.Substring(threeI, 2)),
+            DateTime dt = new DateTime(int.Parse("20" + dateVals.Substring(yearStart, 2)),
+                int.Parse(dateVals.Substring(monthStart, 2)), int.Parse(dateVals.Substring(dayStart, 2)),
                 int.Parse(timeVals.Substring(0, 2)), int.Parse(timeVals.Substring(3, 2)),
                 int.Parse(timeVals.Substring(6, 2)), 0);
 

@@ -108,43 +108,42 @@ namespace SSMHDJobs
             myStream = myAssembly.GetManifestResourceStream((string)_selectionList[imageAssembleFormat]);
             _button5 = new Bitmap(myStream);
 
-            // The font used is Tahoma even though the variable is named segoe.
-            Font segoe = new Font("Tahoma", 8F, FontStyle.Bold);
+            Font boldFont = new Font("Tahoma", 8F, FontStyle.Bold);
 
             // Label rectangles are given unscaled, unlike the button rectangles, which go through
             // MultiAdjust.
             _label0 = new CALDAVIOBaseLabel(new Rectangle(40, 17, 106, 14));
-            _label0.TextFont = segoe;
+            _label0.TextFont = boldFont;
             _label0.TextColor = Color.Black;
             _label0.TextAlign = CALDAVIOBaseLabel.Alignment.Left;
             AddLabel(_label0);
 
             _label1 = new CALDAVIOBaseLabel(new Rectangle(40, 40, 106, 14));
-            _label1.TextFont = segoe;
+            _label1.TextFont = boldFont;
             _label1.TextColor = Color.Black;
             _label1.TextAlign = CALDAVIOBaseLabel.Alignment.Left;
             AddLabel(_label1);
 
             _label2 = new CALDAVIOBaseLabel(new Rectangle(40, 69, 106, 14));
-            _label2.TextFont = segoe;
+            _label2.TextFont = boldFont;
             _label2.TextColor = Color.Black;
             _label2.TextAlign = CALDAVIOBaseLabel.Alignment.Left;
             AddLabel(_label2);
 
             _label3 = new CALDAVIOBaseLabel(new Rectangle(40, 92, 106, 14));
-            _label3.TextFont = segoe;
+            _label3.TextFont = boldFont;
             _label3.TextColor = Color.Black;
             _label3.TextAlign = CALDAVIOBaseLabel.Alignment.Left;
             AddLabel(_label3);
 
             _label4 = new CALDAVIOBaseLabel(new Rectangle(40, 121, 106, 14));
-            _label4.TextFont = segoe;
+            _label4.TextFont = boldFont;
             _label4.TextColor = Color.Black;
             _label4.TextAlign = CALDAVIOBaseLabel.Alignment.Left;
             AddLabel(_label4);
 
             _label5 = new CALDAVIOBaseLabel(new Rectangle(40, 150, 106, 14));
-            _label5.TextFont = segoe;
+            _label5.TextFont = boldFont;
             _label5.TextColor = Color.Black;
             _label5.TextAlign = CALDAVIOBaseLabel.Alignment.Left;
             AddLabel(_label5);

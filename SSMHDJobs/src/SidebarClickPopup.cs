@@ -418,7 +418,7 @@ namespace SSMHDJobs
         private void DrawButtons(Graphics g)
         {
             Font f = new Font("Tahoma", 8.0f, FontStyle.Bold);
-            Color tan = Color.FromArgb(192, 192, 192);
+            Color grey = Color.FromArgb(192, 192, 192);
             Color black = Color.Black;
             //Default
             _copyLaneLbl.BackColor = Color.White;
@@ -439,14 +439,14 @@ namespace SSMHDJobs
                 textColor = black;
                 if (!_copyLaneBtn.Enabled)
                 {
-                    textColor = tan;
+                    textColor = grey;
                 }
                 _copyLaneLbl.TextColor = textColor;
                 _copyLaneLbl.OnDraw(g, false);
                 textColor = black;
                 if (!_copySidebarBtn.Enabled)
                 {
-                    textColor = tan;
+                    textColor = grey;
                 }
                 _copySidebarLbl.TextColor = textColor;
                 _copySidebarLbl.OnDraw(g, false);
@@ -464,14 +464,14 @@ namespace SSMHDJobs
                 textColor = black;
                 if (!_copyLaneBtn.Enabled)
                 {
-                    textColor = tan;
+                    textColor = grey;
                 }
                 _copyLaneLbl.TextColor = textColor;
                 _copyLaneLbl.OnDraw(g, false);
                 textColor = black;
                 if (!_copySidebarBtn.Enabled)
                 {
-                    textColor = tan;
+                    textColor = grey;
                 }
                 _copySidebarLbl.TextColor = textColor;
                 _copySidebarLbl.OnDraw(g, false);

@@ -1022,7 +1022,7 @@ namespace SSMHD
         	Assembly a = Assembly.Load(job);
 
 			string vString = SSMHDStrings.STR("none");
-			string aString = "?", bString = "?", cString = "?", dString = "?";
+			string major = "?", minor = "?", buildDate = "?", buildTime = "?";
         	String[] temp = a.FullName.Split(new Char[] {','}); // make sure comma has space or the first term contains a space
 			int m = temp.Length;
         	for (int i = 0; i < m; i++)
@@ -1037,40 +1037,40 @@ namespace SSMHD
         		}
         	}
 			// If no Version part is found, vString stays the localized "none". It splits into a
-			// single element, which then becomes aString.
+			// single element, which then becomes major.
 			if (vString.Length > 0)
 				temp = vString.Split(new Char[] {'.'});
 			m = temp.Length;
 
-			if ( m > 0 ) aString = temp[0];
-			if ( m > 1 ) bString = temp[1];
+			if ( m > 0 ) major = temp[0];
+			if ( m > 1 ) minor = temp[1];
 			if ( m > 2 )
 			{
-				cString = temp[2];			// days since 1-1-2000
-				if (cString.Length > 0)
+				buildDate = temp[2];			// days since 1-1-2000
+				if (buildDate.Length > 0)
 				{
-      				Int32 yVal = System.Convert.ToInt32(cString, 10);
+      				Int32 yVal = System.Convert.ToInt32(buildDate, 10);
       				DateTime pad = new DateTime(2000, 1, 1, 0, 0, 0, 0);
 					TimeSpan dSpan = new TimeSpan(yVal, 0, 0, 0, 0);
 					DateTime newDate = pad.Add(dSpan);
-					cString = newDate.Month + @"-" + newDate.Day + @"-" + (newDate.Year - pad.Year).ToString();
+					buildDate = newDate.Month + @"-" + newDate.Day + @"-" + (newDate.Year - pad.Year).ToString();
 				}
 			}
 			if ( m > 3 )
 			{
-				dString = temp[3];			// half seconds since 12AM
-				if (dString.Length > 0)
+				buildTime = temp[3];			// half seconds since 12AM
+				if (buildTime.Length > 0)
 				{
-      				Int32 yVal = System.Convert.ToInt32(dString, 10);
+      				Int32 yVal = System.Convert.ToInt32(buildTime, 10);
       				yVal *= 2;
 					TimeSpan uSpan = new TimeSpan(0, 0, 0, yVal, 0);
 					DateTime padU = new DateTime(2000, 1, 1, 0, 0, 0, 0);
 					DateTime newUDate = padU.Add(uSpan);
-					dString = newUDate.Hour + ":" + newUDate.Minute + ":" + newUDate.Second;
+					buildTime = newUDate.Hour + ":" + newUDate.Minute + ":" + newUDate.Second;
 				}
 			}
 
-			return vString = primary + "." + aString + "." + bString + " " + cString + " " + dString;
+			return vString = primary + "." + major + "." + minor + " " + buildDate + " " + buildTime;
         }
 
         /// <summary>
