@@ -170,7 +170,7 @@ namespace HDProtocol
                     //last msg.
                     RequestPacket.Payload.MsgSubID = 2;
                     if (SensorReset != null)
-                        SensorReset((int)20000);
+                        SensorReset(20000);
 
                     AddedTimeout = 20000;
                 }

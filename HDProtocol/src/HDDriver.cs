@@ -575,7 +575,7 @@ namespace HDProtocol
 						// A port error is reported even while a retry is pending. Without a port
 						// error and without a retry, the request fails with 506.
 						if (_port.LastError != WxError.WX_COMM_NO_ERROR)
-							code = (int)(_commErrors.LastError = (int)_port.LastError);
+							code = _commErrors.LastError = (int)_port.LastError;
 						else if (!retry)
 						{
 							code = _commErrors.LastError = 506;
@@ -586,7 +586,7 @@ namespace HDProtocol
 			} while (retry);
 
 			// catch if this was a while loop break and err code is none
-			code = (int)(_commErrors.LastError = (int)_port.LastError);
+			code = _commErrors.LastError = (int)_port.LastError;
 			return null;
 		}
 
@@ -747,7 +747,7 @@ namespace HDProtocol
 					}
 
 					if (_port.LastError != WxError.WX_COMM_NO_ERROR)
-						code = (int)(_commErrors.LastError = (int)_port.LastError);
+						code = _commErrors.LastError = (int)_port.LastError;
 					else if (!retry)
 					{
 						code = _commErrors.LastError = 506;
@@ -757,7 +757,7 @@ namespace HDProtocol
 			} while (retry);
 
 			// catch if this was a while loop break and err code is none
-			code = (int)(_commErrors.LastError = (int)_port.LastError);
+			code = _commErrors.LastError = (int)_port.LastError;
 			return null;
 		}
 

@@ -98,7 +98,7 @@ namespace HDProtocol
                     }
                     else
                     {
-                        ret[pCnt].ThresholdMultiplier = (float)CreateFloat(
+                        ret[pCnt].ThresholdMultiplier = CreateFloat(
                          ResponsePacket.Payload.Data, pos + 1, 2);
                     }
                     // The remainder of the values are positive floats

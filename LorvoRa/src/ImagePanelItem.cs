@@ -64,7 +64,7 @@ namespace LorvoRa
                 index = 0;
             // The offset inside the block comes from the integer zoom: zoom 1 uses +0 and zoom 2
             // uses +1, so disabled at zoom 2 gives index 4.
-            index += (int)BaseGlobals.ZoomFactor - (int)1;
+            index += (int)BaseGlobals.ZoomFactor - 1;
             Point loc = BaseGlobals.MultiAdjust(Location, true, true, false);
             ItemImage.DrawImage(index, g, loc);
         }
@@ -96,7 +96,7 @@ namespace LorvoRa
             }
             if (index > ItemImage.MaxIndex)
                 index = 0;
-            index += (int)BaseGlobals.ZoomFactor - (int)1;
+            index += (int)BaseGlobals.ZoomFactor - 1;
             return new Rectangle(BaseGlobals.MultiAdjust(Location.X, true, true), BaseGlobals.MultiAdjust(Location.Y, true, true), ItemImage.GetImageSize(index).Width, ItemImage.GetImageSize(index).Height);
         }
 

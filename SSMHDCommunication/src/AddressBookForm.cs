@@ -259,7 +259,7 @@ namespace SSMHDCommunication {
 				// Index 0 of _addressBookInfo holds a placeholder ArrayList for the "<< New Book
 				// >>" combo entry, so this cast is only valid while a real book (index 1 or more)
 				// is selected.
-				Hashtable addressBook = (Hashtable)_addressBookInfo[(int)_bookCombo.SelectedIndex];
+				Hashtable addressBook = (Hashtable)_addressBookInfo[_bookCombo.SelectedIndex];
 				// Entries are keyed by Id_Tag, and bumping _idx is how a duplicate gets a distinct
 				// key; this assumes Id_Tag changes when _idx changes, otherwise the loop never
 				// ends.
@@ -275,7 +275,7 @@ namespace SSMHDCommunication {
 
 		private void AddressDlgEditButtonClicked(object sender, bool result) {
 			if (result) {
-				Hashtable addressBook = (Hashtable)_addressBookInfo[(int)_bookCombo.SelectedIndex];
+				Hashtable addressBook = (Hashtable)_addressBookInfo[_bookCombo.SelectedIndex];
 				ArrayList newItem = _addressView.GetRow(_addressView.RowSelected);
 				// Column 4 is the hidden, untitled column that carries the Id_Tag, so it is the
 				// only link from a view row back to its hashtable entry.
@@ -615,7 +615,7 @@ namespace SSMHDCommunication {
 			if (_addressView.RowSelected > -1) {
 				ArrayList entry = _addressView.GetRow(_addressView.RowSelected);
 				string id = (string)entry[4];
-				AddressBookItem abi = (AddressBookItem)((Hashtable)_addressBookInfo[(int)_bookCombo.SelectedIndex])[id];
+				AddressBookItem abi = (AddressBookItem)((Hashtable)_addressBookInfo[_bookCombo.SelectedIndex])[id];
 				_item.Type = abi.Type;
 				_item.SubnetID = abi.SubnetID;
 				if (_item.Type == SSMHDStrings.STR("Serial")) {
@@ -653,7 +653,7 @@ namespace SSMHDCommunication {
 
 		private void EditBtnClick() {
 			if (_addressView.RowSelected > -1) {
-				Hashtable addressBook = (Hashtable)_addressBookInfo[(int)_bookCombo.SelectedIndex];
+				Hashtable addressBook = (Hashtable)_addressBookInfo[_bookCombo.SelectedIndex];
 				ArrayList entry = _addressView.GetRow(_addressView.RowSelected);
 				string id = (string)entry[4];
 				AddressBookItem item = (AddressBookItem)addressBook[id];
@@ -671,7 +671,7 @@ namespace SSMHDCommunication {
 
 		private void RemoveBtnClick() {
 			if (_addressView.RowSelected > -1) {
-				Hashtable entries = (Hashtable)_addressBookInfo[(int)_bookCombo.SelectedIndex];
+				Hashtable entries = (Hashtable)_addressBookInfo[_bookCombo.SelectedIndex];
 				ArrayList item = _addressView.GetRow(_addressView.RowSelected);
 				string address = (string)item[4];
 				entries.Remove(address);
@@ -708,7 +708,7 @@ namespace SSMHDCommunication {
                 // SelectedIndex > 0. The registry key, _addressBookInfo, _addressBookNames and the
                 // combo items are removed at the same index to keep the three parallel lists
                 // aligned.
-                int idx = (int)_bookCombo.SelectedIndex;
+                int idx = _bookCombo.SelectedIndex;
 				BaseRegistry vkey = new BaseRegistry(BaseGlobals.FullFramework);
 				vkey.DeleteKey(HKEY_CURRENT_USER, @"Software\OBDELIN\SSMCE\AddressBooks\"+(string)_addressBookNames[idx]);
 				_addressBookInfo.RemoveAt(idx);
@@ -822,7 +822,7 @@ namespace SSMHDCommunication {
 			Form parent = this;
 			OpenSaveDialog osd = new OpenSaveDialog(ref parent, this.ActualLocation, true, true, false, SSMHDStrings.STR("Address Book Files")+" (*.abf)|*.abf");
 			// This default file name is overwritten two lines below by the last export folder.
-			osd.FileName = (string)_bookCombo.Items[(int)_bookCombo.SelectedIndex]+".abf";
+			osd.FileName = (string)_bookCombo.Items[_bookCombo.SelectedIndex]+".abf";
 			osd.Text = SSMHDStrings.STR("Export Address Book");
 			string ldir = vkey.GetString(HKEY_CURRENT_USER, @"Software\OBDELIN\SSMCE\AddressBooks", "LastExportLocation");
 			osd.FileName = ldir;
@@ -839,7 +839,7 @@ namespace SSMHDCommunication {
 				}
 				// Hashtable enumeration order is not defined, so the order of entries in the file
 				// is not stable from one export to the next.
-				IDictionaryEnumerator ide = ((Hashtable)_addressBookInfo[(int)_bookCombo.SelectedIndex]).GetEnumerator();
+				IDictionaryEnumerator ide = ((Hashtable)_addressBookInfo[_bookCombo.SelectedIndex]).GetEnumerator();
 				while(ide.MoveNext()) {
 					DictionaryEntry de = (DictionaryEntry)ide.Current;
 					AddressBookItem prod = (AddressBookItem)de.Value;
@@ -967,14 +967,14 @@ namespace SSMHDCommunication {
 		private void BookComboSelectedIndexChanged(object sender, EventArgs e) {
 			// Choosing "<< New Book >>" opens the name dialog instead of showing a book. The new
 			// book is created, or the old selection restored, in AddressDlgNewBookClicked.
-			if ((int)_bookCombo.SelectedIndex == 0) {
+			if (_bookCombo.SelectedIndex == 0) {
 				CloseAddressDlg();
 				_addressDlg = new AddressDlg(AddressDlg.Style.new_book);
 				_addressDlg.Location = BaseGlobals.MultiAdjust(30, 25, true, true, true);
 				_addressDlg.ButtonClicked += new AddressDlg.OkCancelEvent(AddressDlgNewBookClicked);
 				_addressDlg.DlgBoxEventNotice += new BaseDlgBox.DlgBoxEvent(AddressDlgDlgBoxEventNotice);
 				CreatePopup(_addressDlg, SSMHDStrings.STR("Serial Connection"), true);
-			} else if ((int)_bookCombo.SelectedIndex > 0) {
+			} else if (_bookCombo.SelectedIndex > 0) {
 				_addressView.ClearAll();
 				UpdateAddressView();
 			}
@@ -986,7 +986,7 @@ namespace SSMHDCommunication {
 		}
 
 		private void UpdateAddressView() {
-			IDictionaryEnumerator ide = ((Hashtable)_addressBookInfo[(int)_bookCombo.SelectedIndex]).GetEnumerator();
+			IDictionaryEnumerator ide = ((Hashtable)_addressBookInfo[_bookCombo.SelectedIndex]).GetEnumerator();
 			while(ide.MoveNext()) {
 				DictionaryEntry de = (DictionaryEntry)ide.Current;
 				AddressBookItem prod = (AddressBookItem)de.Value;
@@ -1002,8 +1002,8 @@ namespace SSMHDCommunication {
 
 		private void AddItemToList(ListViewItem lvi_item) {
 			if (lvi_item != null) {
-				string[] ssItem = new string[(int)_addressView.Columns.Length];
-				for(int j = 0; j < (int)ssItem.Length; j++) {
+				string[] ssItem = new string[_addressView.Columns.Length];
+				for(int j = 0; j < ssItem.Length; j++) {
 					int s = j;
 					if (_addressView.Columns[s]._title == SSMHDStrings.STR("ID")) {
 						ssItem[s] = lvi_item.SubItems[0].Text;
@@ -1022,7 +1022,7 @@ namespace SSMHDCommunication {
 		}
 
 		private void BookCombo_MouseDown(object sender, MouseEventArgs e) {
-			_prevSelection = (int)_bookCombo.SelectedIndex;
+			_prevSelection = _bookCombo.SelectedIndex;
 		}
 
 		private void ContextMenuPopup(object sender, EventArgs e) {

@@ -33,7 +33,7 @@ namespace SSMHDCommunication {
 		Font f = BaseGlobals.MultiAdjust(new Font("Tahoma", 8, FontStyle.Bold), PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
 
 		_okBtn = new CALDAVIOBaseButton();
-		_okBtn.MaxWidth = BaseGlobals.MultiAdjust( (int)75, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
+		_okBtn.MaxWidth = BaseGlobals.MultiAdjust( 75, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
 		_okBtn.GrowDirection = CALDAVIOBaseButton.Grow.RIGHT;
 		_okBtn.Font = f;
 		_okBtn.Text = SSMHDLanguage.SSMHDStrings.STR("OK");
@@ -43,7 +43,7 @@ namespace SSMHDCommunication {
 		Controls.Add( _okBtn );
 
 		_cancelBtn = new CALDAVIOBaseButton();
-		_cancelBtn.MaxWidth = BaseGlobals.MultiAdjust( (int)75, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
+		_cancelBtn.MaxWidth = BaseGlobals.MultiAdjust( 75, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
 		_cancelBtn.GrowDirection = CALDAVIOBaseButton.Grow.LEFT;
 		_cancelBtn.Font = f;
 		_cancelBtn.Text = SSMHDLanguage.SSMHDStrings.STR("Cancel");

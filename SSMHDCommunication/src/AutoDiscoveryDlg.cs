@@ -86,7 +86,7 @@ namespace SSMHDCommunication
 		private CALDAVIOBaseButton NewButton( string text, int x, Font f )
 		{
 			CALDAVIOBaseButton btn = new CALDAVIOBaseButton();
-			btn.MaxWidth = BaseGlobals.MultiAdjust( (int)70, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
+			btn.MaxWidth = BaseGlobals.MultiAdjust( 70, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
 			btn.GrowDirection = CALDAVIOBaseButton.Grow.Horizontal;
 			btn.Font = f;
 			btn.Text = text;

@@ -336,7 +336,7 @@ namespace SSMHDCommunication
 				HDDriver.Errors.ErrorCount = 0;
 				// Code 400 is logged with the connect timestamp as the first entry of a freshly
 				// cleared error log for this session.
-				HDDriver.RouterErrorLog.AddEntry( (int) 400, (byte)0, ConnectionInfo._connectedTimestamp );
+				HDDriver.RouterErrorLog.AddEntry( 400, (byte)0, ConnectionInfo._connectedTimestamp );
 
 				//Connection is good here
 				HDDriver.IsLegacy = true;	//until vespa connection determines otherwise
@@ -819,7 +819,7 @@ namespace SSMHDCommunication
 							Cursor.Current = Cursors.Default;
 							HDDriver.SuspendPing = false;
 							_connectionInfo._connectedTimestamp = new LorvoRa.Time.Timestamp();
-							HDDriver.RouterErrorLog.AddEntry( (int) 400, broadcastOnMsg.RequestPacket.Payload.MsgID, _connectionInfo._connectedTimestamp );
+							HDDriver.RouterErrorLog.AddEntry( 400, broadcastOnMsg.RequestPacket.Payload.MsgID, _connectionInfo._connectedTimestamp );
 							ConnectionEventHandler( CommStatus.connected );
 							if ( ConnectionInfo._status == CommStatus.connected )
 								License.Instance.Init();
@@ -1887,10 +1887,10 @@ namespace SSMHDCommunication
 									writeFile.WriteLine( 0 );
 									break;
 								case 1:
-									writeFile.WriteLine( (int) 1 );
+									writeFile.WriteLine( 1 );
 									break;
 								case 2:
-									writeFile.WriteLine( (int) 2 );
+									writeFile.WriteLine( 2 );
 									break;
 								default:
 									writeFile.WriteLine( 0 );

@@ -51,7 +51,7 @@ namespace SSMHDCommunication
 			Controls.Add( _passwordBox );
 
 			_forgotBtn = new CALDAVIOBaseButton();
-			_forgotBtn.MaxWidth = BaseGlobals.MultiAdjust( (int)180, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
+			_forgotBtn.MaxWidth = BaseGlobals.MultiAdjust( 180, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
 			_forgotBtn.GrowDirection = CALDAVIOBaseButton.Grow.Horizontal;
 			_forgotBtn.Font = f;
 			_forgotBtn.Text = SSMHDLanguage.SSMHDStrings.STR( "Forgot Password" );
@@ -61,7 +61,7 @@ namespace SSMHDCommunication
 			Controls.Add( _forgotBtn );
 
 			_okBtn = new CALDAVIOBaseButton();
-			_okBtn.MaxWidth = BaseGlobals.MultiAdjust( (int)75, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
+			_okBtn.MaxWidth = BaseGlobals.MultiAdjust( 75, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
 			_okBtn.GrowDirection = CALDAVIOBaseButton.Grow.RIGHT;
 			_okBtn.Font = f;
 			_okBtn.Text = SSMHDLanguage.SSMHDStrings.STR( "OK" );
@@ -71,7 +71,7 @@ namespace SSMHDCommunication
 			Controls.Add( _okBtn );
 
 			_cancelBtn = new CALDAVIOBaseButton();
-			_cancelBtn.MaxWidth = BaseGlobals.MultiAdjust( (int)75, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
+			_cancelBtn.MaxWidth = BaseGlobals.MultiAdjust( 75, PROG_WIDTH_ADJUST, PROG_HEIGHT_ADJUST );
 			_cancelBtn.GrowDirection = CALDAVIOBaseButton.Grow.LEFT;
 			_cancelBtn.Font = f;
 			_cancelBtn.Text = SSMHDLanguage.SSMHDStrings.STR( "Cancel" );

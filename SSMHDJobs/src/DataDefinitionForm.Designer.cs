@@ -2145,7 +2145,7 @@ namespace SSMHDJobs
             foreach (ApproachInformation info in _approaches)
             {
                 string desc = info.Description.Trim().Replace("\0", "");
-                int noLanes = (int) info.Lanes.Length;
+                int noLanes = info.Lanes.Length;
 
                 _approachesView.AddRow((new[] {"" + num++, desc + " (" + noLanes + ")"}));
             }

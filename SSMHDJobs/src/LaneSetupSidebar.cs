@@ -363,7 +363,7 @@ namespace SSMHDJobs
       {
         // Range grows upward, so bin b is drawn at row MAX_FAR_RANGE_BIN - b - 1. The row is kept
         // at 1 or more so the 3-pixel strip invalidated below stays on screen.
-        int y = (int) LaneSetupJobConstants.MAX_FAR_RANGE_BIN - range - 1;
+        int y = LaneSetupJobConstants.MAX_FAR_RANGE_BIN - range - 1;
         if (y < 1)
         {
           y = 1;
@@ -386,8 +386,8 @@ namespace SSMHDJobs
       // The rectangle is built from the old point before it is reset, so the area where the icon
       // was drawn gets repainted.
       Rectangle oldMark = new Rectangle(_clickMarkPoint.X, _clickMarkPoint.Y,
-        BaseGlobals.MultiAdjust((int) LaneSetupJobConstants.ICON_SIZE, true, true),
-        BaseGlobals.MultiAdjust((int) LaneSetupJobConstants.ICON_SIZE, true, true));
+        BaseGlobals.MultiAdjust(LaneSetupJobConstants.ICON_SIZE, true, true),
+        BaseGlobals.MultiAdjust(LaneSetupJobConstants.ICON_SIZE, true, true));
 
       _clickMarkPoint = new Point(-100, -100);
 
@@ -507,7 +507,7 @@ namespace SSMHDJobs
       for (int i = 0; i < AutoLaneList.Count; i++)
       {
         HDLane lane = _autoLaneList.GetLane(i);
-        int yTop = (int) LaneSetupJobConstants.MAX_FAR_RANGE_BIN - lane.FarBin;
+        int yTop = LaneSetupJobConstants.MAX_FAR_RANGE_BIN - lane.FarBin;
         int width = lane.WidthAsBins;
 
         // Draw lane boundaries
@@ -633,7 +633,7 @@ namespace SSMHDJobs
         int sizeVal = (int) _peaksSizeArr.GetValue(i);
         // Same bin-to-row mapping as the tracks. The row is clamped at 0 so the farthest bins stay
         // visible.
-        int y = (int) LaneSetupJobConstants.MAX_FAR_RANGE_BIN - bin - 1;
+        int y = LaneSetupJobConstants.MAX_FAR_RANGE_BIN - bin - 1;
         if (y < 0)
         {
           y = 0;
@@ -754,8 +754,8 @@ namespace SSMHDJobs
         HDLane lane = _savedLaneList.GetLane(i);
         // Saved lanes use the same minus-one row offset as peaks and tracks, unlike the auto
         // layout, which does not subtract one.
-        int yTop = (int) LaneSetupJobConstants.MAX_FAR_RANGE_BIN - lane.FarBin - 1;
-        int yBtm = (int) LaneSetupJobConstants.MAX_FAR_RANGE_BIN - lane.NearBin - 1;
+        int yTop = LaneSetupJobConstants.MAX_FAR_RANGE_BIN - lane.FarBin - 1;
+        int yBtm = LaneSetupJobConstants.MAX_FAR_RANGE_BIN - lane.NearBin - 1;
         int width = lane.WidthAsBins;
 
         switch (lane.State)
@@ -876,7 +876,7 @@ namespace SSMHDJobs
       // Loop through the bins beginning in the first bin forward
       for (int i = 0; i <= LaneSetupJobConstants.MAX_FAR_RANGE_BIN; i++)
       {
-        int y = (int) LaneSetupJobConstants.MAX_FAR_RANGE_BIN - i - 1;
+        int y = LaneSetupJobConstants.MAX_FAR_RANGE_BIN - i - 1;
         if (y < 0)
         {
           y = 0;
@@ -1057,7 +1057,7 @@ namespace SSMHDJobs
             }
 
             // Translate bin value to "north" range
-            binSelected = (int)LaneSetupJobConstants.MAX_FAR_RANGE_BIN - binSelected;
+            binSelected = LaneSetupJobConstants.MAX_FAR_RANGE_BIN - binSelected;
 
             if (CurrentWindow == ConfigContent.scale)
             {
@@ -1099,7 +1099,7 @@ namespace SSMHDJobs
             ClearClickMark();
 
             // Update the click mark
-            int clickMarkRadius = BaseGlobals.MultiAdjust((int)LaneSetupJobConstants.ICON_SIZE / 2, true, true);
+            int clickMarkRadius = BaseGlobals.MultiAdjust(LaneSetupJobConstants.ICON_SIZE / 2, true, true);
             // The mark point is moved back by half the icon so the icon is centred on the click.
             _clickMarkPoint = new Point(e.X - clickMarkRadius, e.Y - clickMarkRadius);
             DrawClickMark();

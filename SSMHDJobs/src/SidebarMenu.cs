@@ -413,7 +413,7 @@ namespace SSMHDJobs
             {
                 // The pending choice is kept even if the release happens outside the menu, because
                 // _newWindow holds the last item hovered.
-                _curWindow = (int)_newWindow;
+                _curWindow = _newWindow;
                 if (SidebarWindowChanged != null)
                 {
                     SidebarWindowChanged(this, _curWindow);

@@ -117,21 +117,21 @@ namespace SSMHDJobs
       _displayDistanceLbl = new CALDAVIOBaseLabel(new Rectangle(10, 12, 120, 14));
       _displayDistanceLbl.TextFont = tahoma8Bold;
       _displayDistanceLbl.TextColor = Color.Black;
-      _displayDistanceLbl.Text = (string)SSMHDStrings.STR("Display vehicles by:");
+      _displayDistanceLbl.Text = SSMHDStrings.STR("Display vehicles by:");
       _displayDistanceLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
       AddLabel(_displayDistanceLbl);
 
       _rangeLbl = new CALDAVIOBaseLabel(new Rectangle(49, 28, 70, 14));
       _rangeLbl.TextFont = tahoma8Bold;
       _rangeLbl.TextColor = Color.Black;
-      _rangeLbl.Text = (string)SSMHDStrings.STR("range");
+      _rangeLbl.Text = SSMHDStrings.STR("range");
       _rangeLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
       AddLabel(_rangeLbl);
 
       _laneLbl = new CALDAVIOBaseLabel(new Rectangle(49, 44, 70, 14));
       _laneLbl.TextFont = tahoma8Bold;
       _laneLbl.TextColor = Color.Black;
-      _laneLbl.Text = (string)SSMHDStrings.STR("lane");
+      _laneLbl.Text = SSMHDStrings.STR("lane");
       _laneLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
       AddLabel(_laneLbl);
 
@@ -139,28 +139,28 @@ namespace SSMHDJobs
       _displayInfoLbl = new CALDAVIOBaseLabel(new Rectangle(10, 66, 120, 14));
       _displayInfoLbl.TextFont = tahoma8Bold;
       _displayInfoLbl.TextColor = Color.Black;
-      _displayInfoLbl.Text = (string)SSMHDStrings.STR("Display vehicle:");
+      _displayInfoLbl.Text = SSMHDStrings.STR("Display vehicle:");
       _displayInfoLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
       AddLabel(_displayInfoLbl);
 
       _speedLbl = new CALDAVIOBaseLabel(new Rectangle(49, 82, 70, 14));
       _speedLbl.TextFont = tahoma8Bold;
       _speedLbl.TextColor = Color.Black;
-      _speedLbl.Text = (string)SSMHDStrings.STR("speed");
+      _speedLbl.Text = SSMHDStrings.STR("speed");
       _speedLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
       AddLabel(_speedLbl);
 
       _lengthLbl = new CALDAVIOBaseLabel(new Rectangle(49, 98, 70, 14));
       _lengthLbl.TextFont = tahoma8Bold;
       _lengthLbl.TextColor = Color.Black;
-      _lengthLbl.Text = (string)SSMHDStrings.STR("length");
+      _lengthLbl.Text = SSMHDStrings.STR("length");
       _lengthLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
       AddLabel(_lengthLbl);
 
       _classLbl = new CALDAVIOBaseLabel(new Rectangle(49, 114, 70, 14));
       _classLbl.TextFont = tahoma8Bold;
       _classLbl.TextColor = _enableClass ? Color.Black : Color.Gray;
-      _classLbl.Text = (string)SSMHDStrings.STR("class");
+      _classLbl.Text = SSMHDStrings.STR("class");
       _classLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
       AddLabel(_classLbl);
 
@@ -169,7 +169,7 @@ namespace SSMHDJobs
         _alignmentLbl = new CALDAVIOBaseLabel(new Rectangle(49, 130, 70, 14));
         _alignmentLbl.TextFont = tahoma8Bold;
         _alignmentLbl.TextColor = Color.Black;
-        _alignmentLbl.Text = (string)SSMHDStrings.STR("alignment");
+        _alignmentLbl.Text = SSMHDStrings.STR("alignment");
         _alignmentLbl.TextAlign = CALDAVIOBaseLabel.Alignment.MiddleLeft;
         AddLabel(_alignmentLbl);
       }
