@@ -460,10 +460,10 @@ namespace Obdelin.SS125Protocol {
                 int index = GetBinIndex(SPEED_BIN);
 
                 if (index >= BEGIN_BIN_DATA) {
-                    var fourBytes = new byte[3];
+                    var fourBytes = new byte[BIN_SIZE];
                     // Bin i starts 2 header bytes plus 3*i into the block. For example, bin 2 of a
                     // block at 33 starts at 41. The bin number is not checked against the count.
-                    System.Array.Copy(data, index + BIN_HEADER_SIZE + (bin * BIN_SIZE), fourBytes, 0, 3);
+                    System.Array.Copy(data, index + BIN_HEADER_SIZE + (bin * BIN_SIZE), fourBytes, 0, BIN_SIZE);
                     return (int)ByteFormat.ByteArrayToLong(fourBytes);
                 }
 
@@ -489,7 +489,7 @@ namespace Obdelin.SS125Protocol {
 
         public void SetSpeedBins(int[] speed) {
             if (versionOneDotThree) {
-                int bufferSize = (speed.Length * 3) + 2;
+                int bufferSize = (speed.Length * BIN_SIZE) + BIN_HEADER_SIZE;
                 // This local array hides the data field, so the block is built separately and then
                 // inserted by SetSpeedBins(byte[]).
                 var data = new byte[bufferSize];
@@ -497,8 +497,8 @@ namespace Obdelin.SS125Protocol {
                 data[0] = SPEED_BIN;
                 data[1] = (byte)speed.Length;
                 for (int i = 0; i < speed.Length; i++) {
-                    var fourBytes = ByteFormat.LongToByteArray((ulong)speed[i], 3);
-                    System.Array.Copy(fourBytes, 0, data, 2 + (3 * i), 3);
+                    var fourBytes = ByteFormat.LongToByteArray((ulong)speed[i], BIN_SIZE);
+                    System.Array.Copy(fourBytes, 0, data, BIN_HEADER_SIZE + (BIN_SIZE * i), BIN_SIZE);
                 }
 
                 SetSpeedBins(data);
@@ -519,7 +519,7 @@ namespace Obdelin.SS125Protocol {
                     }
                     // The jump uses the count byte of the current block, so a corrupt count sends
                     // the walk to a wrong offset.
-                    index += 2 + (data[index + 1] * 3);
+                    index += BIN_HEADER_SIZE + (data[index + 1] * BIN_SIZE);
                 }
                 index = 0;
             }
@@ -593,8 +593,8 @@ namespace Obdelin.SS125Protocol {
                     return 0;
                 }
 
-                var fourBytes = new byte[3];
-                System.Array.Copy(data, lengthIndex + BIN_HEADER_SIZE + (bin * BIN_SIZE), fourBytes, 0, 3);
+                var fourBytes = new byte[BIN_SIZE];
+                System.Array.Copy(data, lengthIndex + BIN_HEADER_SIZE + (bin * BIN_SIZE), fourBytes, 0, BIN_SIZE);
                 return (int)ByteFormat.ByteArrayToLong(fourBytes);
             }
             catch (Exception)
@@ -612,8 +612,8 @@ namespace Obdelin.SS125Protocol {
                 int index = GetBinIndex(DIRECTION_BIN);
 
                 if (index >= BEGIN_BIN_DATA) {
-                    var fourBytes = new byte[3];
-                    System.Array.Copy(data, index + BIN_HEADER_SIZE + (bin * BIN_SIZE), fourBytes, 0, 3);
+                    var fourBytes = new byte[BIN_SIZE];
+                    System.Array.Copy(data, index + BIN_HEADER_SIZE + (bin * BIN_SIZE), fourBytes, 0, BIN_SIZE);
                     return (int)ByteFormat.ByteArrayToLong(fourBytes);
                 }
 
@@ -637,14 +637,14 @@ namespace Obdelin.SS125Protocol {
 
         public void SetDirectionBins(int[] direction) {
             if (versionOneDotThree) {
-                int bufferSize = (direction.Length * 3) + 2;
+                int bufferSize = (direction.Length * BIN_SIZE) + BIN_HEADER_SIZE;
                 var data = new byte[bufferSize];
 
                 data[0] = DIRECTION_BIN;
                 data[1] = (byte)direction.Length;
                 for (int i = 0; i < direction.Length; i++) {
-                    var fourBytes = ByteFormat.LongToByteArray((ulong)direction[i], 3);
-                    System.Array.Copy(fourBytes, 0, data, 2 + (3 * i), 3);
+                    var fourBytes = ByteFormat.LongToByteArray((ulong)direction[i], BIN_SIZE);
+                    System.Array.Copy(fourBytes, 0, data, BIN_HEADER_SIZE + (BIN_SIZE * i), BIN_SIZE);
                 }
 
                 SetDirectionBins(data);
