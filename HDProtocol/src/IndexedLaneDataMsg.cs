@@ -52,8 +52,7 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				Int32 indexNumber = CreateInt(ResponsePacket.Payload.Data, 0, 3);
-				return indexNumber;
+				return CreateInt(ResponsePacket.Payload.Data, 0, 3);
 			}
 			set
 			{
@@ -145,8 +144,7 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				Int32 intValue = CreateInt(ResponsePacket.Payload.Data, 14, 3);
-				return intValue;
+				return CreateInt(ResponsePacket.Payload.Data, 14, 3);
 			}
 		}
 
@@ -242,8 +240,7 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				Int32 int_M = CreateInt(ResponsePacket.Payload.Data, 34, 3);
-				return int_M;
+				return CreateInt(ResponsePacket.Payload.Data, 34, 3);
 			}
 		}
 
@@ -268,8 +265,7 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				Int32 int_M = CreateInt(ResponsePacket.Payload.Data, 37, 3);
-				return int_M;
+				return CreateInt(ResponsePacket.Payload.Data, 37, 3);
 			}
 		}
 

@@ -54,8 +54,7 @@ namespace HDProtocol
 				}
 				// The reply layout matches IndexedLaneDataMsg for bytes 0 to 39. The lane count
 				// follows at 40 and the approach count at 41.
-				Int32 indexNumber = CreateInt(ResponsePacket.Payload.Data, 0, 3);
-				return indexNumber;
+				return CreateInt(ResponsePacket.Payload.Data, 0, 3);
 			}
 			set
 			{
@@ -72,8 +71,7 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				int intValue = CreateInt(ResponsePacket.Payload.Data, 40, 1);
-				return intValue;
+				return CreateInt(ResponsePacket.Payload.Data, 40, 1);
 			}
 			set
 			{
@@ -90,8 +88,7 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				int intValue = CreateInt(ResponsePacket.Payload.Data, 41, 1);
-				return intValue;
+				return CreateInt(ResponsePacket.Payload.Data, 41, 1);
 			}
 			set
 			{
@@ -180,8 +177,7 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				Int32 intValue = CreateInt(ResponsePacket.Payload.Data, 14, 3);
-				return intValue;
+				return CreateInt(ResponsePacket.Payload.Data, 14, 3);
 			}
 		}
 
@@ -276,8 +272,7 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				Int32 int_M = CreateInt(ResponsePacket.Payload.Data, 34, 3);
-				return int_M;
+				return CreateInt(ResponsePacket.Payload.Data, 34, 3);
 			}
 		}
 
@@ -302,8 +297,7 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				Int32 int_M = CreateInt(ResponsePacket.Payload.Data, 37, 3);
-				return int_M;
+				return CreateInt(ResponsePacket.Payload.Data, 37, 3);
 			}
 		}
 
