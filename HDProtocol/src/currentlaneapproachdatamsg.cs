@@ -25,15 +25,6 @@ namespace HDProtocol
 			_dataFields = new string[]{"Name","Speed","Volume","Occupancy","Class","85% Speed","Headway","Gap"};
 
 		}
-		private void EnsureRequestDataLength(int length)
-		{
-			byte[] data = this.RequestPacket.Payload.Data;
-			if(data.Length < length)
-			{
-				Array.Resize(ref data, length);
-				this.RequestPacket.Payload.Data = data;
-			}
-		}
 		#region Public Properties
 		public byte Index
 		{
@@ -62,8 +53,9 @@ namespace HDProtocol
 				// response throws here.
 				return HDMsg.CreateInt(ResponsePacket.Payload.Data,40,1);
 			}
-			// The request data starts 3 bytes long, so these setters grow it before writing.
-			set { EnsureRequestDataLength(41); StoreBytesToBuffer(this.RequestPacket.Payload.Data,40,1,value);}
+			// The request data starts 3 bytes long, so these setters keep the grown buffer that
+			// StoreBytesToBuffer returns.
+			set { this.RequestPacket.Payload.Data = StoreBytesToBuffer(this.RequestPacket.Payload.Data,40,1,value);}
 		}
 		public int NumberOfApproaches
 		{
@@ -72,7 +64,7 @@ namespace HDProtocol
 					return 0;
 				return HDMsg.CreateInt(ResponsePacket.Payload.Data,41,1);
 			}
-			set { EnsureRequestDataLength(42); StoreBytesToBuffer(this.RequestPacket.Payload.Data,41,1,value);}
+			set { this.RequestPacket.Payload.Data = StoreBytesToBuffer(this.RequestPacket.Payload.Data,41,1,value);}
 		}
         /// <summary>
         /// Gets the IcuTimestamp structure or null if there is not enough data in the message
