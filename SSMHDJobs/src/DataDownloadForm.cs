@@ -480,7 +480,7 @@ namespace SSMHDJobs
 			string endDate = _newestDateStr;
 			string beginTime = _oldestTimeStr;
 			string endTime = _newestTimeStr;
-			// Only the displayed beginDate is swapped when beginning with the newest data; the stored
+			// Only the displayed text is swapped when beginning with the newest data; the stored
 			// oldest and newest values stay as they are.
 			if (!_beginWithOldest)
 			{
@@ -955,7 +955,7 @@ namespace SSMHDJobs
 				2
 			};
 			// The mapping is used only when the three slots are distinct and add up to 0+1+2=3.
-			// Otherwise the default yearSlot-monthSlot-daySlot order is kept.
+			// Otherwise the default year-month-day order is kept.
 			if (yearSlot != monthSlot && yearSlot != daySlot && monthSlot != daySlot && yearSlot + monthSlot + daySlot == 3)
 			{
 				_dateIndexArr[0] = yearSlot;
