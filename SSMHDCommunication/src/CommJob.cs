@@ -263,6 +263,11 @@ namespace SSMHDCommunication
 		/// <param name="state"></param>
 		private void ConnectionEventHandler( CommStatus state )
 		{
+			// A "No response!" from the monitor that is handled while StopMonitor waits belongs to
+			// the connection being closed, so it does not change the panels or the status.
+			if ( ( state == CommStatus.noresponse ) && _stopStatusMonitor )
+				return;
+
 			_connectPanel.ConnectionState = state;
 			_connectMenuPanel.ConnectionState = state;
 
@@ -1614,11 +1619,11 @@ namespace SSMHDCommunication
 		public void StopMonitor()
 		{
 			_stopStatusMonitor = true;
-			// This waits with no timeout. If the flag stays false, for example because the monitor
-			// thread is blocked in Invoke while this call runs on the UI thread, this loop never
-			// ends.
+			// This waits with no timeout. Pending window messages are handled while it waits, so a
+			// monitor thread blocked in Invoke on this (UI) thread can finish and stop.
 			while ( _statusMonitorStopped == false )
 			{
+				Application.DoEvents();
 				Thread.Sleep( 30 );
 			}
 		} //end StopPingThread method

@@ -131,6 +131,21 @@ namespace SSMHD.Tests
 		}
 
 		[Fact]
+		public void UserDisconnectWhileTheMonitorWaitsToReportNoResponseEnds()
+		{
+			CommJob job = NewJob( WriteSim( null ) );
+			using ( Timer timer = Answer( null ) )
+			{
+				job.Connect( new Point( 1, 1 ), true );
+			}
+			// the sensor stops answering while the window is busy, so the monitor's report waits for the window
+			HDDriver.Close();
+			System.Threading.Thread.Sleep( 4000 );
+			typeof( CommJob ).GetMethod( "CommStatusDlgButtonClick", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( job, new object[] { null, CommStatus.connected } );
+			Assert.Equal( CommStatus.disconnected, job.ConnectionInfo._status );
+		}
+
+		[Fact]
 		public void VirtualConnectWithoutFileNameFailsWithItsMessage()
 		{
 			CommJob job = NewJob( "" );
