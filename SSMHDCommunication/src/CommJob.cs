@@ -799,8 +799,9 @@ namespace SSMHDCommunication
 					//fix so not ss125.txt file extension causing open failure!
 					if ( ( ! HDDriver.VirtualSensorFile.EndsWith( ".ss125.sim" ) ) && ( ! HDDriver.VirtualSensorFile.EndsWith( ".sim" ) ) )
 					{
-                        if( HDDriver.VirtualSensorFile.IndexOf( "." ) > 0 )
-                            HDDriver.VirtualSensorFile = HDDriver.VirtualSensorFile.Substring( 0, HDDriver.VirtualSensorFile.IndexOf( "." ) ) + ".sim";
+                        string fileName = Path.GetFileName( HDDriver.VirtualSensorFile );
+                        if( fileName.IndexOf( "." ) > 0 )
+                            HDDriver.VirtualSensorFile = HDDriver.VirtualSensorFile.Substring( 0, HDDriver.VirtualSensorFile.Length - fileName.Length + fileName.IndexOf( "." ) ) + ".sim";
 					} //end if(filename check)
 
 					_wxCommSettings._portName = HDDriver.VirtualSensorFile;

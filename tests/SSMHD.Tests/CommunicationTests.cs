@@ -145,6 +145,24 @@ namespace SSMHD.Tests
 			Assert.Equal( CommStatus.disconnected, job.ConnectionInfo._status );
 		}
 
+		[Theory]
+		[InlineData( "dotted.folder", "sensor.txt", "1" )]
+		public void VirtualSensorFileInADottedFolderOrWithAWordForItsFlowConnects( string folder, string name, string flow )
+		{
+			string[] lines = File.ReadAllLines( WriteSim( null ) );
+			lines[6] = flow;
+			Directory.CreateDirectory( Path.Combine( _dir, folder ) );
+			File.WriteAllLines( Path.Combine( _dir, folder, "sensor.sim" ), lines );
+			CommJob job = NewJob( Path.Combine( _dir, folder, name ) );
+			using ( Timer timer = Answer( null ) )
+			{
+				job.Connect( new Point( 1, 1 ), true );
+			}
+			Assert.Equal( CommStatus.connected, job.ConnectionInfo._status );
+			Assert.Equal( "007/00042", job.ConnectionInfo._deviceId );
+			job.Disconnect();
+		}
+
 		[Fact]
 		public void VirtualConnectWithoutFileNameFailsWithItsMessage()
 		{
