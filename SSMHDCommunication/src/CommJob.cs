@@ -1772,10 +1772,8 @@ namespace SSMHDCommunication
 
 					//6 traffic flow
 					int protocol;
-					// int.Parse has no try here, unlike line 7, so a line 6 that is not a number
-					// throws out of this method. The constructor calls it.
-					protocol = int.Parse( ((string) properties[6]) );
-					if ( protocol < 0 || protocol > 2 )
+					// A line 6 that is not a number gives flow 0, as one out of range does.
+					if ( !int.TryParse( ((string) properties[6]), out protocol ) || protocol < 0 || protocol > 2 )
 						protocol = 0;
 					_virtualFileProperties._flow = protocol;
 

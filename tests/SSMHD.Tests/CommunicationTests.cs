@@ -147,6 +147,7 @@ namespace SSMHD.Tests
 
 		[Theory]
 		[InlineData( "dotted.folder", "sensor.txt", "1" )]
+		[InlineData( "folder", "sensor.sim", "fast" )]
 		public void VirtualSensorFileInADottedFolderOrWithAWordForItsFlowConnects( string folder, string name, string flow )
 		{
 			string[] lines = File.ReadAllLines( WriteSim( null ) );
