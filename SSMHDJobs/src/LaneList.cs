@@ -294,8 +294,8 @@ namespace SSMHDJobs
 
         public ListDirectionStruct[] GetDirectionStructArr()
         {
-            // The graphics context and font are created and disposed here but not used in this
-            // method. The Control itself is not disposed.
+            // The control, graphics context and font are created and disposed here but not used
+            // in this method.
             var controlRef = new Control();
             Graphics graphics = controlRef.CreateGraphics();
             Font font = new Font("Tahoma", 7, FontStyle.Bold);
@@ -350,6 +350,7 @@ namespace SSMHDJobs
                 }
             }
             graphics.Dispose();
+            controlRef.Dispose();
             font.Dispose();
             return newStructArr;
         }
@@ -551,6 +552,7 @@ namespace SSMHDJobs
                 }
             }
             graphics.Dispose();
+            controlRef.Dispose();
             font.Dispose();
             return newStructArr;
         }
