@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -1200,7 +1201,7 @@ namespace SSMHDJobs
                         line = line.Remove(0, 7);
                         if (p.IsStringNumeric(line))
                         {
-                            lane.NearRangeInFeet = Convert.ToDouble(line);
+                            lane.NearRangeInFeet = Convert.ToDouble(line, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -1218,7 +1219,7 @@ namespace SSMHDJobs
                         line = line.Remove(0, 6);
                         if (p.IsStringNumeric(line))
                         {
-                            lane.FarRangeInFeet = Convert.ToDouble(line);
+                            lane.FarRangeInFeet = Convert.ToDouble(line, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -1298,9 +1299,7 @@ namespace SSMHDJobs
                         line = line.Remove(0, 24);
                         if (p.IsStringNumeric(line))
                         {
-                            // Read as an integer, so a fractional value written by StreamOut fails
-                            // to load.
-                            lane.DefaultLoopSizeFactor = (float)Convert.ToInt32(line);
+                            lane.DefaultLoopSizeFactor = (float)Convert.ToDouble(line, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -1318,7 +1317,7 @@ namespace SSMHDJobs
                         line = line.Remove(0, 18);
                         if (p.IsStringNumeric(line))
                         {
-                            lane.SpeedMultiplier = (float)Convert.ToDouble(line);
+                            lane.SpeedMultiplier = (float)Convert.ToDouble(line, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -1336,7 +1335,7 @@ namespace SSMHDJobs
                         line = line.Remove(0, 22);
                         if (p.IsStringNumeric(line))
                         {
-                            lane.ThresholdMultiplier = (float)Convert.ToDouble(line);
+                            lane.ThresholdMultiplier = (float)Convert.ToDouble(line, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -1354,7 +1353,7 @@ namespace SSMHDJobs
                         line = line.Remove(0, 19);
                         if (p.IsStringNumeric(line))
                         {
-                            lane.VolumeMultiplier = (float)Convert.ToDouble(line);
+                            lane.VolumeMultiplier = (float)Convert.ToDouble(line, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -1372,7 +1371,7 @@ namespace SSMHDJobs
                         line = line.Remove(0, 19);
                         if (p.IsStringNumeric(line))
                         {
-                            lane.MinGapMultiplier = (float)Convert.ToDouble(line);
+                            lane.MinGapMultiplier = (float)Convert.ToDouble(line, CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -1460,25 +1459,25 @@ namespace SSMHDJobs
         }
 
         /// <summary>
-        /// Writes the 12-line record that StreamIn expects for each lane. Numbers use
-        /// current-culture formatting, and StreamIn parses with the current culture too.
+        /// Writes the 12-line record that StreamIn expects for each lane. Numbers are written
+        /// with a point, as StreamIn reads them in any culture.
         /// </summary>
         public void StreamOut(ref StreamWriter sw)
         {
             for (int i = 0; i < Count; i++)
             {
                 sw.WriteLine("Name = " + ((HDLane)_lanes[i]).Description.ToString());
-                sw.WriteLine("Near = " + ((HDLane)_lanes[i]).NearRangeInFeet.ToString());
-                sw.WriteLine("Far = " + ((HDLane)_lanes[i]).FarRangeInFeet.ToString());
+                sw.WriteLine("Near = " + ((HDLane)_lanes[i]).NearRangeInFeet.ToString(CultureInfo.InvariantCulture));
+                sw.WriteLine("Far = " + ((HDLane)_lanes[i]).FarRangeInFeet.ToString(CultureInfo.InvariantCulture));
                 // The enums carry several names per value, so ToString() may give any of them;
                 // the names StreamIn reads are written by value instead.
                 sw.WriteLine("State = " + new string[] { "active", "inactive", "excluded", "auto", "undefined" }[(int)((HDLane)_lanes[i]).State]);
                 sw.WriteLine("Direction = " + new string[] { "right", "left", "both", "undefined" }[(int)((HDLane)_lanes[i]).Direction]);
-                sw.WriteLine("DefaultLoopSizeFactor = " + ((HDLane)_lanes[i]).DefaultLoopSizeFactor.ToString());
-                sw.WriteLine("SpeedMultiplier = " + ((HDLane)_lanes[i]).SpeedMultiplier.ToString());
-                sw.WriteLine("ThresholdMultiplier = " + ((HDLane)_lanes[i]).ThresholdMultiplier.ToString());
-                sw.WriteLine("VolumeMultiplier = " + ((HDLane)_lanes[i]).VolumeMultiplier.ToString());
-                sw.WriteLine("MinGapMultiplier = " + ((HDLane)_lanes[i]).MinGapMultiplier.ToString());
+                sw.WriteLine("DefaultLoopSizeFactor = " + ((HDLane)_lanes[i]).DefaultLoopSizeFactor.ToString(CultureInfo.InvariantCulture));
+                sw.WriteLine("SpeedMultiplier = " + ((HDLane)_lanes[i]).SpeedMultiplier.ToString(CultureInfo.InvariantCulture));
+                sw.WriteLine("ThresholdMultiplier = " + ((HDLane)_lanes[i]).ThresholdMultiplier.ToString(CultureInfo.InvariantCulture));
+                sw.WriteLine("VolumeMultiplier = " + ((HDLane)_lanes[i]).VolumeMultiplier.ToString(CultureInfo.InvariantCulture));
+                sw.WriteLine("MinGapMultiplier = " + ((HDLane)_lanes[i]).MinGapMultiplier.ToString(CultureInfo.InvariantCulture));
                 sw.WriteLine("DirectionProtection = " + ((HDLane)_lanes[i]).DirectionProtection.ToString());
 
                 string s = "Groups = ";

@@ -181,8 +181,19 @@ namespace SSMHD.Tests
             {
                 RoadwayCtrl roadway = Field<RoadwayCtrl>(form, "_roadwayCtrl");
                 string before = Describe(roadway.WorkingLaneList);
+                roadway.WorkingLaneList.GetLaneReference(0).DefaultLoopSizeFactor = 1.5f;
                 StreamWriter sw = new StreamWriter(cfg, false);
-                roadway.SaveToFile(ref sw);
+                // saved where a comma is the decimal separator
+                System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try
+                {
+                    roadway.SaveToFile(ref sw);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
                 sw.Close();
                 roadway.EraseRoadwayCtrl();
                 Assert.Equal(0, roadway.WorkingLaneList.Count);
@@ -191,6 +202,7 @@ namespace SSMHD.Tests
                 Assert.True(roadway.LoadFromFile(ref sr));
                 sr.Close();
                 Assert.Equal(before, Describe(roadway.WorkingLaneList));
+                Assert.Equal(1.5f, roadway.WorkingLaneList.GetLane(0).DefaultLoopSizeFactor);
 
                 // a file that is not a layout is refused
                 File.WriteAllText(cfg, "Name = LANE_01\nNear = x\n");
