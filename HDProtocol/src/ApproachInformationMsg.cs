@@ -432,7 +432,8 @@ namespace HDProtocol
 
                 for (int i = 0; i < numApproaches; i++)
                 {
-                    directions[i] = (byte)value[i].Direction;
+                    // 'L' is sent as code 1 and anything else as 0 (right), the codes the getter reads.
+                    directions[i] = (byte)(value[i].Direction == 'L' ? 1 : 0);
 
                     descriptions[i] = value[i].Description;
                     // Store each approach description

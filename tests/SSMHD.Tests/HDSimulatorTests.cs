@@ -48,6 +48,10 @@ namespace SSMHD.Tests
 			dataWrite.RequestPacket.Payload.Data = (byte[])data.ResponsePacket.Payload.Data.Clone();
 			dataWrite.DataInterval = 30;
 			Assert.True(dataWrite.Communicate());
+			ApproachInformationMsg approachWrite = new ApproachInformationMsg(HDMsg.AccessType.write);
+			approachWrite.Approaches = new[] { new ApproachInformation { Description = "North", Direction = 'L', Lanes = new[] { 0 } } };
+			approachWrite.NumConfiguredApproaches = 1;
+			Assert.True(approachWrite.Communicate());
 			HDDriver.Close();
 
 			Assert.True(Open());
@@ -59,6 +63,9 @@ namespace SSMHD.Tests
 			data = new DataConfigurationMsg(HDMsg.AccessType.read);
 			Assert.True(data.Communicate());
 			Assert.Equal(30, data.DataInterval);
+			ApproachInformationMsg approaches = new ApproachInformationMsg(HDMsg.AccessType.read);
+			Assert.True(approaches.Communicate());
+			Assert.Equal('L', approaches.Approaches[0].Direction);
 		}
 
 		[Fact]
