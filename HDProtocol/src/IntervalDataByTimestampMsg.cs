@@ -90,9 +90,9 @@ namespace HDProtocol
 				{
 					return 0;
 				}
-				// In the reply, offset 8 holds the lane or approach number. The reply timestamp is
-				// read from offset 4.
-				return CreateInt(ResponsePacket.Payload.Data, 8, 1);
+				// In the reply, offset 3 holds the lane or approach number, just before the
+				// timestamp at offset 4. The request holds it at offset 8.
+				return CreateInt(ResponsePacket.Payload.Data, 3, 1);
 			}
 			set
 			{
