@@ -1304,12 +1304,12 @@ namespace SSMHDCommunication
 				_status = CompatibilityStatus.upgradeDsp;
 				_installMutex.ReleaseMutex();
 
-				// This expects the CALDAVIO DSP field to hold at least 7 characters in the form
-				// major(2), one skipped character, minor(2), bugfix(2). An empty field throws here
-				// on the worker thread.
-				int caldavioMajor = int.Parse(_caldavioFieldsArr[0].Substring(0,2));
-				int caldavioMinor = int.Parse(_caldavioFieldsArr[0].Substring(3,2));
-				int caldavioBugfix = int.Parse(_caldavioFieldsArr[0].Substring(5,2));
+				// This expects the CALDAVIO DSP field to hold at least 7 hex digits, as
+				// QueryCALDAVIOVersion writes it, in the form major(2), one skipped digit, minor(2),
+				// bugfix(2). An empty field throws here on the worker thread.
+				int caldavioMajor = Convert.ToInt32(_caldavioFieldsArr[0].Substring(0,2), 16);
+				int caldavioMinor = Convert.ToInt32(_caldavioFieldsArr[0].Substring(3,2), 16);
+				int caldavioBugfix = Convert.ToInt32(_caldavioFieldsArr[0].Substring(5,2), 16);
 				DSPCodeUploadMsg dspCodeUploadMsg = new DSPCodeUploadMsg(caldavioMajor,caldavioMinor,caldavioBugfix);
 
 				// The return value is ignored. The file upload below goes ahead whether or not
